@@ -1,0 +1,50 @@
+using Microsoft.EntityFrameworkCore;
+using DataStudio.Common.Utilities;
+using DataStudio.Support;
+
+namespace DataStudio.DataAccess.Local
+{
+    /// <summary>
+    /// Each instance targets one SQLite file; the parameterless form uses the application's
+    /// database location.
+    /// </summary>
+    public class DatabaseContext : DbContext
+    {
+        private string connection;
+
+        public DatabaseContext()
+        {
+            connection = $@"Data Source={DatabaseSupport.DatabaseFileLocation}";
+        }
+
+        /// <summary>
+        /// Lets callers point at another database, for example while migrating.
+        /// </summary>
+        public DatabaseContext(string connectionString)
+        {
+            connection = connectionString;
+        }
+
+        /// <summary>
+        /// Runs when the context is first used, so the connection string is fixed by then.
+        /// </summary>
+        protected override void OnConfiguring(DbContextOptionsBuilder optionsBuilder)
+        {
+            optionsBuilder.UseSqlite(connection);
+        }
+
+        public virtual DbSet<ProjectEntity> Project { get; set; }
+        public virtual DbSet<CaptureConfigurationEntity> CaptureConfiguration { get; set; }
+        public virtual DbSet<CaptureEntity> Capture { get; set; }
+        /// <summary>
+        /// The session set is named Segmenter to match the existing table name.
+        /// </summary>
+        public virtual DbSet<SessionEntity> Segmenter { get; set; }
+        public virtual DbSet<LabelEntity> Label { get; set; }
+        public virtual DbSet<LabelValueEntity> LabelValue { get; set; }
+        public virtual DbSet<CaptureLabelValueEntity> CaptureLabelValue { get; set; }
+        public virtual DbSet<CaptureMetadataValueEntity> CaptureMetadataValue { get; set; }
+        public virtual DbSet<KnowledgePackEntity> KnowledgePack { get; set; }
+        public virtual DbSet<TransformEntity> Transform { get; set; }
+    }
+}

@@ -1,0 +1,25 @@
+using System.Collections.Generic;
+using System.Windows;
+using DataStudio.BusinessAccess;
+
+namespace DataStudio.Views.ProjectExplorer
+{
+  /// <summary>
+  /// Interaction logic for LabelDistributionWindow.xaml
+  /// </summary>
+  public partial class LabelDistributionWindow : Common.Utilities.ChildWindowBase
+  {
+    public LabelDistributionWindow(List<Capture> captures, Session primarySession, Session secondarySession)
+    {
+      // Support state is set before InitializeComponent so the window binds to these captures and
+      // to both sessions.
+      Support.LabelDistributionSupport.Initialize(captures, primarySession, secondarySession);
+      InitializeComponent();
+    }
+
+    private void ButtonDone_Click(object sender, RoutedEventArgs e)
+    {
+      Close();
+    }
+  }
+}

@@ -1,0 +1,174 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using MQTTnet;
+using MQTTnet.Client;
+using MQTTnet.Client.Connecting;
+using MQTTnet.Client.Disconnecting;
+using MQTTnet.Client.Options;
+using MQTTnet.Client.Publishing;
+using TelsaNo.EventHandlers;
+using TelsaNo.Topics;
+using TelsaNo.Topics.Storage;
+using TelsaNo.Topics.System;
+using TelsaNo.Utilities;
+
+namespace TelsaNo
+{
+    /// <summary>
+    /// Wraps one MQTTnet client that connects to the broker, subscribes to every reply topic and
+    /// publishes requests.
+    /// </summary>
+    public class MqttClientConnection
+    {
+        public ParsedMessageHandler MessageHandler { get; set; }
+        public DisconnectedHandler DisconnectHandler { get; set; }
+        public IMqttClient Client { get; private set; }
+
+        public MqttClientConnection(ParsedMessageHandler handler)
+        {
+            var factory = new MqttFactory();
+
+            this.Client = factory.CreateMqttClient();
+            this.MessageHandler = handler;
+        }
+
+
+        /// <summary>
+        /// Returns false only when the connect result is not Success. Exceptions from ConnectAsync
+        /// or SubscribeAsync reach the caller.
+        /// </summary>
+        public async Task<bool> ConnectClientToBroker(string clientId)
+        {
+            var options = new MqttClientOptionsBuilder()
+                .WithClientId(clientId)
+                // Temporarily work only with the local broker
+                .WithTcpServer("127.0.0.1", 1883)
+                .WithCleanSession()
+                .Build();
+
+            // Handlers are attached before ConnectAsync so that replies arriving right after the
+            // subscribe are not missed.
+            Client.UseConnectedHandler(ClientConnectedHandler);
+
+            // Make sure the parsed message is added to the packet
+            Client.UseApplicationMessageReceivedHandler(new MqttApplicationMessageRxMessageHandler(MessageHandler));
+            
+            Client.UseDisconnectedHandler(ClientDisconnectedHandler);
+
+            var response = await Client.ConnectAsync(options);
+            if (response.ResultCode != MqttClientConnectResultCode.Success)
+            {
+                return false;
+            }
+
+            // One filter is built for each entry in SupportedResponseTopics, and all of them are
+            // subscribed in a single call.
+            var topicsString = ResponseTopics.SupportedResponseTopics;
+            var topics = topicsString.Select(expectedTopic =>
+            {
+                var topic = new TopicFilterBuilder()
+                    .WithTopic(expectedTopic)
+                        .Build();
+                return topic;
+            }).ToArray();
+
+            await Client.SubscribeAsync(topics);
+
+            return true;
+        }
+
+        /// <summary>
+        /// Returns false both when the reason code is not Success and when publishing throws, so
+        /// callers cannot tell the two apart.
+        /// </summary>
+        public async Task<bool> PublishMessage(INorleRioOutputTopic msgOut)
+        {
+            var pubMsg = new MqttApplicationMessageBuilder();
+
+            pubMsg.WithTopic(msgOut.PublishTopic);
+            pubMsg.WithQualityOfServiceLevel(msgOut.QoS);
+            if (msgOut.HasPayload)
+            {
+                // This cast assumes that any topic with HasPayload true also implements
+                // INorleRioOutputWithPayloadTopic. If it does not, the null result throws here,
+                // outside the try.
+                pubMsg.WithPayload((msgOut as INorleRioOutputWithPayloadTopic).PayloadBytes());
+            }
+
+
+            try
+            {
+                var res = await Client.PublishAsync(pubMsg.Build());
+                return (res.ReasonCode == MqttClientPublishReasonCode.Success);
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+
+
+
+        }
+
+        /// <summary>
+        /// Waits only after a successful publish. The delay gives the device time to reply before
+        /// the caller continues.
+        /// </summary>
+        public async Task<bool> PublishMessageWithWait(INorleRioOutputTopic msgOut, int delayMilliseconds)
+        {
+            var published = await PublishMessage(msgOut);
+            if (!published)
+            {
+                return false;
+            }
+
+            await Task.Delay(delayMilliseconds);
+
+            return true;
+        }
+
+        private void ClientDisconnectedHandler(MqttClientDisconnectedEventArgs obj)
+        {
+
+        }
+
+        private void ClientConnectedHandler(MqttClientConnectedEventArgs obj)
+        {
+        }
+
+        /// <summary>
+        /// This changes a static setting, so it affects every connection and parser in the process.
+        /// </summary>
+        public void SetSensorsEndian(bool isLittleEndian)
+        {
+            ArrayUtilities.SensorsLittleEndian = isLittleEndian;
+        }
+
+        /// <summary>
+        /// This is async void, so callers cannot await it. Disconnect errors other than the two
+        /// caught exceptions are lost.
+        /// </summary>
+        public async void Disconnect()
+        {
+            try
+            {
+                if ((Client != null) && (Client.IsConnected))
+                {
+                    try
+                    {
+                        await Client.DisconnectAsync();
+                    }
+                    catch (OperationCanceledException)
+                    {
+                       //the cancel task can disconnect before this is called.  Since we want to disconnect anyway we can ignore this exception
+                    }
+                }
+            }
+            catch (ObjectDisposedException)
+            {
+                //the cancel task can disconnect before this is called.  Since we want to disconnect anyway we can ignore this exception
+            }
+        }
+    }
+}

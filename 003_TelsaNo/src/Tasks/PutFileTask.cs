@@ -1,0 +1,9 @@
+namespace TelsaNo.Tasks
+{
+    /// <summary>
+    /// Has no members.
+    /// </summary>
+    public class PutFileTask
+    {
+    }
+}

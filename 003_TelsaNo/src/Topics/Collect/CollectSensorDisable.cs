@@ -1,0 +1,27 @@
+using MQTTnet.Protocol;
+using TelsaNo.Utilities;
+
+namespace TelsaNo.Topics.Collect
+{
+    /// <summary>
+    /// Disables one sensor by its id.
+    /// </summary>
+    public class CollectSensorDisable : INorleRioOutputWithPayloadTopic
+    {
+        public string PublishTopic { get { return "norlerio/collect/sensor/disable"; } }
+
+        public string ResponseTopic { get; set; }
+
+        public bool HasPayload { get { return true; } }
+
+        public MqttQualityOfServiceLevel QoS { get { return MqttQualityOfServiceLevel.AtLeastOnce; } }
+
+        public uint SensorId { get; set; }
+
+        public byte[] PayloadBytes()
+        {
+            // Always four bytes, most significant byte first.
+            return ArrayUtilities.BigEndianConverter.GetBytes((uint)SensorId);
+        }
+    }
+}

@@ -1,0 +1,4 @@
+namespace WavValidator
+{
+    public delegate float Filter(float value);
+}

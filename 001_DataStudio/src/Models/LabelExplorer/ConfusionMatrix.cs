@@ -2,7 +2,7 @@ using DataStudio.Common.Utilities;
 using System.Collections.Generic;
 using System.Linq;
 
-using static DataStudio.Common.Utilities.Enumerations;
+using DataStudio.Common.Utilities.Enumerations;
 using static DataStudio.Support.ConfusionMatrixSupport;
 using static DataStudio.Support.LabelExplorerSupport;
 using static DataStudio.Support.LogManager;

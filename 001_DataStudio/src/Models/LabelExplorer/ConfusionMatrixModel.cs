@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using static DataStudio.Common.Utilities.Enumerations;
+using DataStudio.Common.Utilities.Enumerations;
 
 namespace DataStudio.Models.LabelExplorer
 {

@@ -4,7 +4,7 @@ using DataStudio.Support;
 using MahApps.Metro.SimpleChildWindow;
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;
-using static DataStudio.Common.Utilities.Enumerations;
+using DataStudio.Common.Utilities.Enumerations;
 
 namespace DataStudio.Models.LabelExplorer
 {

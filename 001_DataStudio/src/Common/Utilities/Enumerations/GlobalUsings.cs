@@ -1,0 +1,2 @@
+// Callers write Enumerations.X from any namespace.
+global using Enumerations = DataStudio.Common.Utilities.Enumerations;

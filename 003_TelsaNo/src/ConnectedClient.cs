@@ -1,4 +1,4 @@
-using MQTTnet;
+using MQTTnet.Packets;
 using System.Collections.Generic;
 
 namespace TelsaNo
@@ -9,12 +9,12 @@ namespace TelsaNo
     public class ConnectedClient
     {
         public string ClientId { get; set; }
-        public List<TopicFilter> SubscribedTopics { get; private set; }
+        public List<MqttTopicFilter> SubscribedTopics { get; private set; }
 
         public ConnectedClient(string clientId)
         {
             ClientId = clientId;
-            SubscribedTopics = new List<TopicFilter>();
+            SubscribedTopics = new List<MqttTopicFilter>();
         }
     }
 }

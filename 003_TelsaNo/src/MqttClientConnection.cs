@@ -2,11 +2,6 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using MQTTnet;
-using MQTTnet.Client;
-using MQTTnet.Client.Connecting;
-using MQTTnet.Client.Disconnecting;
-using MQTTnet.Client.Options;
-using MQTTnet.Client.Publishing;
 using TelsaNo.EventHandlers;
 using TelsaNo.Topics;
 using TelsaNo.Topics.Storage;
@@ -25,9 +20,14 @@ namespace TelsaNo
         public DisconnectedHandler DisconnectHandler { get; set; }
         public IMqttClient Client { get; private set; }
 
+        /// <summary>
+        /// ConnectClientToBroker uses its BrokerIpAddress and BrokerPort (loopback and 1883 by default).
+        /// </summary>
+        public NorleRioInterfaceConfig Config { get; set; } = new NorleRioInterfaceConfig();
+
         public MqttClientConnection(ParsedMessageHandler handler)
         {
-            var factory = new MqttFactory();
+            var factory = new MqttClientFactory();
 
             this.Client = factory.CreateMqttClient();
             this.MessageHandler = handler;
@@ -42,19 +42,18 @@ namespace TelsaNo
         {
             var options = new MqttClientOptionsBuilder()
                 .WithClientId(clientId)
-                // Temporarily work only with the local broker
-                .WithTcpServer("127.0.0.1", 1883)
+                .WithTcpServer(Config.BrokerIpAddress.ToString(), Config.BrokerPort)
                 .WithCleanSession()
                 .Build();
 
             // Handlers are attached before ConnectAsync so that replies arriving right after the
             // subscribe are not missed.
-            Client.UseConnectedHandler(ClientConnectedHandler);
+            Client.ConnectedAsync += ClientConnectedHandler;
 
             // Make sure the parsed message is added to the packet
-            Client.UseApplicationMessageReceivedHandler(new MqttApplicationMessageRxMessageHandler(MessageHandler));
+            Client.ApplicationMessageReceivedAsync += new MqttApplicationMessageRxMessageHandler(MessageHandler).HandleApplicationMessageReceivedAsync;
             
-            Client.UseDisconnectedHandler(ClientDisconnectedHandler);
+            Client.DisconnectedAsync += ClientDisconnectedHandler;
 
             var response = await Client.ConnectAsync(options);
             if (response.ResultCode != MqttClientConnectResultCode.Success)
@@ -67,13 +66,13 @@ namespace TelsaNo
             var topicsString = ResponseTopics.SupportedResponseTopics;
             var topics = topicsString.Select(expectedTopic =>
             {
-                var topic = new TopicFilterBuilder()
+                var topic = new MqttTopicFilterBuilder()
                     .WithTopic(expectedTopic)
                         .Build();
                 return topic;
             }).ToArray();
 
-            await Client.SubscribeAsync(topics);
+            await Client.SubscribeAsync(new MqttClientSubscribeOptions { TopicFilters = topics.ToList() });
 
             return true;
         }
@@ -128,13 +127,14 @@ namespace TelsaNo
             return true;
         }
 
-        private void ClientDisconnectedHandler(MqttClientDisconnectedEventArgs obj)
+        private Task ClientDisconnectedHandler(MqttClientDisconnectedEventArgs obj)
         {
-
+            return DisconnectHandler?.Invoke() ?? Task.CompletedTask;
         }
 
-        private void ClientConnectedHandler(MqttClientConnectedEventArgs obj)
+        private Task ClientConnectedHandler(MqttClientConnectedEventArgs obj)
         {
+            return Task.CompletedTask;
         }
 
         /// <summary>

@@ -1,10 +1,12 @@
 using MQTTnet;
+using MQTTnet.Packets;
 using MQTTnet.Protocol;
 using MQTTnet.Server;
 using TelsaNo.EventHandlers;
 using TelsaNo.Topics;
 using System;
 using System.Collections.Generic;
+using System.Net;
 using System.Net.Sockets;
 using System.Threading.Tasks;
 
@@ -19,7 +21,7 @@ namespace TelsaNo
         /// <summary>
         /// Created fresh on each successful launch call, and stays null until the first launch.
         /// </summary>
-        private IMqttServer mqttServer;
+        private MqttServer mqttServer;
 
         private List<ConnectedClient> connectedClients;
 
@@ -86,8 +88,7 @@ namespace TelsaNo
                 return false;
             }
             
-            var mqttFactory = new MqttFactory();
-            mqttServer = mqttFactory.CreateMqttServer();
+            var mqttFactory = new MqttServerFactory();
 
 
             // The same config instance is passed by ref to every handler, so later changes to
@@ -95,27 +96,38 @@ namespace TelsaNo
             var norleRioBrokerConfig = ManagerConfig;
 
             var options = new MqttServerOptionsBuilder()
-                .WithSubscriptionInterceptor(new MqttSubscriptionInterceptor(ref this.connectedClients, ref norleRioBrokerConfig))              
+                .WithDefaultEndpoint()
+                // Listens on BrokerIpAddress only (loopback by default), with no IPv6 listener.
+                .WithDefaultEndpointBoundIPAddress(norleRioBrokerConfig.BrokerIpAddress)
+                .WithDefaultEndpointBoundIPV6Address(IPAddress.None)
                 .WithDefaultEndpointPort(norleRioBrokerConfig.BrokerPort)
                 .WithoutEncryptedEndpoint()
                 .WithPersistentSessions()
                 .Build();
+            mqttServer = mqttFactory.CreateMqttServer(options);
 
-            mqttServer.ClientConnectedHandler = new MqttClientConnectedMessageHandler(ref this.connectedClients, ref norleRioBrokerConfig);
+            mqttServer.InterceptingSubscriptionAsync += new MqttSubscriptionInterceptor(ref this.connectedClients, ref norleRioBrokerConfig).InterceptSubscriptionAsync;
 
-            mqttServer.StartedHandler = new MqttServerStartedHandler(ref norleRioBrokerConfig);
+            mqttServer.ClientConnectedAsync += new MqttClientConnectedMessageHandler(ref this.connectedClients, ref norleRioBrokerConfig).HandleClientConnectedAsync;
 
-            mqttServer.StoppedHandler = new MqttServerStoppedHandler(ref norleRioBrokerConfig);
+            mqttServer.StartedAsync += new MqttServerStartedHandler(ref norleRioBrokerConfig).HandleServerStartedAsync;
+
+            mqttServer.StoppedAsync += new MqttServerStoppedHandler(ref norleRioBrokerConfig).HandleServerStoppedAsync;
 
 
-            // Message the app about messages recieved by the broker
-            mqttServer.ApplicationMessageReceivedHandler = new MqttApplicationMessageRxMessageHandler(this.appParsedMessageHandler);
+            // Message the app about messages recieved by the broker; without an app handler there is
+            // no one to tell, so none is installed.
+            if (this.appParsedMessageHandler != null)
+            {
+                var rxHandler = new MqttApplicationMessageRxMessageHandler(this.appParsedMessageHandler);
+                mqttServer.InterceptingPublishAsync += e => rxHandler.HandleApplicationMessageReceivedAsync(new MqttApplicationMessageReceivedEventArgs(e.ClientId, e.ApplicationMessage, new MqttPublishPacket(), null));
+            }
 
-            mqttServer.ClientDisconnectedHandler = new MqttClientDisconnectMessageHandler(ref this.connectedClients, ref norleRioBrokerConfig);
+            mqttServer.ClientDisconnectedAsync += new MqttClientDisconnectMessageHandler(ref this.connectedClients, ref norleRioBrokerConfig).HandleClientDisconnectedAsync;
 
             try
             {
-                await mqttServer.StartAsync(options);
+                await mqttServer.StartAsync();
                 this.BrokerIsLaunched = true;
             }
             catch (SocketException)
@@ -172,7 +184,7 @@ namespace TelsaNo
             }
 
             // Throws if the broker has never been launched, because mqttServer is still null.
-            await mqttServer.PublishAsync(pubMsg.Build());
+            await mqttServer.InjectApplicationMessage(new InjectedMqttApplicationMessage(pubMsg.Build()));
         }
 
         /// <summary>

@@ -1,5 +1,4 @@
 using MQTTnet;
-using MQTTnet.Client.Receiving;
 using System.Threading.Tasks;
 using TelsaNo.Topics.LiveSensors;
 using TelsaNo.Topics.Recognition;
@@ -10,7 +9,7 @@ using TelsaNo.Topics.Results;
 
 namespace TelsaNo.EventHandlers
 {
-    class MqttApplicationMessageRxMessageHandler : IMqttApplicationMessageReceivedHandler
+    class MqttApplicationMessageRxMessageHandler
     {
         private ParsedMessageHandler ApplicationParsedMessageHandler;
 

@@ -4,14 +4,14 @@ using System.Threading.Tasks;
 
 namespace TelsaNo.EventHandlers
 {
-    class MqttClientConnectedMessageHandler : BrokerMessageHandler, IMqttServerClientConnectedHandler
+    class MqttClientConnectedMessageHandler : BrokerMessageHandler
     {
         public MqttClientConnectedMessageHandler(ref List<ConnectedClient> clientList, ref NorleRioInterfaceConfig config)
             : base (ref clientList, ref config)
         {
 
         }
-        public Task HandleClientConnectedAsync(MqttServerClientConnectedEventArgs eventArgs)
+        public Task HandleClientConnectedAsync(ClientConnectedEventArgs eventArgs)
         {
             Config.InfoMsg?.Invoke("Client connected with ID " + eventArgs.ClientId);
             // Adds an entry on every connect without checking for an existing id, so a reconnect

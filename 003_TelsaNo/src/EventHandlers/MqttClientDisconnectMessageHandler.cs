@@ -6,13 +6,13 @@ using System.Threading.Tasks;
 
 namespace TelsaNo.EventHandlers
 {
-    class MqttClientDisconnectMessageHandler : BrokerMessageHandler, IMqttServerClientDisconnectedHandler
+    class MqttClientDisconnectMessageHandler : BrokerMessageHandler
     {
         /// <summary>
         /// Conditional("DEBUG") drops calls to this method from non-debug builds.
         /// </summary>
         [System.Diagnostics.Conditional("DEBUG")]
-        private void PrintDisconnect(MqttServerClientDisconnectedEventArgs eventArgs)
+        private void PrintDisconnect(ClientDisconnectedEventArgs eventArgs)
         {
             Config.InfoMsg?.Invoke(string.Format("Client disconnected with ID {0}, type {1}", eventArgs.ClientId, eventArgs.DisconnectType));
         }
@@ -20,7 +20,7 @@ namespace TelsaNo.EventHandlers
         /// <summary>
         /// Drops the client from the shared list; an unknown id is ignored.
         /// </summary>
-        public Task HandleClientDisconnectedAsync(MqttServerClientDisconnectedEventArgs eventArgs)
+        public Task HandleClientDisconnectedAsync(ClientDisconnectedEventArgs eventArgs)
         {
             // Only the first entry with a matching id is removed; any duplicates added by repeated
             // connects stay in the list.

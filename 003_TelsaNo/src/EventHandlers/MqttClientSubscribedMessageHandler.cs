@@ -5,9 +5,9 @@ using System.Threading.Tasks;
 
 namespace TelsaNo.EventHandlers
 {
-    class MqttClientSubscribedMessageHandler : BrokerMessageHandler, IMqttServerClientSubscribedTopicHandler
+    class MqttClientSubscribedMessageHandler : BrokerMessageHandler
     {
-        public Task HandleClientSubscribedTopicAsync(MqttServerClientSubscribedTopicEventArgs eventArgs)
+        public Task HandleClientSubscribedTopicAsync(ClientSubscribedTopicEventArgs eventArgs)
         {
             // A client that is not in the list is still logged, but nothing is recorded.
             var searchClientTopic = ReferenceList.FirstOrDefault(c => c.ClientId.Equals(eventArgs.ClientId));

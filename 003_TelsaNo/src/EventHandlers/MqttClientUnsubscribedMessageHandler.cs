@@ -6,9 +6,9 @@ using System.Threading.Tasks;
 
 namespace TelsaNo.EventHandlers
 {
-    class MqttClientUnsubscribedMessageHandler : BrokerMessageHandler, IMqttServerClientUnsubscribedTopicHandler
+    class MqttClientUnsubscribedMessageHandler : BrokerMessageHandler
     {
-        public Task HandleClientUnsubscribedTopicAsync(MqttServerClientUnsubscribedTopicEventArgs eventArgs)
+        public Task HandleClientUnsubscribedTopicAsync(ClientUnsubscribedTopicEventArgs eventArgs)
         {
             // The looked-up client is not used, and the subscription list is left unchanged.
             var searchClientTopic = ReferenceList.FirstOrDefault(c => c.ClientId.Equals(eventArgs.ClientId));

@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 
 namespace TelsaNo.EventHandlers
 {
-    class MqttServerStartedHandler : IMqttServerStartedHandler
+    class MqttServerStartedHandler
     {
         private NorleRioInterfaceConfig Config;
 

@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 
 namespace TelsaNo.EventHandlers
 {
-    class MqttServerStoppedHandler : IMqttServerStoppedHandler
+    class MqttServerStoppedHandler
     {
         private NorleRioInterfaceConfig Config;
 

@@ -7,7 +7,7 @@ using System.Threading.Tasks;
 
 namespace TelsaNo.EventHandlers
 {
-    public class MqttSubscriptionInterceptor : BrokerMessageHandler, IMqttServerSubscriptionInterceptor
+    public class MqttSubscriptionInterceptor : BrokerMessageHandler
     {
         public MqttSubscriptionInterceptor(ref List<ConnectedClient> clientList, ref NorleRioInterfaceConfig config)
             :base (ref clientList, ref config)
@@ -18,11 +18,11 @@ namespace TelsaNo.EventHandlers
         public override List<ConnectedClient> ReferenceList { get; set; }
         public override NorleRioInterfaceConfig Config { get; set; }
 
-        public Task InterceptSubscriptionAsync(MqttSubscriptionInterceptorContext context)
+        public Task InterceptSubscriptionAsync(InterceptingSubscriptionEventArgs context)
         {
             // An accepted subscription is recorded only once per topic string for a known client;
             // a client missing from the list is still logged.
-            if (context.AcceptSubscription)
+            if (context.ProcessSubscription)
             {
                 var searchClientTopic = ReferenceList.FirstOrDefault(c => c.ClientId.Equals(context.ClientId));
 

@@ -30,7 +30,7 @@ namespace TelsaNo.Utilities
         }
 
         /// <summary>
-        /// The default is little-endian. Until the setter runs, SensorBitConverter is still null.
+        /// The default is little-endian, and SensorBitConverter starts as the little-endian converter.
         /// </summary>
         private static bool sensorsLittleEndian = true;
 
@@ -55,7 +55,7 @@ namespace TelsaNo.Utilities
         {
             get;
             private set;
-        }
+        } = LittleEndianConverter;
 
     }
 }

@@ -1,7 +1,8 @@
 using System;
 using System.Collections.Generic;
 using MQTTnet;
-using TelsaNo.Utilities.ArrayUtilities;
+using System.Buffers;
+using static TelsaNo.Utilities.ArrayUtilities;
 using System.Linq;
 
 namespace TelsaNo.Topics.LiveSensors
@@ -32,7 +33,7 @@ namespace TelsaNo.Topics.LiveSensors
         public void ParseMessagePayload()
         {
             int index = 0;
-            var data = Message.Payload;
+            var data = Message.Payload.ToArray();
             this.SensorId = BigEndianConverter.ToUInt32(data, index);
             index += 4;
             // The sequence number is one byte, so it wraps after 255.

@@ -1,5 +1,5 @@
 using MQTTnet.Protocol;
-using TelsaNo.Utilities.ArrayUtilities;
+using static TelsaNo.Utilities.ArrayUtilities;
 
 namespace TelsaNo.Topics.LiveSensors
 {

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
-using TelsaNo.Utilities.ArrayUtilities;
+using static TelsaNo.Utilities.ArrayUtilities;
 using MQTTnet;
+using System.Buffers;
 
 
 using MQTTnet.Protocol;
@@ -36,7 +37,7 @@ namespace TelsaNo.Topics.LiveSensors
         public void ParseMessagePayload()
         {
             // Clear out any old values
-            if (Message.Payload == null || Message.Payload.Length==0)
+            if (Message.Payload.Length==0)
             {
                 // An empty or null payload means no live sensors, so the list is emptied.
                 this.SensorList.Clear();
@@ -45,7 +46,7 @@ namespace TelsaNo.Topics.LiveSensors
             }
                
 
-            var data = Message.Payload;
+            var data = Message.Payload.ToArray();
             // Each entry is 8 bytes: the inner i += 4 plus the loop's i += 4 step past id and
             // rate. Example: 16 bytes give two sensors.
             for (int i = 0; i < data.Length; i += 4)

@@ -1,6 +1,7 @@
 using MQTTnet;
+using System.Buffers;
 using System.Collections.Generic;
-using TelsaNo.Utilities.ArrayUtilities;
+using static TelsaNo.Utilities.ArrayUtilities;
 
 namespace TelsaNo.Topics.LiveSensors
 {
@@ -22,7 +23,7 @@ namespace TelsaNo.Topics.LiveSensors
 
         public void ParseMessagePayload()
         {
-            var data = Message.Payload;
+            var data = Message.Payload.ToArray();
             // The stride is 8 in total: id at i and rate at i+4.
             for (int i = 0; i < data.Length; i += 4)
             {

@@ -1,6 +1,7 @@
 using System;
-using TelsaNo.Utilities.ArrayUtilities;
+using static TelsaNo.Utilities.ArrayUtilities;
 using MQTTnet;
+using System.Buffers;
 using System.Linq;
 
 namespace TelsaNo.Topics.Recognition
@@ -24,7 +25,7 @@ namespace TelsaNo.Topics.Recognition
         public void ParseMessagePayload()
         {
 
-            var data = Message.Payload;
+            var data = Message.Payload.ToArray();
             // The first 2 bytes are the big-endian index. Exactly 16 bytes must follow, or the
             // Guid constructor throws.
             this.ModelIndex = BigEndianConverter.ToUInt16(data,0);

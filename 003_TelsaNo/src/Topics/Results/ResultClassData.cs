@@ -1,7 +1,8 @@
 using System.Collections.Generic;
 using System;
 using MQTTnet;
-using TelsaNo.Utilities.ArrayUtilities;
+using System.Buffers;
+using static TelsaNo.Utilities.ArrayUtilities;
 using System.Linq;
 
 namespace TelsaNo.Topics.Results
@@ -36,7 +37,7 @@ namespace TelsaNo.Topics.Results
         /// </summary>
         public void ParseMessagePayload()
         {
-            var data = Message.Payload;
+            var data = Message.Payload.ToArray();
 
             int index = 0;
             this.DataType = (ResultDataType)BigEndianConverter.ToUInt16(data, index);

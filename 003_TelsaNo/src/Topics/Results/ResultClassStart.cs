@@ -1,5 +1,5 @@
 using MQTTnet.Protocol;
-using TelsaNo.Utilities.ArrayUtilities;
+using static TelsaNo.Utilities.ArrayUtilities;
 using System;
 using System.Text;
 
@@ -13,7 +13,7 @@ namespace TelsaNo.Topics.Results
         public string PublishTopic => "norlerio/result/class/start";
         public string ResponseTopic { get; set; }
 
-        public bool HasPayload => false;
+        public bool HasPayload => true;
 
         public MqttQualityOfServiceLevel QoS => MqttQualityOfServiceLevel.AtLeastOnce;
 

@@ -1,5 +1,6 @@
 using MQTTnet;
-using TelsaNo.Utilities.ArrayUtilities;
+using System.Buffers;
+using static TelsaNo.Utilities.ArrayUtilities;
 using System;
 using System.Collections.Generic;
 
@@ -16,7 +17,7 @@ namespace TelsaNo.Topics.Sensor
 
         public void ParseMessagePayload()
         {
-            var payload = Message.Payload;
+            var payload = Message.Payload.ToArray();
             // Example: a 12-byte payload gives three ids. A length that is not a multiple of 4
             // throws on the last read.
             for(int i=0;i< payload.Length; i+=4)

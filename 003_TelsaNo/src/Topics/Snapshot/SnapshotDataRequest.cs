@@ -5,7 +5,7 @@ using System.Text;
 
 using MQTTnet;
 using System.Linq;
-using TelsaNo.Utilities.ArrayUtilities;
+using static TelsaNo.Utilities.ArrayUtilities;
 
 namespace TelsaNo.Topics.Snapshot
 {

@@ -1,4 +1,5 @@
 using MQTTnet;
+using System.Buffers;
 using TelsaNo.Utilities;
 using System;
 using System.Text;
@@ -23,7 +24,7 @@ namespace TelsaNo.Topics.Storage
 
         public void ParseMessagePayload()
         {
-            byte[] payload = Message.Payload;
+            byte[] payload = Message.Payload.ToArray();
 
             Index = Utilities.ArrayUtilities.BigEndianConverter.ToUInt16(payload, 0);
 

@@ -1,8 +1,9 @@
 using MQTTnet.Protocol;
-using TelsaNo.Utilities.ArrayUtilities;
+using static TelsaNo.Utilities.ArrayUtilities;
 using System;
 using System.Collections.Generic;
 using MQTTnet;
+using System.Buffers;
 using System.Linq;
 using System.Text;
 
@@ -51,7 +52,7 @@ namespace TelsaNo.Topics.Storage
         /// </summary>
         public void ParseMessagePayload()
         {
-            byte[] msgBytes = Message.Payload;
+            byte[] msgBytes = Message.Payload.ToArray();
             FileDataBlock.TransactionId = BigEndianConverter.ToUInt32(msgBytes,0);
             FileDataBlock.BlockNumber = BigEndianConverter.ToUInt32(msgBytes, 4);
             FileDataBlock.ActualSize = BigEndianConverter.ToUInt16(msgBytes, 8);

@@ -1,6 +1,6 @@
 using MQTTnet;
 using MQTTnet.Protocol;
-using TelsaNo.Utilities.ArrayUtilities;
+using static TelsaNo.Utilities.ArrayUtilities;
 using System.Collections.Generic;
 using System.Text;
 

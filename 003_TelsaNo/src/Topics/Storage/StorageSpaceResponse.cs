@@ -1,5 +1,6 @@
 using MQTTnet;
-using TelsaNo.Utilities.ArrayUtilities;
+using System.Buffers;
+using static TelsaNo.Utilities.ArrayUtilities;
 
 namespace TelsaNo.Topics.Storage
 {
@@ -14,14 +15,14 @@ namespace TelsaNo.Topics.Storage
 
         public void ParseMessagePayload()
         {
-            StorageFileInfo.TotalSize = BigEndianConverter.ToUInt32(Message.Payload, 0);
-            StorageFileInfo.KBytesInUse = BigEndianConverter.ToUInt32(Message.Payload, 4);
+            StorageFileInfo.TotalSize = BigEndianConverter.ToUInt32(Message.Payload.ToArray(), 0);
+            StorageFileInfo.KBytesInUse = BigEndianConverter.ToUInt32(Message.Payload.ToArray(), 4);
             // Free space is derived rather than sent. Unsigned subtraction wraps if in-use exceeds
             // the total.
             StorageFileInfo.FreeSpaceKbytes = StorageFileInfo.TotalSize - StorageFileInfo.KBytesInUse;
             // Bytes 8 to 15 hold the put and get sizes, which follow the two space fields.
-            StorageFileInfo.PutSize = BigEndianConverter.ToUInt32(Message.Payload , 8);
-            StorageFileInfo.GetSize =  BigEndianConverter.ToUInt32(Message.Payload, 12);
+            StorageFileInfo.PutSize = BigEndianConverter.ToUInt32(Message.Payload.ToArray() , 8);
+            StorageFileInfo.GetSize =  BigEndianConverter.ToUInt32(Message.Payload.ToArray(), 12);
 
         }
 

@@ -1,4 +1,5 @@
 using MQTTnet;
+using System.Buffers;
 using MQTTnet.Protocol;
 using System;
 using System.Text;
@@ -23,7 +24,7 @@ namespace TelsaNo.Topics.System
 
         public void ParseMessagePayload()
         {
-            var payload = Message.Payload;
+            var payload = Message.Payload.ToArray();
 
             // A short payload leaves the fields read so far and zero for the rest, instead of
             // throwing.
@@ -193,7 +194,7 @@ namespace TelsaNo.Topics.System
 
         public void ParseMessagePayload()
         {
-            byte[] payload = Message.Payload;
+            byte[] payload = Message.Payload.ToArray();
 
             // Needs at least 32 bytes: the class UUID in bytes 0–15 and the specific UUID in
             // 16–31. Fewer bytes throw from Array.Copy.
@@ -321,7 +322,7 @@ namespace TelsaNo.Topics.System
                 return;
             }
             int index = 0;
-            byte[] payload = this.Message.Payload;
+            byte[] payload = this.Message.Payload.ToArray();
 
             StorageBytesSaved = Utilities.ArrayUtilities.BigEndianConverter.ToUInt32(payload, index);
             index += 4;
@@ -329,6 +330,7 @@ namespace TelsaNo.Topics.System
             uint status_bitfield;
 
             status_bitfield = Utilities.ArrayUtilities.BigEndianConverter.ToUInt32(payload, index);
+            index += 4;
 
             // Bit 0 is recording, bit 1 is live stream, and bit 2 is live recognition.
             IsRecording = ((status_bitfield & 0x01) != 0);

@@ -25,7 +25,6 @@ using TelsaNo.Topics.LiveSensors;
 using TelsaNo.Topics.Sensor;
 using TelsaNo.Topics.Storage;
 using TelsaNo.Topics.System;
-using TelsaNo.Topics.Timesync;
 
 using Point = System.Windows.Point;
 
@@ -36,7 +35,7 @@ namespace DataStudio.Models.Capture.PluginHelpers.MqttDevice
         private const int MaxColumnsPerPacket = 6;
         private IncomingDataCallback incomingDataCallback;
         private GatewayUdpBridge mqttSnUdpBridge;
-        private readonly SensiMLInterfaceConfig interfaceConfig;
+        private readonly NorleRioInterfaceConfig interfaceConfig;
         internal MqttClientConnection mqttClient;
         internal SystemVersionResponse deviceVersion;
         internal SystemDeviceUuidResponse deviceIdentifiers;
@@ -58,7 +57,7 @@ namespace DataStudio.Models.Capture.PluginHelpers.MqttDevice
 
         private GenericMqttDevice()
         {
-            interfaceConfig = new SensiMLInterfaceConfig();
+            interfaceConfig = new NorleRioInterfaceConfig();
             deviceVersion = new SystemVersionResponse();
             deviceStatus = new SystemStatusResponse();
         }
@@ -592,34 +591,34 @@ namespace DataStudio.Models.Capture.PluginHelpers.MqttDevice
         {
             switch (topic)
             {
-                case SystemVersionResponse.TopicString:
+                case SystemVersionResponse.Topic:
                     deviceVersion = msg as SystemVersionResponse;
                     break;
-                case SystemDeviceUuidResponse.TopicString:
+                case SystemDeviceUuidResponse.Topic:
                     deviceIdentifiers = msg as SystemDeviceUuidResponse;
                     break;
-                case SystemCompileTimeResponse.TopicString:
+                case SystemCompileTimeResponse.Topic:
                     deviceCompileTime = msg as SystemCompileTimeResponse;
                     break;
-                case SystemErrorMessage.TopicString:
+                case SystemErrorMessage.Topic:
                     var deviceError = msg as SystemErrorMessage;
                     DeviceErrorHandler(deviceError);
                     break;
-                case SystemStatusResponse.TopicString:
+                case SystemStatusResponse.Topic:
                     deviceStatus = msg as SystemStatusResponse;
                     break;
-                case LiveSensorListResponse.TopicString:
+                case LiveSensorListResponse.Topic:
                     availableLiveSensorList = msg as LiveSensorListResponse;
                     break;
-                case LiveSensorDataIn.TopicString:
+                case LiveSensorDataIn.Topic:
                     await ProcessLiveData(msg as LiveSensorDataIn);
                     break;
-                case StorageDirResponse.TopicString:
+                case StorageDirResponse.Topic:
                     // Directory entries are kept only while a listing has created the list. Before
                     // the first listing, they are dropped.
                     directoryList?.Add(msg as StorageDirResponse);
                     break;
-                case StorageGetDataResponse.TopicString:
+                case StorageGetDataResponse.Topic:
                     // File data is dropped until RetrieveFileFromDevice has created a transfer
                     // task.
                     mqttGetFileTask?.AddData(msg as StorageGetDataResponse);

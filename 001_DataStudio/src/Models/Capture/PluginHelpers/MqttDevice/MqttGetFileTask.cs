@@ -12,8 +12,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using TelsaNo;
 using TelsaNo.Topics;
-using TelsaNo.Topics.Data;
-using TelsaNo.Topics.Heartbeat;
 using TelsaNo.Topics.Storage;
 using TelsaNo.Topics.System;
 

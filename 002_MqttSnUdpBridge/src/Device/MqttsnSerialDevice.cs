@@ -20,7 +20,7 @@ namespace MqttSnUdpBridge.Device
         bool shouldRun = false;
         Task uartTask = null;
         GatewayUdpBridge parent;
-        SensiMLInterfaceConfig config;
+        NorleRioInterfaceConfig config;
         MqttsnBytes2Packet packetParser;
 
         public void Dispose()
@@ -36,7 +36,7 @@ namespace MqttSnUdpBridge.Device
         /// </summary>
         readonly int UartReopenPeriod = 2000;
 
-        public MqttsnSerialDevice(GatewayUdpBridge parent, SensiMLInterfaceConfig config)
+        public MqttsnSerialDevice(GatewayUdpBridge parent, NorleRioInterfaceConfig config)
         {
             this.config = config;
             this.parent = parent;
@@ -172,15 +172,12 @@ namespace MqttSnUdpBridge.Device
                 var nActualRead = 0;
                 try
                 {
-                    // Read is attempted only when bytes are waiting; otherwise nActualRead stays 0
-                    // and the loop goes straight round again.
-                    if (uart.BytesToRead > 0)
-                    {
-                        uart.ReadTimeout = nReadTimeout;
-                        // The parser decides how many bytes to ask for, so a read never runs past
-                        // the current packet.
-                        nActualRead = uart.Read(rxData, 0, nCnt);
-                    }
+                    // Read waits up to the timeout; if nothing comes it throws TimeoutException,
+                    // handled below.
+                    uart.ReadTimeout = nReadTimeout;
+                    // The parser decides how many bytes to ask for, so a read never runs past
+                    // the current packet.
+                    nActualRead = uart.Read(rxData, 0, nCnt);
                 }
                 // no bytes received, so do the timeout processing
                 catch (TimeoutException)

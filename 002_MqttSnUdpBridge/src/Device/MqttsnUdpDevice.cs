@@ -20,7 +20,7 @@ namespace MqttSnUdpBridge.Device
         public bool Connected = false;
         public UdpClient UdpClient { get; private set; }
         GatewayUdpBridge parent;
-        SensiMLInterfaceConfig config;
+        NorleRioInterfaceConfig config;
 
         MqttsnRawPacket curPacket = null;
         MqttsnBytes2Packet parser = null;
@@ -31,7 +31,7 @@ namespace MqttSnUdpBridge.Device
         CancellationToken udpCancelToken;
 
 
-        public MqttsnUdpDevice(GatewayUdpBridge parent, SensiMLInterfaceConfig config)
+        public MqttsnUdpDevice(GatewayUdpBridge parent, NorleRioInterfaceConfig config)
         {
             Connected = false;
             this.config = config;
@@ -198,15 +198,15 @@ namespace MqttSnUdpBridge.Device
                 var nRv = parser.ProcessBytes(data, 0, data.Length);
 
                 // error? turn around immediately
-                if (nRv < 0)
+                if (nRv <= 0)
                 {
                     bAnError = true;
                     nReadTimeout = parser.ShortTimeout;
                 }
                 else
                 {
-                    // A non-negative parser result is used as the next receive timeout; a negative
-                    // one switches to error mode.
+                    // A positive parser result is used as the next receive timeout (0 would wait
+                    // forever); zero or negative switches to error mode.
                     nReadTimeout = nRv;
                 }
             }

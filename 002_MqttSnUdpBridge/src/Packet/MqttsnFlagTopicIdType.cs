@@ -1,5 +1,5 @@
 using MqttSnUdpBridge;
-using MqttSnUdpBridge.Utility;
+using MqttSnUdpBridge.Utilities;
 
 namespace MqttSnUdpBridge.Packet
 {

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using SensiML.UDP;
-using SensiML.UDP.Interfaces;
 using MqttSnUdpBridge.Utilities;
 
 namespace MqttSnUdpBridge.Packet
@@ -307,9 +305,8 @@ namespace MqttSnUdpBridge.Packet
         public void Wr8(int value)
         {
             RdWrCursor += 1;
-            // This test uses >=, so a write into the very last byte of the buffer is refused,
-            // unlike Rd8.
-            if (RdWrCursor >= DataBytes.Length)
+            // As in Rd8, the cursor may reach the buffer length once the last byte is written.
+            if (RdWrCursor > DataBytes.Length)
             {
                 throw new MqttsnWrError();
             }

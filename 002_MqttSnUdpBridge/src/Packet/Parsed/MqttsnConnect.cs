@@ -51,10 +51,10 @@ namespace MqttSnUdpBridge.Packet.Parsed
         {
             int clinetIdLen;
             clinetIdLen = ClientId.Length;
-            // Length 7 + id counts the prefix, type, flags, protocol id, two duration bytes and
+            // Length 6 + id counts the prefix, type, flags, protocol id, two duration bytes and
             // the id bytes; the encode check in EncodeEnd fails if the sum differs from what is
             // written.
-            EncodeStart(7 + clinetIdLen);
+            EncodeStart(6 + clinetIdLen);
             Flags.Encode(this);
             Wr8(ProtocolId);
             Wr16(Duration);

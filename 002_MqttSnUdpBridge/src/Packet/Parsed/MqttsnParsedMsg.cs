@@ -114,18 +114,19 @@ namespace MqttSnUdpBridge.Packet.Parsed
         {
             EncodeOk = false;
             this.RdWrCursor = 0;
-            // Lengths above 255 use the three-byte prefix, so the buffer grows by 3 instead of 1;
-            // e.g. 300 is written as 01 01 2C.
+            // The length given counts one length byte. Lengths above 255 use the three-byte
+            // prefix, which adds 2; e.g. 300 is written as 01 01 2E.
             if (lengthValue > 0xff)
             {
-                DataBytes = new byte[lengthValue + 3];
+                lengthValue += 2;
+                DataBytes = new byte[lengthValue];
                 Wr8(1);
                 Wr8(lengthValue >> 8);
                 Wr8(lengthValue);
             }
             else
             {
-                DataBytes = new byte[lengthValue + 1];
+                DataBytes = new byte[lengthValue];
                 Wr8(lengthValue);
             }
             Wr8((int)(this.MsgType));

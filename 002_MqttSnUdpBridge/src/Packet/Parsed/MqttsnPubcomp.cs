@@ -27,9 +27,8 @@ namespace MqttSnUdpBridge.Packet.Parsed
 
         public void Encode()
         {
-            // The declared length here is 3 while the body writes two bytes after length and type,
-            // so the declared length and the bytes written do not agree.
-            EncodeStart(3);
+            // Total length 4: length, type, and two msgid bytes.
+            EncodeStart(4);
             Wr16(MsgId);
             EncodeEnd();
         }

@@ -1,0 +1,31 @@
+using MqttSnUdpBridge.Utilities;
+
+namespace MqttSnUdpBridge.Packet.Parsed
+{
+    sealed internal class MqttsnWillmsgupd : MqttsnParsedMsg
+    {
+        public MqttsnStringByteConverter WillMsg;
+
+        // [len][type][willmsg]
+        public MqttsnWillmsgupd(MqttsnRawPacket raw) : base(null, MqttsnMsgType.Willmsgupd)
+        {
+            WillMsg = new MqttsnStringByteConverter();
+            if (raw != null)
+            {
+                Decode(raw);
+            }
+        }
+
+        public override void Decode(MqttsnRawPacket pkt)
+        {
+            DecodeStart(pkt);
+            // The will message is the whole body.
+            WillMsg = RdString(-1);
+            DecodeEnd();
+            if (DecodeOk)
+            {
+                DecodedText += " m:" + WillMsg.AsStringSafe;
+            }
+        }
+    }
+}

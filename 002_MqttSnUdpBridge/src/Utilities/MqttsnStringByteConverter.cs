@@ -33,7 +33,7 @@ namespace MqttSnUdpBridge.Utilities
         /// <summary>
         /// The text itself, or the bytes in hex (e.g. "[01 ff]") when they are not printable.
         /// </summary>
-        public string AsStringSafe => text ?? "[" + BitConverter.ToString(bytes).Replace('-', ' ').ToLowerInvariant() + "]";
+        public string AsStringSafe => text ?? "[" + System.BitConverter.ToString(bytes).Replace('-', ' ').ToLowerInvariant() + "]";
 
         public void Encode(MqttsnRawPacket pkt)
         {

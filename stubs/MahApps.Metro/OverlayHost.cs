@@ -27,7 +27,8 @@ namespace MahApps.Metro
         /// <summary>
         /// Shows the element over the window's content once the window is loaded. A modal overlay
         /// dims the content, takes the clicks and keeps Tab inside; otherwise what the element
-        /// leaves bare stays usable. The returned action takes the element away again.
+        /// leaves bare stays usable. The returned action takes the element away again, frees it
+        /// to be shown anew, and gives the keyboard focus back to where it was.
         /// </summary>
         internal static async Task<Action> ShowAsync(Window window, FrameworkElement element, bool modal)
         {
@@ -40,12 +41,13 @@ namespace MahApps.Metro
                 await loaded.Task;
             }
 
+            var focused = Keyboard.FocusedElement;
             var content = (UIElement)window.Content;
             var layer = AdornerLayer.GetAdornerLayer(content);
             FrameworkElement child = element;
+            var backdrop = new System.Windows.Controls.Grid { Background = new SolidColorBrush(Color.FromArgb(0x80, 0, 0, 0)) };
             if (modal)
             {
-                var backdrop = new System.Windows.Controls.Grid { Background = new SolidColorBrush(Color.FromArgb(0x80, 0, 0, 0)) };
                 KeyboardNavigation.SetTabNavigation(backdrop, KeyboardNavigationMode.Cycle);
                 backdrop.Children.Add(element);
                 child = backdrop;
@@ -56,8 +58,12 @@ namespace MahApps.Metro
                 element.Dispatcher.BeginInvoke(DispatcherPriority.Loaded, new Action(() => element.Focus()));
             return () =>
             {
-                if (VisualTreeHelper.GetParent(host) != null)
-                    layer.Remove(host);
+                if (VisualTreeHelper.GetParent(host) == null)
+                    return;
+                layer.Remove(host);
+                backdrop.Children.Clear();
+                if (modal)
+                    focused?.Focus();
             };
         }
 

@@ -7,6 +7,7 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media;
 using System.Windows.Shapes;
+using Xceed.Wpf.Toolkit.Core.Utilities;
 using Xceed.Wpf.Toolkit.Primitives;
 
 namespace Xceed.Wpf.Toolkit
@@ -112,8 +113,7 @@ namespace Xceed.Wpf.Toolkit
 
         private void ShowSelectedColor()
         {
-            var color = SelectedColor;
-            swatch.Fill = color.HasValue ? new SolidColorBrush(color.Value) : Brushes.Transparent;
+            swatch.Fill = ColorUtilities.ToBrush(SelectedColor);
         }
 
         /// <summary>

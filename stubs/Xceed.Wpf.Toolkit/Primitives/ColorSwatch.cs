@@ -3,7 +3,7 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Media;
+using Xceed.Wpf.Toolkit.Core.Utilities;
 
 namespace Xceed.Wpf.Toolkit.Primitives
 {
@@ -15,14 +15,13 @@ namespace Xceed.Wpf.Toolkit.Primitives
         /// </summary>
         internal static Button Create(ColorItem item, Action<ColorItem> pick)
         {
-            var color = item.Color ?? Colors.Transparent;
             var button = new Button
             {
                 Width = 20,
                 Height = 20,
                 Margin = new Thickness(2),
-                Background = new SolidColorBrush(color),
-                ToolTip = item.Name ?? color.ToString()
+                Background = ColorUtilities.ToBrush(item.Color),
+                ToolTip = item.Name ?? item.Color?.ToString()
             };
             button.Click += (s, e) => pick(item);
             return button;

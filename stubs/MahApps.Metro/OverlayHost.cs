@@ -26,9 +26,10 @@ namespace MahApps.Metro
 
         /// <summary>
         /// Shows the element over the window's content once the window is loaded. A modal overlay
-        /// dims the content, takes the clicks and keeps Tab inside; otherwise what the element
-        /// leaves bare stays usable. The returned action takes the element away again, frees it
-        /// to be shown anew, and gives the keyboard focus back to where it was.
+        /// dims the content, takes the clicks, focuses the element's first control and keeps Tab
+        /// inside; otherwise what the element leaves bare stays usable. The returned action takes
+        /// the element away again, frees it to be shown anew, and gives the keyboard focus back to
+        /// where it was.
         /// </summary>
         internal static async Task<Action> ShowAsync(Window window, FrameworkElement element, bool modal)
         {
@@ -55,7 +56,7 @@ namespace MahApps.Metro
             var host = new OverlayHost(content, child);
             layer.Add(host);
             if (modal)
-                element.Dispatcher.BeginInvoke(DispatcherPriority.Loaded, new Action(() => element.Focus()));
+                element.Dispatcher.BeginInvoke(DispatcherPriority.Loaded, new Action(() => element.MoveFocus(new TraversalRequest(FocusNavigationDirection.First))));
             return () =>
             {
                 if (VisualTreeHelper.GetParent(host) == null)

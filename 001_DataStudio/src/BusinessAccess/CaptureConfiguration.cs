@@ -5,9 +5,8 @@ using DataStudio.DataAccess.DataTransferObjects.CaptureConfigurationInfo;
 using DataStudio.DataAccess.DataTransferObjects.DevicePlugin;
 using DataStudio.DataAccess.Local;
 using DataStudio.Support;
-using DataStudio.Support.MainWindowSupport;
-using DataStudio.Support.MainWindowSupport.Model;
-using DataStudio.Support.ProjectExplorerSupport;
+using static DataStudio.Support.MainWindowSupport;
+using static DataStudio.Support.ProjectExplorerSupport;
 using System;
 using System.Linq;
 

@@ -1,7 +1,6 @@
 using DataStudio.BusinessAccess;
 using DataStudio.Common.Utilities;
 using DataStudio.Common.Utilities.Enumerations;
-using DataStudio.DataAccess.Configuration;
 using DataStudio.DataAccess.DataTransferObjects;
 using DataStudio.Models.Connection;
 using DataStudio.Models.LabelExplorer;

@@ -1,7 +1,6 @@
 using DataStudio.Common.Utilities;
 using DataStudio.DataAccess.Cloud;
 using DataStudio.Models.Common;
-using DataStudio.Support.MainWindow;
 
 namespace DataStudio.Support;
 

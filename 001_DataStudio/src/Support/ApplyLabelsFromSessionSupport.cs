@@ -3,7 +3,6 @@ using DataStudio.BusinessAccess;
 using DataStudio.Common.Utilities;
 using DataStudio.Common.Utilities.Enumerations;
 using DataStudio.Models.LabelExplorer;
-using DataStudio.Support.MainWindow;
 using System.Collections.Generic;
 using System.Linq;
 

@@ -8,7 +8,6 @@ using DataStudio.Common;
 using DataStudio.Common.Extractors;
 using DataStudio.Common.Utilities;
 using DataStudio.Common.Utilities.Enumerations;
-using DataStudio.Controls.ApplicationModes;
 using DataStudio.Controls.Capture;
 using DataStudio.Controls.Graphing;
 using DataStudio.DataAccess.Cloud;

@@ -1,5 +1,4 @@
 using DataStudio.Common.Utilities;
-using DataStudio.Controller;
 using DataStudio.Models.Graphing;
 using DataStudio.Models.LabelExplorer;
 using System;

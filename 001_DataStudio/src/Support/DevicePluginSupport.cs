@@ -2,7 +2,6 @@ using DataStudio.Common;
 using DataStudio.Common.Utilities;
 using DataStudio.DataAccess.DataTransferObjects.CaptureConfigurationInfo;
 using DataStudio.DataAccess.DataTransferObjects.DevicePlugin;
-using DataStudio.Dialogs.ViewModels;
 using DataStudio.Models.Capture.PluginHelpers;
 using DataStudio.Models.Capture.PluginHelpers.Chilkat;
 using DataStudio.Models.Capture.PluginHelpers.EmptyDevice;

@@ -1,5 +1,4 @@
 using DataStudio.BusinessAccess;
-using DataStudio.Controller;
 using DataStudio.Models.LabelExplorer;
 using System;
 using System.Collections.Generic;

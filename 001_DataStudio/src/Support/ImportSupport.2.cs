@@ -8,7 +8,6 @@ using DataStudio.Common.Extractors;
 using DataStudio.Common.Utilities;
 using DataStudio.DataAccess.DataTransferObjects.DataAnnotationInterface;
 using DataStudio.DataAccess.DataTransferObjects.Project;
-using DataStudio.Interfaces;
 using DataStudio.Models.Capture.PluginHelpers.DeviceCommandProtocol;
 using DataStudio.Models.Import;
 using DataStudio.Models.Import.QlsmParser;

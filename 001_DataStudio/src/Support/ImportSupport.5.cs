@@ -9,8 +9,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.IO;
 using System.Linq;
 using System.Windows;
-using NorleRio.CommonControlSupport;
-using NorleRio.Visualize.Support;
 using DataStudio.Models;
 using DataStudio.BusinessAccess;
 using FluentMigrator.Model;

@@ -14,16 +14,12 @@ using DataStudio.Models;
 using DataStudio.Models.Import;
 using DataStudio.Models.Import.QlsmParser;
 using DataStudio.DataAccess.Local;
-using DataStudio.DataAccess.DataTransferObjects.NorleRio.V1;
 using DataStudio.DataAccess.DataTransferObjects.Project;
 using DataStudio.DataAccess.Cloud;
 using DataStudio.DataAccess.Cloud.StepManagement;
-using DataStudio.Support.ImportParsers;
 using Newtonsoft.Json;
 using DataStudio.DataAccess.DataTransferObjects.DataAnnotationInterface;
 using DataStudio.Models.Capture.PluginHelpers.EmptyDevice;
-using DataStudio.Import;
-using DataStudio.Classes;
 
 namespace DataStudio.Support
 {

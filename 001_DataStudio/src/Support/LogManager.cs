@@ -1,9 +1,6 @@
-using DataStudio.Common.Interfaces;
-using DataStudio.Common.Non_SensiML_Code.Helper_Classes;
 using DataStudio.Common.Utilities;
 using DataStudio.Common.Utilities.Enumerations;
 using DataStudio.DataAccess.Cloud;
-using DataStudio.DataAccess.Configuration;
 using DataStudio.Models.Common;
 using DataStudio.Properties;
 using DataStudio.Views.Common;

@@ -23,7 +23,6 @@ using System.ComponentModel;
 using DataStudio.DataAccess.DataTransferObjects;
 using DataStudio.DataAccess;
 using DataStudio.DataAccess.Cloud;
-using DataStudio.Utilities;
 using DataStudio.Models.Connection;
 using Newtonsoft.Json;
 using System.Text;

@@ -2,7 +2,6 @@ using DataStudio.BusinessAccess;
 using DataStudio.Common.Utilities;
 using DataStudio.Common.Utilities.Enumerations;
 using DataStudio.DataAccess.Cloud;
-using DataStudio.DataAccess.DataTransferObjects.Cloud;
 using DataStudio.Models.Project;
 using DataStudio.Properties;
 using Newtonsoft.Json;

@@ -2,7 +2,6 @@ using DataStudio.Common.Extractors;
 using DataStudio.Common.Utilities;
 using DataStudio.Common.Utilities.Enumerations;
 using DataStudio.DataAccess.DataTransferObjects;
-using DataStudio.DataAccess.Settings;
 using DataStudio.Models.ProjectExplorer;
 using MahApps.Metro.Controls;
 using Newtonsoft.Json;

@@ -6,7 +6,6 @@ using DataStudio.DataAccess.Local;
 using DataStudio.Models.LabelExplorer;
 using DataStudio.Models.LabelExplorer.SelectMetadata;
 using DataStudio.Models.ProjectExplorer;
-using DataStudio.Support.Database;
 using System;
 using System.Collections.Generic;
 using System.Linq;

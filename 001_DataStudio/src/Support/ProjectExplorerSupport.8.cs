@@ -8,7 +8,7 @@ using Newtonsoft.Json;
 using System.Threading;
 using MahApps.Metro.Controls.Dialogs;
 using MahApps.Metro.SimpleChildWindow;
-using MainWindowSupport.Model;
+using static DataStudio.Support.MainWindowSupport;
 using ToastNotifications.Messages;
 using Xceed.Wpf.Toolkit.PropertyGrid;
 using DataStudio.BusinessAccess;
@@ -16,16 +16,13 @@ using DataStudio.Common.Utilities;
 using DataStudio.Common.Utilities.Enumerations;
 using DataStudio.DataAccess.Cloud;
 using DataStudio.DataAccess.Local;
-using DataStudio.PluginInterfaces;
 using DataStudio.Properties;
 using WavValidator;
 using CaptureLabelValue = DataStudio.BusinessAccess.CaptureLabelValue;
 using CaptureMetadataValue = DataStudio.BusinessAccess.CaptureMetadataValue;
-using Dataset = DataStudio.BusinessAccess.Dataset;
 using KnowledgePack = DataStudio.BusinessAccess.KnowledgePack;
 using KnowledgePackDao = DataStudio.DataAccess.Cloud.KnowledgePackDao;
 using Label = DataStudio.BusinessAccess.Label;
-using Pipeline = DataStudio.BusinessAccess.Pipeline;
 using Session = DataStudio.BusinessAccess.Session;
 
 namespace DataStudio.Support

@@ -1,27 +1,12 @@
-using DataStudio.BackgroundTasks.Background;
 using DataStudio.BusinessAccess;
-using DataStudio.CloudAccess;
-using DataStudio.CloudAccess.HttpClients;
-using DataStudio.CloudAccess.RequestObjects.V1.Datasets;
 using DataStudio.Common.Exceptions;
 using DataStudio.Common.Utilities;
 using DataStudio.DataAccess.Cloud;
-using DataStudio.DataAccess.DataTransferObjects.Capture;
-using DataStudio.DataAccess.DataTransferObjects.Compile;
 using DataStudio.DataAccess.DataTransferObjects.DevicePlugin;
 using DataStudio.DataAccess.DataTransferObjects.Project;
-using DataStudio.DataAccess.DataTransferObjects.SensorConfiguration;
-using DataStudio.DataAccess.DataTransferObjects.VisualizationResult;
 using DataStudio.DataAccess.Local;
-using DataStudio.Database;
-using DataStudio.Filters;
-using DataStudio.Models.ManualSegmentation;
 using DataStudio.Models.ProjectExplorer;
-using DataStudio.Plugins;
-using DataStudio.Plugins.Charting_Plugin.Charting;
 using DataStudio.Properties;
-using NorleRio.Datamodels.ManualDataLabel;
-using NorleRio.Datamodels.ManualDataLabel.Volumes;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -34,7 +19,6 @@ using System.Net.Http;
 using System.Windows;
 using System.Windows.Controls;
 using Newtonsoft.Json;
-using DataStudio.Models.AutoSegmentation;
 using DataStudio.Common.Utilities.Enumerations;
 
 namespace DataStudio.Support

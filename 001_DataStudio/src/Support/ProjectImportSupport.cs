@@ -1,5 +1,4 @@
 using DataStudio.BusinessAccess;
-using DataStudio.Common.UIModels;
 using DataStudio.Common.Utilities;
 using DataStudio.Models.Project;
 using DataStudio.Properties;

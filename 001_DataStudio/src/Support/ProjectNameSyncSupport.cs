@@ -1,5 +1,4 @@
 using DataStudio.Common.Utilities;
-using DataStudio.DataAccess.DataTransferObjects.Cloud;
 using DataStudio.Models.Project;
 
 namespace DataStudio.Support

@@ -1,14 +1,11 @@
 using Python.Runtime;
 using DataStudio.BusinessAccess;
-using DataStudio.Common.Constants;
 using DataStudio.Common.Utilities;
 using DataStudio.Common.Utilities.Enumerations;
 using DataStudio.DataAccess.Cloud;
 using DataStudio.DataAccess.Local;
-using DataStudio.Models.Settings;
 using DataStudio.Models.Transform;
 using Newtonsoft.Json;
-using NorleRio.UICommon;
 
 namespace DataStudio.Support
 {

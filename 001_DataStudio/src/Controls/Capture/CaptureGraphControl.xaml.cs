@@ -1,6 +1,5 @@
 using System.Windows.Controls;
 using DataStudio.Support;
-using CaptureDataSupport = DataStudio.Support.CaptureDataSupport.CaptureDataSupport;
 
 namespace DataStudio.Controls.Capture
 {

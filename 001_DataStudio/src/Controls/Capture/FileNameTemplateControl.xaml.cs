@@ -2,11 +2,9 @@ using System.Windows;
 using System.Windows.Controls;
 using DataStudio.Properties;
 using DataStudio.Support;
-using DataStudio.Support.MainWindowSupport;
-using DataStudio.Coms.ViewModels.Project;
-using DataStudio.Support.CaptureDataSupport;
+using static DataStudio.Support.MainWindowSupport;
+using static DataStudio.Support.CaptureDataSupport;
 using MahApps.Metro.SimpleChildWindow;
-using DataStudio.DataAccess.DataTransferObjects.Project.Metadata.LabelResources;
 using DataStudio.Views.Capture;
 
 namespace DataStudio.Controls.Capture

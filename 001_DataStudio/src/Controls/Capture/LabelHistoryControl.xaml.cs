@@ -1,6 +1,6 @@
 using System.Windows.Controls;
 using DataStudio.Support;
-using DataStudio.Support.CaptureDataSupport;
+using static DataStudio.Support.CaptureDataSupport;
 
 namespace DataStudio.Controls.Capture
 {

@@ -1,7 +1,6 @@
 using DataStudio.BusinessAccess;
 using DataStudio.Common;
 using DataStudio.Common.Utilities;
-using DataStudio.Common.Utilities.Domain.Values;
 using DataStudio.DataAccess.Local;
 using DataStudio.Models;
 using DataStudio.Models.Graphing;

@@ -1,4 +1,3 @@
-using DataStudio.Common.AppData;
 using DataStudio.Common.Utilities;
 using DataStudio.Models.LabelExplorer;
 using DataStudio.Support;

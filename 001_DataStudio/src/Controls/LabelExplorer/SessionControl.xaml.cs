@@ -1,5 +1,4 @@
 using System.Windows.Controls;
-using DataStudio.Common.Enums;
 using DataStudio.Common.Utilities;
 using DataStudio.Support;
 using System.Windows.Input;

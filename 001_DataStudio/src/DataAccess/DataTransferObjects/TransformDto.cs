@@ -2,7 +2,6 @@ using DataStudio.Common.Utilities;
 using DataStudio.Common.Utilities.Enumerations;
 using DataStudio.DataAccess.DataTransferObjects.KnowledgePack;
 using System;
-using static DataStudio.Support.GeneralSupport;
 using DataStudio.Support;
 
 namespace DataStudio.DataAccess.DataTransferObjects

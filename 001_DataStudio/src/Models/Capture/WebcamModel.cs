@@ -1,7 +1,5 @@
 using DataStudio.Common.Utilities;
 using DataStudio.DataAccess.Cloud;
-using DataStudio.DataAccess.Configuration;
-using DataStudio.Models.FastClassifier;
 using DataStudio.Support;
 using System;
 using System.Collections.Generic;

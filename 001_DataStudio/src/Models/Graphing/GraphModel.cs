@@ -7,7 +7,6 @@ using DataStudio.DataAccess.DataTransferObjects;
 using DataStudio.DataAccess.DataTransferObjects.Project;
 using DataStudio.Properties;
 using DataStudio.Support;
-using DataStudio.Support.GraphDataStrategies;
 using SciChart.Charting.Visuals.Annotations;
 using SciChart.Charting.Visuals.RenderableSeries;
 using SciChart.Data.Model;
@@ -17,7 +16,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Media;
-using static DataStudio.DataAccess.DataTransferObjects.SegmentsDto;
 
 namespace DataStudio.Models.Graphing
 {

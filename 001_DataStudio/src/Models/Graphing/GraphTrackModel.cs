@@ -1,6 +1,5 @@
 using DataStudio.Common.Utilities;
 using DataStudio.Common.Utilities.Enumerations;
-using DataStudio.Control.TrackRecorder;
 using DataStudio.Controls.Graphing;
 using DataStudio.DataAccess.DataTransferObjects.Project;
 using DataStudio.Models.LabelExplorer;

@@ -1,4 +1,3 @@
-using DataStudio.Common.Interfaces;
 using DataStudio.DataAccess.DataTransferObjects;
 using DataStudio.Support;
 using System.Collections.Generic;

@@ -1,6 +1,5 @@
 using DataStudio.Common.Utilities;
 using DataStudio.Common.Utilities.Enumerations;
-using DataStudio.Model.Graphing;
 using DataStudio.Models.Graphing;
 using DataStudio.Support;
 using System.Collections.Generic;

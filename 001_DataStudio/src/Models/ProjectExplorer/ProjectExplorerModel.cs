@@ -12,7 +12,7 @@ using DataStudio.DataAccess.DataTransferObjects.Project;
 using DataStudio.Models.LabelExplorer;
 using DataStudio.Properties;
 using DataStudio.Support;
-using DataStudio.Support.MainWindowSupport;
+using static DataStudio.Support.MainWindowSupport;
 using SciChart.Data;
 using Xceed.Wpf.Toolkit.Core.Utilities;
 

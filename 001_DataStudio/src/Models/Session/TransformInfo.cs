@@ -2,7 +2,6 @@ using DataStudio.BusinessAccess;
 using DataStudio.Common.Utilities;
 using DataStudio.DataAccess.Cloud;
 using DataStudio.DataAccess.DataTransferObjects.Segments;
-using DataStudio.DataAccess.FileMaps;
 using DataStudio.Models.LabelExplorer.Segments;
 using DataStudio.Support;
 using Newtonsoft.Json;

@@ -11,7 +11,6 @@ using System.Windows.Input;
 using Windows.Devices.Radios;
 using DataStudio.Common.Utilities;
 using MahApps.Metro.SimpleChildWindow;
-using DataStudio.Support.Capture;
 
 namespace DataStudio.Views.Capture
 {

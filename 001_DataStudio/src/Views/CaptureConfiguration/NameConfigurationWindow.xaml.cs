@@ -1,5 +1,4 @@
 using DataStudio.Common.Utilities;
-using DataStudio.DataAccess.DataTransferObjects.Configuration;
 using DataStudio.Models.Capture.PluginHelpers;
 using DataStudio.Models.Capture.PluginHelpers.EmptyDevice;
 using DataStudio.Support;

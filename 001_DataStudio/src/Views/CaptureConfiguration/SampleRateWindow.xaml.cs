@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using DataStudio.Common.Utilities;
-using DataStudio.DataAccess.DataTransferObjects.Configuration;
 using DataStudio.DataAccess.DataTransferObjects.DevicePlugin;
 using DataStudio.Models.Capture.PluginHelpers;
 using DataStudio.Support;

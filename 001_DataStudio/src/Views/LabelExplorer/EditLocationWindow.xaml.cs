@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Input;
-using DataStudio.Adornments.CanvasAdornments.Editors;
 using DataStudio.BusinessAccess;
 using DataStudio.Common.Utilities;
 using DataStudio.Models.Graphing;

@@ -1,4 +1,3 @@
-using DataStudio.Common.Resources;
 using DataStudio.Common.Utilities;
 using DataStudio.Support;
 using System.Windows;

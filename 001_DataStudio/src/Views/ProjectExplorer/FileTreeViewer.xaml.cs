@@ -1,13 +1,9 @@
 using DataStudio.BusinessAccess;
-using DataStudio.BusinessAccess.SensorConfiguration;
 using DataStudio.Common.Utilities;
 using DataStudio.Common.Utilities.Enumerations;
-using DataStudio.Models.Knowledge;
 using DataStudio.Models.LabelExplorer;
 using DataStudio.Models.Session;
 using DataStudio.Support;
-using DataStudio.Support.Hqe;
-using DataStudio.Support.Sensors;
 using DataStudio.Views.CaptureConfiguration;
 using DataStudio.Views.Export;
 using DataStudio.Views.LabelExplorer;

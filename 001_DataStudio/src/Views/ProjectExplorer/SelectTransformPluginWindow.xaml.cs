@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
-using DataStudio.Common.Constants;
 using DataStudio.Common.Utilities;
 using DataStudio.Models.ProjectExplorer;
 using DataStudio.Support;

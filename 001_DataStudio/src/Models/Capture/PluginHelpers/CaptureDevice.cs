@@ -11,7 +11,6 @@ using Windows.Devices.Bluetooth.GenericAttributeProfile;
 using System.Text.RegularExpressions;
 using Windows.Storage.Streams;
 using DataStudio.DataAccess.DataTransferObjects.DevicePlugin;
-using static SensiML.UnityPlugins.SerialDevice;
 using System.Linq;
 
 namespace DataStudio.Models.Capture.PluginHelpers

@@ -6,7 +6,6 @@ using DataStudio.Models.Graphing;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ParameterValidationResult = DataStudio.DataAccess.DataTransferObjects.ParameterValidationResult;
 
 namespace DataStudio.Models.Transform.CSharp
 {

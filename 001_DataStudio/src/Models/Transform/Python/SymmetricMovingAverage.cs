@@ -2,7 +2,6 @@ using DataStudio.Common.Utilities;
 using DataStudio.Common.Utilities.Enumerations;
 using DataStudio.DataAccess.DataTransferObjects;
 using DataStudio.DataAccess.DataTransferObjects.KnowledgePack;
-using DataStudio.Models.Knowledge;
 using System;
 
 namespace DataStudio.Models.Transform.Python

@@ -13,7 +13,6 @@ using DataStudio.Common.Utilities.Enumerations;
 using DataStudio.DataAccess.Cloud;
 using DataStudio.DataAccess.DataTransferObjects.CaptureConfigurationInfo;
 using DataStudio.DataAccess.DataTransferObjects.DevicePlugin;
-using DataStudio.Models.Capture.ParsingModels;
 using DataStudio.Properties;
 using DataStudio.Support;
 using Newtonsoft.Json;

@@ -1,7 +1,6 @@
 using DataStudio.Common.Utilities;
 using DataStudio.DataAccess.DataTransferObjects.CaptureConfigurationInfo;
 using DataStudio.Models.Capture.PluginHelpers.DeviceCommandProtocol;
-using DataStudio.Models.Capture.Protocols;
 using DataStudio.Support;
 using System;
 using System.Collections.Generic;

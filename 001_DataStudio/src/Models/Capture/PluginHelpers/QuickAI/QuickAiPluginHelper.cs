@@ -9,7 +9,6 @@ using DataStudio.Models.Capture.PluginHelpers.Chilkat;
 using DataStudio.DataAccess.DataTransferObjects.DevicePlugin;
 using System.Windows.Threading;
 using System.Windows.Controls;
-using DataStudio.DataAccess.Migration.Plugin;
 
 namespace DataStudio.Models.Capture.PluginHelpers.QuickAI
 {

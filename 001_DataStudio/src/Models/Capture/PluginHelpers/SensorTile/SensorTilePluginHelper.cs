@@ -4,13 +4,10 @@ using System.Runtime.InteropServices;
 using Windows.Devices.Bluetooth;
 using Windows.Devices.Enumeration;
 using DataStudio.DataAccess.DataTransferObjects.DevicePlugin;
-using DataStudio.DataAccess.DataTransferObjects.Session;
-using DataStudio.Models.Capture.CaptureSchema;
-using DataStudio.Models.Capture.ScanDevices;
 using DataStudio.Support;
 using Windows.Foundation;
 using Windows.Storage.Streams;
-using DataStudio.Support.CaptureDataSupport;
+using static DataStudio.Support.CaptureDataSupport;
 
 namespace DataStudio.Models.Capture.PluginHelpers.SensorTile
 {

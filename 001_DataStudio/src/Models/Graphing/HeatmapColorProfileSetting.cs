@@ -3,7 +3,7 @@ using DataStudio.Support;
 using System.Collections.ObjectModel;
 using System.Windows.Media;
 
-namespace DataStudio.Model.Graphing
+namespace DataStudio.Models.Graphing
 {
     /// <summary>
     /// Pairs a heatmap colour profile with its gradient stops and a sort position for display

@@ -139,7 +139,7 @@ namespace DataStudio.Models
                 }
                 else if (CurrentMode == ApplicationMode.Label)
                 {
-                    Capture fileInfo = LabelExplorerSupport.Model.CurrentFileInfo;
+                    DataStudio.BusinessAccess.Capture fileInfo = LabelExplorerSupport.Model.CurrentFileInfo;
                     if (fileInfo != null)
                     {
                         string fileName = fileInfo.NameWithExtension;

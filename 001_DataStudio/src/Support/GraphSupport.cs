@@ -18,6 +18,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
+using Transform = DataStudio.BusinessAccess.Transform;
 
 namespace DataStudio.Support
 {

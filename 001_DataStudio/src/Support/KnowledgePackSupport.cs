@@ -26,6 +26,7 @@ using System.Windows;
 using System.Windows.Input;
 using WavValidator;
 using Cursors = System.Windows.Input.Cursors;
+using Capture = DataStudio.BusinessAccess.Capture;
 
 // ReSharper disable InconsistentlySynchronizedField
 // ReSharper disable InvertIf

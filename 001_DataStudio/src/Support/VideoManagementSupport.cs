@@ -11,6 +11,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
+using Capture = DataStudio.BusinessAccess.Capture;
 
 namespace DataStudio.Support
 {

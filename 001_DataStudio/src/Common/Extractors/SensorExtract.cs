@@ -288,7 +288,7 @@ namespace DataStudio.Common.Extractors
                             var channels = data.Channels;
                             if (schemaSize > 0 && schemaSize < data.Channels)
                             {
-                                channels = schemaSize;
+                                channels = (ushort)schemaSize;
                             }
 
                             for (int n = 1; n < channels; n++)

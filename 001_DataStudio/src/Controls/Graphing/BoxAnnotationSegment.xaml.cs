@@ -160,14 +160,14 @@ namespace DataStudio.Controls.Graphing
         {
             var segmentBoxModel = DataContext as SegmentBoxModel;
             var segments =  segmentBoxModel.SegmentModel.SegmentExplorerModel.SegmentBoxModels.Where(s => s.IsSegmentSelected).ToList();
-            GraphSupport.MoveZIndexLocation(segments, Common.Utilities.Enumerations.ZIndexDirection.BringToFront);
+            GraphSupport.MoveZIndexLocation(segments, DataStudio.Common.Utilities.Enumerations.ZIndexDirection.BringToFront);
         }
 
         private void MenuItemSendToBack_Click(object sender, RoutedEventArgs e)
         {
             var segmentBoxModel = DataContext as SegmentBoxModel;
             var segments = segmentBoxModel.SegmentModel.SegmentExplorerModel.SegmentBoxModels.Where(s=> s.IsSegmentSelected).ToList();
-            GraphSupport.MoveZIndexLocation(segments, Common.Utilities.Enumerations.ZIndexDirection.SendToBack);
+            GraphSupport.MoveZIndexLocation(segments, DataStudio.Common.Utilities.Enumerations.ZIndexDirection.SendToBack);
         }
 
         private void MenuItemEdit_Click(object sender, RoutedEventArgs e)

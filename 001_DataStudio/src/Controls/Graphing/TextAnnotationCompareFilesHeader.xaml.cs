@@ -10,6 +10,7 @@ using System.Windows.Media.TextFormatting;
 
 namespace DataStudio.Controls.Graphing
 {
+    using Capture = DataStudio.BusinessAccess.Capture;
     /// <summary>
     /// Interaction logic for TextAnnotationCompareFilesHeader.xaml
     /// </summary>

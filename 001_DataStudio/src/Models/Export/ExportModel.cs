@@ -9,6 +9,7 @@ using System.Linq;
 
 namespace DataStudio.Models.Export
 {
+    using Capture = DataStudio.BusinessAccess.Capture;
     /// <summary>
     /// Export options bound to the export dialog. Changing the file list or the sensor-data flag
     /// logs any missing files again.

@@ -19,6 +19,8 @@ using System.Windows.Media;
 
 namespace DataStudio.Models.Graphing
 {
+    using Capture = DataStudio.BusinessAccess.Capture;
+    using Transform = DataStudio.BusinessAccess.Transform;
     /// <summary>
     /// The model for graphs and the main viewer for data.
     /// The ability to view, edit, and label sensor data.

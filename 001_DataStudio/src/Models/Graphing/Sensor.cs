@@ -11,6 +11,7 @@ using DataStudio.Models.Capture;
 
 namespace DataStudio.Models.Graphing
 {
+    using Transform = DataStudio.BusinessAccess.Transform;
     /// <summary>
     /// A sensor column loaded from text rows or arrays into a long/double chart series, which can
     /// be added to or removed from the live graph whose name matches SensorLocation.

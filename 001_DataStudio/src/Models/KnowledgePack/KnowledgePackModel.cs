@@ -9,6 +9,7 @@ using System;
 
 namespace DataStudio.Models.KnowledgePack
 {
+    using Session = DataStudio.BusinessAccess.Session;
     /// <summary>
     /// View model for the model list: it tracks which entries are selected, the status message and
     /// session-dependent run options.

@@ -5,6 +5,8 @@ using System.Collections.Generic;
 
 namespace DataStudio.Models.LabelExplorer
 {
+	using Capture = DataStudio.BusinessAccess.Capture;
+	using Session = DataStudio.BusinessAccess.Session;
 	/// <summary>
 	/// Validates the start and end offsets, in samples, that are trimmed from each capture before a
 	/// segment is cut.

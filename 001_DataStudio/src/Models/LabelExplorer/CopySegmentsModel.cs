@@ -4,6 +4,8 @@ using System.Collections.Generic;
 
 namespace DataStudio.Models.LabelExplorer
 {
+    using Capture = DataStudio.BusinessAccess.Capture;
+    using Session = DataStudio.BusinessAccess.Session;
     /// <summary>
     /// Holds the source and target sessions and the captures and label values selected for a
     /// segment copy.

@@ -7,6 +7,7 @@ using DataStudio.Support;
 
 namespace DataStudio.Models.LabelExplorer
 {
+    using KnowledgePack = DataStudio.BusinessAccess.KnowledgePack;
     /// <summary>
     /// Holds the labels a knowledge pack expects but the project lacks, and creates them in the
     /// project's single segment label group.

@@ -8,6 +8,7 @@ using static DataStudio.Common.Utilities.Enumerations;
 
 namespace DataStudio.Models.LabelExplorer
 {
+	using Session = DataStudio.BusinessAccess.Session;
 	/// <summary>
 	/// View model for the session picker; which text is shown and what confirming the choice does
 	/// both depend on WindowOrigin.

@@ -13,6 +13,7 @@ using System.Linq;
 
 namespace DataStudio.Models.ProjectExplorer
 {
+    using Capture = DataStudio.BusinessAccess.Capture;
     /// <summary>
     /// State of the compare files window: graph tracks, the shared x range, and the selected
     /// segment across files.

@@ -18,6 +18,9 @@ using Xceed.Wpf.Toolkit.Core.Utilities;
 
 namespace DataStudio.Models.ProjectExplorer
 {
+    using Capture = DataStudio.BusinessAccess.Capture;
+    using CaptureConfiguration = DataStudio.BusinessAccess.CaptureConfiguration;
+    using Project = DataStudio.BusinessAccess.Project;
     /// <summary>
     /// Holds the state behind the project explorer: the capture list, the name filter, the current
     /// selection and the upload and video flags that selection drives. Derived flags raise change

@@ -8,6 +8,7 @@ using DataStudio.Support;
 
 namespace DataStudio.Models.ProjectProperties
 {
+    using Capture = DataStudio.BusinessAccess.Capture;
     public class EditLabelValueModel : ObservableContent
     {
         private Label label;

@@ -13,6 +13,7 @@ using System.Windows.Input;
 
 namespace DataStudio.Views.Capture
 {
+    using Session = DataStudio.BusinessAccess.Session;
     /// <summary>
     /// Interaction logic for CaptureSaveLiveEventsWindow.xaml
     /// </summary>
@@ -110,7 +111,7 @@ namespace DataStudio.Views.Capture
         private async void ButtonChangeSession_Click(object sender, RoutedEventArgs e)
         {
             var capVM = DataContext as CaptureLabelValueResultModel;
-            var sessionWindow = new SelectSessionWindow(capVM.SelectedSession, Common.Utilities.Enumerations.WindowOrigin.SaveCaptureResults, true, null);
+            var sessionWindow = new SelectSessionWindow(capVM.SelectedSession, DataStudio.Common.Utilities.Enumerations.WindowOrigin.SaveCaptureResults, true, null);
             sessionWindow.ClosingFinished += Window_ClosingFinished;
             await ChildWindowManager.ShowChildWindowAsync((Window)MainWindowSupport.CurrentWindow, sessionWindow, ChildWindowManager.OverlayFillBehavior.FullWindow);
         }

@@ -22,7 +22,7 @@ namespace DataStudio.Views.CaptureConfiguration
         /// Dialog for choosing, viewing, renaming or deleting a saved capture configuration; the
         /// origin is stored on the shared model so later windows know where the flow began.
         /// </summary>
-        public SelectCaptureConfigurationWindow(Common.Utilities.Enumerations.WindowOriginSensorConfiguration windowOrigin)
+        public SelectCaptureConfigurationWindow(DataStudio.Common.Utilities.Enumerations.WindowOriginSensorConfiguration windowOrigin)
         {
             SensorConfigurationSupport.Model.WindowOrigin = windowOrigin;
 
@@ -95,7 +95,7 @@ namespace DataStudio.Views.CaptureConfiguration
             {
                 await SensorConfigurationSupport.UpdateCaptureConfigurationBindings();
 
-                if (SensorConfigurationSupport.Model.WindowOrigin == Common.Utilities.Enumerations.WindowOriginSensorConfiguration.FindDevices)
+                if (SensorConfigurationSupport.Model.WindowOrigin == DataStudio.Common.Utilities.Enumerations.WindowOriginSensorConfiguration.FindDevices)
                 {
                     // Shown through ThreadInvoke and not awaited, so this window closes without
                     // waiting for the device search window.

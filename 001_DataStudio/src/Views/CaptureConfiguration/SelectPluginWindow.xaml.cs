@@ -23,7 +23,7 @@ namespace DataStudio.Views.CaptureConfiguration
         /// Dialog for picking a device plugin for a new configuration, or skipping with the empty
         /// device plugin; the origin is passed on to the shared model.
         /// </summary>
-        public SelectPluginWindow(Common.Utilities.Enumerations.WindowOriginSensorConfiguration windowOrigin)
+        public SelectPluginWindow(DataStudio.Common.Utilities.Enumerations.WindowOriginSensorConfiguration windowOrigin)
         {
             SensorConfigurationSupport.Model.WindowOrigin = windowOrigin;
 

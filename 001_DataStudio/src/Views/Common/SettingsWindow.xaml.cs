@@ -7,6 +7,7 @@ using DataStudio.Support;
 
 namespace DataStudio.Views.Common
 {
+    using Project = DataStudio.BusinessAccess.Project;
     /// <summary>
     /// Interaction logic for SettingsWindow.xaml
     /// </summary>

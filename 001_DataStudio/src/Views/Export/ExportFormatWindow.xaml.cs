@@ -8,6 +8,7 @@ using System.Windows;
 
 namespace DataStudio.Views.Export
 {
+	using Capture = DataStudio.BusinessAccess.Capture;
 	public partial class ExportFormatWindow : ChildWindowBase
 	{
 		public ExportFormatWindow(List<Capture> exportFileList)

@@ -7,7 +7,7 @@ using System.Windows.Input;
 
 namespace DataStudio.Views.LabelExplorer
 {
-    public partial class AdjustLengthWindow : Common.Utilities.ChildWindowBase
+    public partial class AdjustLengthWindow : DataStudio.Common.Utilities.ChildWindowBase
     {
         /// <summary>
         /// Both constructors initialise the shared AdjustLengthSupport state before the XAML loads.

@@ -7,7 +7,7 @@ using System.Windows.Input;
 
 namespace DataStudio.Views.LabelExplorer
 {
-    public partial class AdjustLocationWindow : Common.Utilities.ChildWindowBase
+    public partial class AdjustLocationWindow : DataStudio.Common.Utilities.ChildWindowBase
     {
         /// <summary>
         /// Both constructors prepare the shared AdjustLocationSupport state before the window's

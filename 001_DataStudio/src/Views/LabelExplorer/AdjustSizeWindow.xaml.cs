@@ -7,7 +7,7 @@ using System.Windows.Input;
 
 namespace DataStudio.Views.LabelExplorer
 {
-    public partial class AdjustSizeWindow : Common.Utilities.ChildWindowBase
+    public partial class AdjustSizeWindow : DataStudio.Common.Utilities.ChildWindowBase
     {
         /// <summary>
         /// Both constructors prepare the shared AdjustSizeSupport state before InitializeComponent.

@@ -7,6 +7,7 @@ using DataStudio.Models.LabelExplorer;
 using DataStudio.Support;
 
 namespace DataStudio.Views.LabelExplorer {
+    using Session = DataStudio.BusinessAccess.Session;
     ///<inheritdoc/>
     public partial class ApplyLabelsFromSessionWindow {
         ///<inheritdoc/>

@@ -5,7 +5,7 @@ using System.Windows;
 
 namespace DataStudio.Views.LabelExplorer
 {
-    public partial class ColumnSelectInputStreamsWindow : Common.Utilities.ChildWindowBase
+    public partial class ColumnSelectInputStreamsWindow : DataStudio.Common.Utilities.ChildWindowBase
     {
         /// <summary>
         /// Selection that was in effect when the dialog opened. Cancel rebuilds the checkbox state

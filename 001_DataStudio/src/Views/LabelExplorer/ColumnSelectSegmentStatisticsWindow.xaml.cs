@@ -8,7 +8,7 @@ using System.Windows;
 
 namespace DataStudio.Views.LabelExplorer
 {
-    public partial class ColumnSelectSegmentStatisticsWindow : Common.Utilities.ChildWindowBase
+    public partial class ColumnSelectSegmentStatisticsWindow : DataStudio.Common.Utilities.ChildWindowBase
     {
         /// <summary>
         /// Builds the checkbox rows for segment statistics from the given sensors and preselects

@@ -4,7 +4,7 @@ using System.Windows.Input;
 
 namespace DataStudio.Views.LabelExplorer
 {
-    public partial class EditConfusionMatrixThresholdWindow : Common.Utilities.ChildWindowBase
+    public partial class EditConfusionMatrixThresholdWindow : DataStudio.Common.Utilities.ChildWindowBase
     {
         /// <summary>
         /// Threshold at the time the dialog opened. Cancel writes it back to the shared model.

@@ -12,7 +12,7 @@ using System.Windows.Input;
 
 namespace DataStudio.Views.LabelExplorer
 {
-    public partial class EditSegmentsWindow : Common.Utilities.ChildWindowBase
+    public partial class EditSegmentsWindow : DataStudio.Common.Utilities.ChildWindowBase
     {
         public EditSegmentsWindow(BusinessAccess.Session session, List<BusinessAccess.CaptureLabelValue> captureLabelValueResults, string title)
         {

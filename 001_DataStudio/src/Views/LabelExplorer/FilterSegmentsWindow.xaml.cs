@@ -9,7 +9,7 @@ using System.Windows.Controls;
 
 namespace DataStudio.Views.LabelExplorer
 {
-    public partial class FilterSegmentsWindow : Common.Utilities.ChildWindowBase
+    public partial class FilterSegmentsWindow : DataStudio.Common.Utilities.ChildWindowBase
     {
         private SegmentExplorerModel model;
 

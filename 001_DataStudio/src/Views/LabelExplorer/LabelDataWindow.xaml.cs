@@ -28,6 +28,8 @@ using System.Windows.Threading;
 
 namespace DataStudio.Views.LabelExplorer
 {
+    using Project = DataStudio.BusinessAccess.Project;
+    using Session = DataStudio.BusinessAccess.Session;
     public partial class LabelDataWindow : MetroWindow
     {
         private bool resizedRegistered;

@@ -11,7 +11,7 @@ using System.Windows.Documents;
 
 namespace DataStudio.Views.LabelExplorer
 {
-    public partial class MissingLabelWindow : Common.Utilities.ChildWindowBase
+    public partial class MissingLabelWindow : DataStudio.Common.Utilities.ChildWindowBase
     {
         /// <summary>
         /// The model wraps the given lists and pack. It becomes the DataContext before

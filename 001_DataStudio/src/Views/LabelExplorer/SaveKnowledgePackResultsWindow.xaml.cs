@@ -8,6 +8,7 @@ using DataStudio.Models.LabelExplorer;
 using DataStudio.Support;
 
 namespace DataStudio.Views.LabelExplorer {
+    using Session = DataStudio.BusinessAccess.Session;
     ///<inheritdoc cref="SelectGroupModelWindow"/>
     public partial class SaveKnowledgePackResultsWindow {
 

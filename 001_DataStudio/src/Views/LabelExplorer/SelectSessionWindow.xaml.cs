@@ -5,6 +5,7 @@ using DataStudio.Common.Utilities;
 using DataStudio.Support;
 
 namespace DataStudio.Views.LabelExplorer {
+    using Session = DataStudio.BusinessAccess.Session;
     ///<inheritdoc cref="SelectSessionWindow"/>
     public partial class SelectSessionWindow {
         ///<inheritdoc cref="ChildWindowManager"/>

@@ -8,10 +8,12 @@ using MahApps.Metro.SimpleChildWindow;
 
 namespace DataStudio.Views.ProjectExplorer
 {
+  using Capture = DataStudio.BusinessAccess.Capture;
+  using Session = DataStudio.BusinessAccess.Session;
   /// <summary>
   /// Interaction logic for AddSegmentsFromFileStartEndWindow.xaml
   /// </summary>
-  public partial class AddSegmentsFromFileStartEndWindow : Common.Utilities.ChildWindowBase
+  public partial class AddSegmentsFromFileStartEndWindow : DataStudio.Common.Utilities.ChildWindowBase
   {
     #region Constructor
     public AddSegmentsFromFileStartEndWindow(List<Capture> captures, Session session, LabelValue labelValue)
@@ -54,11 +56,11 @@ namespace DataStudio.Views.ProjectExplorer
           { "project_uuid", Support.ProjectExplorerSupport.Model.CurrentProject?.Uuid },
           { "total_files", totalFiles },
           { "total_segments", captureLabelValues.Count },
-          { "action", Common.Utilities.Enumerations.LogSegmentUpdateAction.Add },
-          { "window", Common.Utilities.Enumerations.LogSegmentUpdateWindow.ProjectExplorer },
-          { "source", Common.Utilities.Enumerations.LogSegmentUpdateSource.FileStartEnd }
+          { "action", DataStudio.Common.Utilities.Enumerations.LogSegmentUpdateAction.Add },
+          { "window", DataStudio.Common.Utilities.Enumerations.LogSegmentUpdateWindow.ProjectExplorer },
+          { "source", DataStudio.Common.Utilities.Enumerations.LogSegmentUpdateSource.FileStartEnd }
         };
-        Support.LogManager.ServerLog(Common.Utilities.Enumerations.LogLevel.INFO, "update_segments", Common.Utilities.Enumerations.LogTag.None, JsonConvert.SerializeObject(params_log));
+        Support.LogManager.ServerLog(DataStudio.Common.Utilities.Enumerations.LogLevel.INFO, "update_segments", DataStudio.Common.Utilities.Enumerations.LogTag.None, JsonConvert.SerializeObject(params_log));
       }
       Close();
     }

@@ -8,10 +8,12 @@ using MahApps.Metro.SimpleChildWindow;
 
 namespace DataStudio.Views.ProjectExplorer
 {
+  using Capture = DataStudio.BusinessAccess.Capture;
+  using Session = DataStudio.BusinessAccess.Session;
   /// <summary>
   /// Interaction logic for AddSegmentsFromIndexWindow.xaml
   /// </summary>
-  public partial class AddSegmentsFromIndexWindow : Common.Utilities.ChildWindowBase
+  public partial class AddSegmentsFromIndexWindow : DataStudio.Common.Utilities.ChildWindowBase
   {
     #region Constructor
     public AddSegmentsFromIndexWindow(List<Capture> captures, Session session, LabelValue labelValue)
@@ -55,11 +57,11 @@ namespace DataStudio.Views.ProjectExplorer
           { "project_uuid", Support.ProjectExplorerSupport.Model.CurrentProject?.Uuid },
           { "total_files", totalFiles },
           { "total_segments", captureLabelValues.Count },
-          { "action", Common.Utilities.Enumerations.LogSegmentUpdateAction.Add },
-          { "window", Common.Utilities.Enumerations.LogSegmentUpdateWindow.ProjectExplorer },
-          { "source", Common.Utilities.Enumerations.LogSegmentUpdateSource.FileIndex }
+          { "action", DataStudio.Common.Utilities.Enumerations.LogSegmentUpdateAction.Add },
+          { "window", DataStudio.Common.Utilities.Enumerations.LogSegmentUpdateWindow.ProjectExplorer },
+          { "source", DataStudio.Common.Utilities.Enumerations.LogSegmentUpdateSource.FileIndex }
         };
-        Support.LogManager.ServerLog(Common.Utilities.Enumerations.LogLevel.INFO, "update_segments", Common.Utilities.Enumerations.LogTag.None, JsonConvert.SerializeObject(params_log));
+        Support.LogManager.ServerLog(DataStudio.Common.Utilities.Enumerations.LogLevel.INFO, "update_segments", DataStudio.Common.Utilities.Enumerations.LogTag.None, JsonConvert.SerializeObject(params_log));
       }
       Close();
     }

@@ -26,6 +26,7 @@ using Label = DataStudio.BusinessAccess.Label;
 
 namespace DataStudio.Views.ProjectExplorer
 {
+    using Capture = DataStudio.BusinessAccess.Capture;
     using Session = DataStudio.BusinessAccess.Session;
 
     public partial class UserControlFileTreeViewer

@@ -3,7 +3,7 @@ namespace DataStudio.Views.ProjectExplorer
   /// <summary>
   /// Interaction logic for ImportModelWindow.xaml
   /// </summary>
-  public partial class ImportModelWindow : Common.Utilities.ChildWindowBase
+  public partial class ImportModelWindow : DataStudio.Common.Utilities.ChildWindowBase
   {
     #region Constructor
     public ImportModelWindow(string filePath)

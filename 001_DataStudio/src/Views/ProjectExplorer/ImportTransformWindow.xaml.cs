@@ -5,14 +5,14 @@ namespace DataStudio.Views.ProjectExplorer
   /// <summary>
   /// Interaction logic for ImportTransformWindow.xaml
   /// </summary>
-  public partial class ImportTransformWindow : Common.Utilities.ChildWindowBase
+  public partial class ImportTransformWindow : DataStudio.Common.Utilities.ChildWindowBase
   {
     #region Constructor
     /// <summary>
     /// The shared ImportTransformSupport model is set up before InitializeComponent, so the XAML
     /// bindings read this file and module type and not values left over from an earlier import.
     /// </summary>
-    public ImportTransformWindow(string filePath, Common.Utilities.Enumerations.ModuleType moduleType)
+    public ImportTransformWindow(string filePath, DataStudio.Common.Utilities.Enumerations.ModuleType moduleType)
     {
       Support.ImportTransformSupport.Model.Initialize(filePath, moduleType);
       InitializeComponent();

@@ -4,10 +4,12 @@ using DataStudio.BusinessAccess;
 
 namespace DataStudio.Views.ProjectExplorer
 {
+  using Capture = DataStudio.BusinessAccess.Capture;
+  using Session = DataStudio.BusinessAccess.Session;
   /// <summary>
   /// Interaction logic for LabelDistributionWindow.xaml
   /// </summary>
-  public partial class LabelDistributionWindow : Common.Utilities.ChildWindowBase
+  public partial class LabelDistributionWindow : DataStudio.Common.Utilities.ChildWindowBase
   {
     public LabelDistributionWindow(List<Capture> captures, Session primarySession, Session secondarySession)
     {

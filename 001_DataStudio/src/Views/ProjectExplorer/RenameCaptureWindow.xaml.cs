@@ -9,6 +9,7 @@ using DataStudio.Support;
 
 namespace DataStudio.Views.ProjectExplorer
 {
+    using Capture = DataStudio.BusinessAccess.Capture;
     /// <summary>
     ///     Interaction logic for RenameCaptureWindow.xaml
     /// </summary>

@@ -7,7 +7,7 @@ namespace DataStudio.Views.ProjectExplorer
   /// <summary>
   /// Interaction logic for RenameTransformWindow.xaml
   /// </summary>
-  public partial class RenameTransformWindow : Common.Utilities.ChildWindowBase
+  public partial class RenameTransformWindow : DataStudio.Common.Utilities.ChildWindowBase
   {
     private BusinessAccess.Transform transform;
 

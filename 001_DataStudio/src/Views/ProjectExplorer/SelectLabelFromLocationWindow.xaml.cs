@@ -10,6 +10,7 @@ using MahApps.Metro.SimpleChildWindow;
 
 namespace DataStudio.Views.ProjectExplorer
 {
+    using Session = DataStudio.BusinessAccess.Session;
     /// <summary>
     /// Interaction logic for SelectLabelFromLocationWindow.xaml
     /// </summary>

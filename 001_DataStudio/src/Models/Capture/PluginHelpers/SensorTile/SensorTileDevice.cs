@@ -351,13 +351,13 @@ namespace DataStudio.Models.Capture.PluginHelpers.SensorTile
             currentDeviceConfig = new QuickAIMotionConfig();
         }
 
-        public override void SetConfig(CaptureConfigurationInfo.CaptureDeviceInfo sensorConfiguration, bool showMessages)
+        public override void SetConfig(DataStudio.DataAccess.DataTransferObjects.CaptureConfigurationInfo.CaptureDeviceInfo sensorConfiguration, bool showMessages)
         {
             // The config starts from a fresh object each time, so flags from an earlier call can't
             // carry over. Motion takes precedence over audio when both sources exist.
             ResetConfig();
-            CaptureConfigurationInfo.CaptureSource motionSource = sensorConfiguration.CaptureSources.FirstOrDefault(s => s.Name.Equals("Motion"));
-            CaptureConfigurationInfo.CaptureSource audioSource = sensorConfiguration.CaptureSources.FirstOrDefault(s => s.Name.Equals("Audio"));
+            DataStudio.DataAccess.DataTransferObjects.CaptureConfigurationInfo.CaptureSource motionSource = sensorConfiguration.CaptureSources.FirstOrDefault(s => s.Name.Equals("Motion"));
+            DataStudio.DataAccess.DataTransferObjects.CaptureConfigurationInfo.CaptureSource audioSource = sensorConfiguration.CaptureSources.FirstOrDefault(s => s.Name.Equals("Audio"));
             if (motionSource != null)
             {
                 this.SampleRate = motionSource.SampleRate;

@@ -13,6 +13,7 @@ using TelsaNo.Topics.System;
 
 namespace DataStudio.Models.Capture.PluginHelpers.SensorTile.Box
 {
+    using CaptureConfiguration = DataStudio.BusinessAccess.CaptureConfiguration;
     /// <summary>
     /// Board that records to its memory card over MQTT. After a capture it pulls the file back,
     /// imports it into the project and then reconnects.

@@ -1400,7 +1400,7 @@ namespace DataStudio.Support
         /// Any running load is cancelled and waited on before a new one starts, so only one load
         /// updates session totals at a time.
         /// </summary>
-        public static void RefreshSessionSegmentTotals(List<Session> sessions)
+        public static void RefreshSessionSegmentTotals(this List<Session> sessions)
         {
             CancelLoadSessionDetailsTask();
 
@@ -1413,6 +1413,36 @@ namespace DataStudio.Support
                 await LoadSessionDetails(sessions, token);
             }, token);
             CheckIsLoadingSessionDetails();
+        }
+
+        /// <summary>
+        /// Sets each session's segment count and label distribution for the open file from the
+        /// file's segments that are not being deleted, most frequent label value first.
+        /// </summary>
+        public static void UpdateCurrentFileSessionTotals(this List<Session> sessions)
+        {
+            foreach (var session in sessions)
+            {
+                var captureLabelValues = LabelExplorerSupport.Model.CaptureLabelValueList
+                    .Where(c => c.Session?.LocalId == session.LocalId
+                                && c.LabelValue != null
+                                && c.LocalStatus != Enumerations.LocalStatus.ToBeDeleted
+                                && c.SaveStatus != Enumerations.SaveStatus.DeleteCheck)
+                    .ToList();
+
+                session.CurrentFileNumberOfSegments = captureLabelValues.Count;
+                session.CurrentFileLabelDistribution = captureLabelValues
+                    .GroupBy(c => c.LabelValue)
+                    .OrderByDescending(g => g.Count())
+                    .ThenBy(g => g.Key.Value)
+                    .Select(g => new DataAccess.DataTransferObjects.Project.LabelDistributionDto
+                    {
+                        LabelValue = g.Key,
+                        LabelDistributionCount = g.Count(),
+                        LabelDistributionPercent = (double)g.Count() / captureLabelValues.Count
+                    })
+                    .ToList();
+            }
         }
 
         public static async Task LoadSessionDetails(List<Session> sessions, CancellationToken token)

@@ -2,6 +2,7 @@ using System.IO;
 using Microsoft.Win32;
 using MahApps.Metro.SimpleChildWindow;
 using System.Windows;
+using DataStudio.BusinessAccess;
 using DataStudio.Common.Utilities;
 using DataStudio.Models.Import;
 using DataStudio.Views.Import;

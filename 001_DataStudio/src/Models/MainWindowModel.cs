@@ -1,7 +1,6 @@
 using DataStudio.BusinessAccess;
 using DataStudio.Common.Utilities;
 using DataStudio.Common.Utilities.Enumerations;
-using DataStudio.DataAccess.Configuration;
 using DataStudio.DataAccess.DataTransferObjects;
 using DataStudio.Models.Connection;
 using DataStudio.Models.LabelExplorer;
@@ -140,7 +139,7 @@ namespace DataStudio.Models
                 }
                 else if (CurrentMode == ApplicationMode.Label)
                 {
-                    Capture fileInfo = LabelExplorerSupport.Model.CurrentFileInfo;
+                    DataStudio.BusinessAccess.Capture fileInfo = LabelExplorerSupport.Model.CurrentFileInfo;
                     if (fileInfo != null)
                     {
                         string fileName = fileInfo.NameWithExtension;

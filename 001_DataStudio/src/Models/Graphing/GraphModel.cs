@@ -7,7 +7,6 @@ using DataStudio.DataAccess.DataTransferObjects;
 using DataStudio.DataAccess.DataTransferObjects.Project;
 using DataStudio.Properties;
 using DataStudio.Support;
-using DataStudio.Support.GraphDataStrategies;
 using SciChart.Charting.Visuals.Annotations;
 using SciChart.Charting.Visuals.RenderableSeries;
 using SciChart.Data.Model;
@@ -17,10 +16,11 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Media;
-using static DataStudio.DataAccess.DataTransferObjects.SegmentsDto;
 
 namespace DataStudio.Models.Graphing
 {
+    using Capture = DataStudio.BusinessAccess.Capture;
+    using Transform = DataStudio.BusinessAccess.Transform;
     /// <summary>
     /// The model for graphs and the main viewer for data.
     /// The ability to view, edit, and label sensor data.

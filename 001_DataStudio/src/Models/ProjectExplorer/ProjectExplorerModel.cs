@@ -12,12 +12,15 @@ using DataStudio.DataAccess.DataTransferObjects.Project;
 using DataStudio.Models.LabelExplorer;
 using DataStudio.Properties;
 using DataStudio.Support;
-using DataStudio.Support.MainWindowSupport;
+using static DataStudio.Support.MainWindowSupport;
 using SciChart.Data;
 using Xceed.Wpf.Toolkit.Core.Utilities;
 
 namespace DataStudio.Models.ProjectExplorer
 {
+    using Capture = DataStudio.BusinessAccess.Capture;
+    using CaptureConfiguration = DataStudio.BusinessAccess.CaptureConfiguration;
+    using Project = DataStudio.BusinessAccess.Project;
     /// <summary>
     /// Holds the state behind the project explorer: the capture list, the name filter, the current
     /// selection and the upload and video flags that selection drives. Derived flags raise change

@@ -123,6 +123,14 @@ public class ProjectDao
     }
 
     /// <summary>
+    /// The project's Knowledge Packs, read as a list of KnowledgePackDao.
+    /// </summary>
+    public DataAccessResults GetKnowledgePacks()
+    {
+        return connection.Get($"project/{Uuid}/knowledgepack/");
+    }
+
+    /// <summary>
     /// The reply lists the created rows in the order sent.
     /// </summary>
     public DataAccessResults AddCaptureMetadataValues(List<CaptureMetadataValueDao> captureMetadataValues)

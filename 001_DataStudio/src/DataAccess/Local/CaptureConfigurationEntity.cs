@@ -32,7 +32,7 @@ namespace DataStudio.DataAccess.Local
         /// Stored as a complex value; the database context must supply its conversion to a column.
         /// </summary>
         [Column("configuration")]
-        public CaptureConfigurationInfo.CaptureDeviceInfo Configuration { get; set; }
+        public DataTransferObjects.CaptureConfigurationInfo.CaptureDeviceInfo Configuration { get; set; }
 
         [Column("local_status")]
         public LocalStatus? LocalStatus { get; set; }

@@ -1,5 +1,10 @@
+using System.Collections.Generic;
 using Microsoft.EntityFrameworkCore;
+using Newtonsoft.Json;
 using DataStudio.Common.Utilities;
+using DataStudio.DataAccess.DataTransferObjects.CaptureConfigurationInfo;
+using DataStudio.DataAccess.DataTransferObjects.Metadata;
+using DataStudio.DataAccess.DataTransferObjects.Project;
 using DataStudio.Support;
 
 namespace DataStudio.DataAccess.Local
@@ -31,6 +36,28 @@ namespace DataStudio.DataAccess.Local
         protected override void OnConfiguring(DbContextOptionsBuilder optionsBuilder)
         {
             optionsBuilder.UseSqlite(connection);
+        }
+
+        /// <summary>
+        /// Structured columns are stored as JSON text.
+        /// </summary>
+        protected override void OnModelCreating(ModelBuilder modelBuilder)
+        {
+            JsonColumn<ProjectEntity, Dictionary<string, Dictionary<string, string>>>(modelBuilder, nameof(ProjectEntity.CaptureSampleSchema));
+            JsonColumn<ProjectEntity, ImportSettings>(modelBuilder, nameof(ProjectEntity.ImportSettings));
+            JsonColumn<ProjectEntity, List<TrackInfoDto>>(modelBuilder, nameof(ProjectEntity.TrackConfiguration));
+            JsonColumn<ProjectEntity, List<PairedMetadata>>(modelBuilder, nameof(ProjectEntity.PairedCaptureMetadata));
+            JsonColumn<ProjectEntity, SettingsDto>(modelBuilder, "CaptureSettings");
+            JsonColumn<ProjectEntity, SettingsDto>(modelBuilder, nameof(ProjectEntity.Settings));
+            JsonColumn<CaptureEntity, List<VideoInfo>>(modelBuilder, nameof(CaptureEntity.VideoConfigurations));
+            JsonColumn<CaptureConfigurationEntity, CaptureDeviceInfo>(modelBuilder, nameof(CaptureConfigurationEntity.Configuration));
+        }
+
+        private static void JsonColumn<TEntity, TProperty>(ModelBuilder modelBuilder, string propertyName) where TEntity : class
+        {
+            modelBuilder.Entity<TEntity>().Property<TProperty>(propertyName).HasConversion(
+                value => JsonConvert.SerializeObject(value),
+                json => JsonConvert.DeserializeObject<TProperty>(json));
         }
 
         public virtual DbSet<ProjectEntity> Project { get; set; }

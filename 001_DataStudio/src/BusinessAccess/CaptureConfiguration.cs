@@ -26,6 +26,11 @@ namespace DataStudio.BusinessAccess
         private string sensorSummary = "";
         private string devicePluginName = "";
 
+        /// <summary>
+        /// The main window's connect model, which the cloud branches below use.
+        /// </summary>
+        private static Models.Connection.ConnectedModel ConnectModel => MainWindowSupport.Model.ConnectModel;
+
         public int? LocalId { get; private set; }
 
         public Guid? Uuid { get; set; }

@@ -308,7 +308,7 @@ namespace DataStudio.BusinessAccess
         /// <param name="captureMetadataValues"></param>
         /// <param name="uploadToCloud"></param>
         /// <returns></returns>
-        public DataAccessResults AddCaptureMetadataValuesBatch(List<CaptureMetadataValue> captureMetadataValues, bool uploadToCloud)
+        public DataAccessResults AddCaptureMetadataValuesBatch(List<CaptureMetadataValue> captureMetadataValues, bool uploadToCloud = true)
         {
             var results = new DataAccessResults();
             var batchStart = 0;

@@ -595,6 +595,16 @@ namespace DataStudio.BusinessAccess
             }
         }
 
+        /// <summary>
+        /// The stored segments of this session that are not waiting to be deleted, or only those
+        /// of the given capture.
+        /// </summary>
+        public IEnumerable<DataAccess.Local.CaptureLabelValueEntity> GetCaptureLabelValueEntities(Capture capture = null)
+        {
+            return DatabaseSupport.GetCaptureLabelValueEntities(this)
+                .Where(c => (capture == null || c.Capture == capture.LocalId) && c.LocalStatus != Common.Utilities.Enumerations.LocalStatus.ToBeDeleted);
+        }
+
         #endregion
 
         public void UpdateToolTip()

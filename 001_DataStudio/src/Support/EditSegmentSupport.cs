@@ -106,9 +106,9 @@ namespace DataStudio.Support
 						List<Capture> captures = new List<Capture>();
 						captures.AddRange(captureLabelValuesToDelete.Select(c=> c.Capture));
 						captures.AddRange(captureLabelValuesToUpdate.Select(c => c.Capture));
-						// Each capture is sent once, and captures whose server state is unknown
-						// are left out of the cloud refresh.
-						captures = captures.Distinct().Where(c => c.ServerState != Capture.eCaptureDataState.eCaptureDataStateUnknown).ToList();
+						// Each capture is sent once, and captures that are only local are left
+						// out of the cloud refresh.
+						captures = captures.Distinct().Where(c => c.ServerState != Common.Utilities.Enumerations.ServerState.LocalOnly).ToList();
 						MainWindowSupport.Model.ConnectModel.RefreshLastModified(captures);
 					}
 				}

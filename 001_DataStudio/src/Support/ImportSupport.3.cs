@@ -87,7 +87,7 @@ namespace DataStudio.Support
                     if (upload && MainWindowSupport.Model.ConnectModel.SelectedProject != null)
                     {
                         // we need to get the project partition in case it has not already been initialized
-                        int projectPartitionsCount = ProjectExplorerSupport.Model.CaptureFileInfos.Where(c => c.ServerState != Capture.CaptureServerState.Local).Count();
+                        int projectPartitionsCount = ProjectExplorerSupport.Model.CaptureFileInfos.Where(c => c.ServerState != Common.Utilities.Enumerations.ServerState.LocalOnly).Count();
                         // No captures yet synced with the server means the project schema may not
                         // be loaded, so it is refreshed before the new capture joins the explorer.
                         // If the refresh fails, the capture stays added but is not listed in the

@@ -32,6 +32,11 @@ namespace DataStudio.Support
 {
     public static partial class ProjectExplorerSupport
     {
+        /// <summary>
+        /// The main window's connect model, which the uploads and downloads below use.
+        /// </summary>
+        private static Models.Connection.ConnectedModel ConnectModel => MainWindowSupport.Model.ConnectModel;
+
         public static async Task UploadProject(Project newProject = null)
         {
             if (newProject == null)

@@ -1160,5 +1160,55 @@ namespace DataStudio.Views.ProjectExplorer
         {
             MainWindowSupport.CurrentWindow.ShowChildWindowAsync(new SelectTransformPluginWindow());
         }
+
+        private async void MenuItem_RenameTransform_Click(object sender, RoutedEventArgs e)
+        {
+            if (ListViewTransforms.SelectedItem is BusinessAccess.Transform transform)
+            {
+                await MainWindowSupport.CurrentWindow.ShowChildWindowAsync(new RenameTransformWindow(transform));
+            }
+        }
+
+        private async void MenuItem_EditTransformParameters_Click(object sender, RoutedEventArgs e)
+        {
+            if (ListViewTransforms.SelectedItem is BusinessAccess.Transform transform)
+            {
+                await EditParametersSupport.LoadEditParametersWindow(transform, false);
+            }
+        }
+
+        private async void MenuItem_DeleteTransforms_Click(object sender, RoutedEventArgs e)
+        {
+            // DeleteTransforms asks for confirmation itself.
+            await TransformSupport.DeleteTransforms(ListViewTransforms.SelectedItems.Cast<BusinessAccess.Transform>().ToList());
+        }
+
+        private async void MenuItem_RenameKnowledgePack_Click(object sender, RoutedEventArgs e)
+        {
+            if (ListViewKnowledgePacks.SelectedItem is BusinessAccess.KnowledgePack knowledgePack)
+            {
+                await MainWindowSupport.CurrentWindow.ShowChildWindowAsync(new RenameKnowledgePackWindow(knowledgePack));
+            }
+        }
+
+        private async void MenuItem_EditKnowledgePackParameters_Click(object sender, RoutedEventArgs e)
+        {
+            if (ListViewKnowledgePacks.SelectedItem is BusinessAccess.KnowledgePack knowledgePack)
+            {
+                await EditParametersSupport.LoadEditParametersWindow(knowledgePack, false);
+            }
+        }
+
+        private void MenuItem_DeleteKnowledgePack_Click(object sender, RoutedEventArgs e)
+        {
+            if (ListViewKnowledgePacks.SelectedItem is BusinessAccess.KnowledgePack knowledgePack)
+            {
+                string msg = "Are you sure you want to delete '" + knowledgePack.Name + "'?";
+                if (MessageBox.Show(msg, "Delete model", MessageBoxButton.YesNo, MessageBoxImage.Warning) == MessageBoxResult.Yes)
+                {
+                    KnowledgePackSupport.DeleteKnowledgePack(knowledgePack);
+                }
+            }
+        }
     }
 }

@@ -10,7 +10,6 @@ using MahApps.Metro.Controls.Dialogs;
 using MahApps.Metro.SimpleChildWindow;
 using static DataStudio.Support.MainWindowSupport;
 using ToastNotifications.Messages;
-using Xceed.Wpf.Toolkit.PropertyGrid;
 using DataStudio.BusinessAccess;
 using DataStudio.Common.Utilities;
 using DataStudio.Common.Utilities.Enumerations;

@@ -34,8 +34,8 @@ namespace DataStudio.Views.LabelExplorer
         // Confirm exit
         private void ButtonCancel_Click(object sender, RoutedEventArgs e)
         {
-            string error = Resources.MessageConfirmCancel;
-            var result = MessageBox.Show(error, Resources.TitleConfirmCancel, MessageBoxButton.YesNo, MessageBoxImage.Information);
+            string error = Properties.Resources.MessageConfirmCancel;
+            var result = MessageBox.Show(error, Properties.Resources.TitleConfirmCancel, MessageBoxButton.YesNo, MessageBoxImage.Information);
             if (result == MessageBoxResult.Yes)
             {
                 this.Close();

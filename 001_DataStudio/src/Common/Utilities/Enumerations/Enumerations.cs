@@ -38,7 +38,7 @@ namespace DataStudio.Common.Utilities.Enumerations
 
     public enum LoggingType { Info, Success, Warning, Error }
 
-    public enum InputContractType { Boolean, List }
+    public enum InputContractType { Boolean, List, Text }
 
     public enum ModuleType { None, Python, CSharp, Dll }
 
@@ -54,7 +54,7 @@ namespace DataStudio.Common.Utilities.Enumerations
 
     public enum VideoPathType { RelativeToProject, RelativeToDai, Absolute }
 
-    public enum VideoStatus { None, Missing }
+    public enum VideoStatus { None, Missing, Linked }
 
     public enum TransformSource { BuiltIn, Imported }
 

@@ -6,7 +6,6 @@ using DataStudio.Models.Graphing;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ParameterValidationResult = DataStudio.DataAccess.DataTransferObjects.ParameterValidationResult;
 
 namespace DataStudio.Models.Transform.CSharp
 {
@@ -21,7 +20,7 @@ namespace DataStudio.Models.Transform.CSharp
         /// recognised.
         /// </summary>
         public static Guid UUID = new Guid("F4CC1704-682B-4DDF-B67F-00F8D048C1E9");
-        public override ParameterDefinitionsDto GetParameters()
+        public ParameterDefinitionsDto GetParameters()
         {
             return new ParameterDefinitionsDto
             {
@@ -37,19 +36,19 @@ namespace DataStudio.Models.Transform.CSharp
         }
 
         private ParameterNameDto columnsParameter = new ParameterNameDto("columns", "Columns");
-        public override bool Initialize()
+        public bool Initialize()
         {
             return true;
         }
 
-        public override void Dispose()
+        public void Dispose()
         {
         }
 
         /// <summary>
         /// One output sensor per selected column, carrying the same column name.
         /// </summary>
-        public override List<Sensor> Invoke(Dictionary<string, Sensor> sensorDict, Dictionary<string, object> parameters)
+        public List<Sensor> Invoke(Dictionary<string, Sensor> sensorDict, Dictionary<string, object> parameters)
         {
             var columns = InputContractHelper.GetInputColumns(sensorDict, parameters, columnsParameter, TransformPlugin.FunctionName);
             var result = new List<Sensor>();
@@ -67,7 +66,7 @@ namespace DataStudio.Models.Transform.CSharp
             return result;
         }
 
-        public override TransformDto TransformPlugin
+        public TransformDto TransformPlugin
         {
             get
             {

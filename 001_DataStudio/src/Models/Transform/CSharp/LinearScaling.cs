@@ -6,7 +6,6 @@ using DataStudio.Models.Graphing;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ParameterValidationResult = DataStudio.DataAccess.DataTransferObjects.ParameterValidationResult;
 
 namespace DataStudio.Models.Transform.CSharp
 {
@@ -25,7 +24,7 @@ namespace DataStudio.Models.Transform.CSharp
         /// Declares the contract shown to the user: a column list plus two floats, defaulting to
         /// scale 2 and offset 0.
         /// </summary>
-        public override ParameterDefinitionsDto GetParameters()
+        public ParameterDefinitionsDto GetParameters()
         {
             return new ParameterDefinitionsDto
             {
@@ -57,12 +56,12 @@ namespace DataStudio.Models.Transform.CSharp
         private ParameterNameDto columnsParameter = new ParameterNameDto("columns", "Columns");
         private ParameterNameDto scaleFactorParameter = new ParameterNameDto("scale_factor", "Scale Factor");
         private ParameterNameDto zeroPointParameter = new ParameterNameDto("zero_point", "Zero Point");
-        public override bool Initialize()
+        public bool Initialize()
         {
             return true;
         }
 
-        public override void Dispose()
+        public void Dispose()
         {
         }
 
@@ -70,7 +69,7 @@ namespace DataStudio.Models.Transform.CSharp
         /// Returns one new sensor per selected column, named after that column, so output names
         /// match input names.
         /// </summary>
-        public override List<Sensor> Invoke(Dictionary<string, Sensor> sensorDict, Dictionary<string, object> parameters)
+        public List<Sensor> Invoke(Dictionary<string, Sensor> sensorDict, Dictionary<string, object> parameters)
         {
             var columns = InputContractHelper.GetInputColumns(sensorDict, parameters, columnsParameter, TransformPlugin.FunctionName);
             var scaleFactor = InputContractHelper.GetFloatParamerer(parameters, scaleFactorParameter, TransformPlugin.FunctionName);
@@ -97,7 +96,7 @@ namespace DataStudio.Models.Transform.CSharp
         /// Builds a new descriptor on every read; Invoke reads it three times just for
         /// FunctionName.
         /// </summary>
-        public override TransformDto TransformPlugin
+        public TransformDto TransformPlugin
         {
             get
             {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using DataStudio.Common.Utilities;
 using DataStudio.Common.Utilities.Enumerations;
 using DataStudio.DataAccess.Cloud;
 using DataStudio.DataAccess.DataTransferObjects;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading.Tasks;
 using DataStudio.Models.Capture.PluginHelpers;
@@ -76,7 +77,7 @@ namespace DataStudio.Models.Import.QlsmParser
             var convertUnsignedData = ImportSupport.ImportModel.ConvertUnsignedData;
             if (FileHeader.FileHeaderData.Sensors.Any(s => s.IsUnsigned && s.NumBits > 15) && !ImportSupport.ImportModel.HasBeenAskedtoShiftUnsignedData)
             {
-                convertUnsignedData = await await ImportSupport.AskToConvertQlsmUnsignedData();
+                convertUnsignedData = await AskToConvertUnsignedData();
             }
 
             try
@@ -125,6 +126,16 @@ namespace DataStudio.Models.Import.QlsmParser
             }
 
             return sensorData;
+        }
+
+        /// <summary>
+        /// Kept apart and never inlined, so reading a file whose data needs no question loads no
+        /// dispatcher type.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static Task<bool> AskToConvertUnsignedData()
+        {
+            return ImportSupport.AskToConvertQlsmUnsignedData().Task.Unwrap();
         }
     }
 

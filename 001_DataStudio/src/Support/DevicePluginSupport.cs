@@ -1,5 +1,6 @@
 using DataStudio.Common;
 using DataStudio.Common.Utilities;
+using DataStudio.Common.Utilities.Enumerations;
 using DataStudio.DataAccess.DataTransferObjects.CaptureConfigurationInfo;
 using DataStudio.DataAccess.DataTransferObjects.DevicePlugin;
 using DataStudio.Models.Capture.PluginHelpers;
@@ -43,7 +44,7 @@ namespace DataStudio.Support
 
         public static readonly DevicePluginModel Model = new DevicePluginModel();
 
-        private static readonly Dictionary<Guid, string> DevicePluginDictionary = new Dictionary<Guid, string>()
+        internal static readonly Dictionary<Guid, string> DevicePluginDictionary = new Dictionary<Guid, string>()
         {
             { QuickAiPluginHelper.UUID, typeof(QuickAiPluginHelper).AssemblyQualifiedName!},
             { Nano33BleSensePluginHelper.UUID, typeof(Nano33BleSensePluginHelper).AssemblyQualifiedName!},

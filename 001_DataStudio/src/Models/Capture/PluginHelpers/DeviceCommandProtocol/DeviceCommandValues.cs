@@ -44,5 +44,19 @@ namespace DataStudio.Models.Capture.PluginHelpers.DeviceCommandProtocol
         public static UInt32 SensorAudio = Make32BitSensorId('A', 'U', 'D', 'O');
         public static UInt32 SensorAdcTorveroLtc1859A = Make32BitSensorId('L', 'T', (char)0, '\u489E');
         public static UInt32 SensorAdcLtc1859B = Make32BitSensorId('L', 'T', (char)0, '\u489F');
+        /// <summary>
+        /// The LTC1859 on the Mayhew board: the part code of the LTC1859A above under the board's
+        /// own two letters.
+        /// </summary>
+        public static UInt32 SensorAdcMayhewLtc1859A = Make32BitSensorId('M', 'H', (char)0, '\u489E');
+
+        /// <summary>
+        /// Default rates of the motion and audio sources, in Hz, and the audio format values sent
+        /// as sensor parameters.
+        /// </summary>
+        public const UInt32 SensorEngSampleRate104Hz = 104;
+        public const UInt32 SensorEngSampleRate16000Hz = 16000;
+        public const UInt64 SensorBitsPerSample16bit = 16;
+        public const UInt64 SensorChannelOne = 1;
     }
 }

@@ -15,6 +15,22 @@ namespace DataStudio.Models.Capture.PluginHelpers.GenericSimpleDevice
     {
         public static readonly Guid PROTOCOL_UUID = new Guid("5b2ffd03-7793-4f46-a91b-b515f1e4c837");
 
+        /// <summary>
+        /// Plugin id of the generic simple-stream plugin itself, as earlier versions saved it.
+        /// </summary>
+        public static readonly Guid PLUGIN_UUID = new Guid("0c8f6e2a-3d4b-4f7e-9a51-6b2d8e0f1c37");
+
+        /// <summary>
+        /// Connection values of a plugin's device_connections, in the numbering
+        /// DevicePluginSupport.ParseDeviceConnections checks (0 Bluetooth LE, 1 serial, 2 Wi-Fi).
+        /// </summary>
+        public enum DeviceConnection { BluetoothLE = 0, SerialCom = 1, WiFi = 2 }
+
+        /// <summary>
+        /// The same connection values under the names the firmware side uses.
+        /// </summary>
+        public enum CommunicationMode { COMM_BLE = 0, COMM_SERIAL = 1, COMM_WIFI = 2 }
+
         public override DeviceWatcher DeviceWatcher { get; set; }
 
         public override DevicePluginDto DevicePlugin { get; }

@@ -571,12 +571,12 @@ namespace DataStudio.Models.Capture.PluginHelpers.MqttDevice
             await mqttClient.PublishMessageWithWait(req, 100);
 
             var startTime = DateTime.Now;
-            while (!deviceIdentifiers.Updated)
+            while (!availableLiveSensorList.Updated)
             {
                 var timedOut = await CheckUpdateTimeout(startTime, 3);
                 if (timedOut)
                 {
-                    LogManager.Error($"{DataStudio.Properties.Resources.CouldNotGetDeviceIdText + ": " + DataStudio.Properties.Resources.TimeoutReason}");
+                    LogManager.Error("Could not get the live sensor list: " + DataStudio.Properties.Resources.TimeoutReason);
                     return false;
                 }
             }

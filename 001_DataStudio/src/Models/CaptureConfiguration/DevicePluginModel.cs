@@ -119,32 +119,34 @@ namespace DataStudio.Models.CaptureConfiguration
         private void LoadAvailableDevicePlugins()
         {
             availableDevicePlugins = new ObservableCollection<DevicePluginDto>();
+            devicePluginsLoaded = true;
+            foreach (var helperTypeName in DevicePluginSupport.DevicePluginDictionary.Values)
+            {
+                AddDevicePlugin(() => ((CapturePluginHelper)Activator.CreateInstance(Type.GetType(helperTypeName, true))).DevicePlugin);
+            }
+
+            foreach (var plugin in DevicePluginSupport.LoadDevicePlugins())
+            {
+                AddDevicePlugin(() => plugin.ProtocolUuid == GenericMqttPluginHelper.PROTOCOL_UUID
+                    ? new GenericMqttPluginHelper(plugin).DevicePlugin
+                    : new GenericSimpleDevicePluginHelper(plugin).DevicePlugin);
+            }
+        }
+
+        /// <summary>
+        /// A plugin whose helper cannot be built is left out and logged, and DevicePluginsLoaded
+        /// then reports false; the others stay available.
+        /// </summary>
+        private void AddDevicePlugin(Func<DevicePluginDto> createPlugin)
+        {
             try
             {
-                foreach (var helperTypeName in DevicePluginSupport.DevicePluginDictionary.Values)
-                {
-                    var helper = Activator.CreateInstance(Type.GetType(helperTypeName, true)) as CapturePluginHelper;
-                    availableDevicePlugins.Add(helper.DevicePlugin);
-                }
-
-                foreach (var plugin in DevicePluginSupport.LoadDevicePlugins())
-                {
-                    if (plugin.ProtocolUuid == GenericMqttPluginHelper.PROTOCOL_UUID)
-                    {
-                        availableDevicePlugins.Add(new GenericMqttPluginHelper(plugin).DevicePlugin);
-                    }
-                    else
-                    {
-                        availableDevicePlugins.Add(new GenericSimpleDevicePluginHelper(plugin).DevicePlugin);
-                    }
-                }
-                devicePluginsLoaded = true;
+                availableDevicePlugins.Add(createPlugin());
             }
             catch (Exception ex)
             {
                 devicePluginsLoaded = false;
-                LogManager.Error("Device plugins could not be loaded: " + ex.Message);
-                LogManager.ServerLog("LoadAvailableDevicePlugins", ex);
+                LogManager.Error("Device plugin could not be loaded: " + ex.GetBaseException().Message);
             }
         }
     }

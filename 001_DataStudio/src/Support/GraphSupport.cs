@@ -922,7 +922,7 @@ namespace DataStudio.Support
         /// decimals. For example, 0.05 gives N5, 1.5 gives N3, and 15 gives N1. Magnitudes of 20
         /// and above use defaultValue.
         /// </summary>
-        public static string GetStringFormat(double numberToCheck, string defaultValue)
+        public static string GetStringFormat(double numberToCheck, string defaultValue = "N0")
         {
             double absNumber = Math.Abs(numberToCheck);
 

@@ -822,7 +822,7 @@ namespace DataStudio.Support
     /// <param name="featureName">gets displayed in the error message</param>
     /// <param name="isLoginRequired">whether or not the user must be logged in in order to make changes</param>
     /// <returns></returns>
-    public static async Task<bool> CanMakeChanges(string featureName, bool isLoginRequired)
+    public static async Task<bool> CanMakeChanges(string featureName, bool isLoginRequired = true)
     {
       // check of the user has the correct status
       var hasAccess = CheckUserStatus(featureName, isLoginRequired);

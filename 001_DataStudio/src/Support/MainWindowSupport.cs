@@ -212,7 +212,7 @@ namespace DataStudio.Support
                             // only the case of no selected pack needs user input.
                             if (selectedKnowledgePack == null)
                             {
-                                await CurrentWindow.ShowChildWindowAsync(new SelectKnowledgePackWindow(origin: WindowOrigin.CaptureModeKnowledgePack, postAction: retry));
+                                await CurrentWindow.ShowChildWindowAsync(new SelectKnowledgePackWindow(selectedKnowledgePack, WindowOrigin.CaptureModeKnowledgePack, retry));
                             }
                         }
 

@@ -34,7 +34,7 @@ namespace DataStudio.Support
             SessionSupport.CheckIsLoadingSessionDetails();
         }
 
-        public static void CloseWindow(bool resetModels)
+        public static void CloseWindow(bool resetModels = false)
         {
             if (Model.Window != null)
             {

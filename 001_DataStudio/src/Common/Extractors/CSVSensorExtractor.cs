@@ -223,7 +223,7 @@ namespace DataStudio.Common.Extractors
         /// counter that skips the time column, so colors stay contiguous. Returns an uninitialized
         /// SensorData on empty input, bad time data or a negative first time value.
         /// </summary>
-        public static SensorData ExtractFromLines(List<string> lines, bool useTimeData)
+        public static SensorData ExtractFromLines(List<string> lines, bool useTimeData = false)
         {
             SensorData sensorData = new SensorData();
             if (lines.Count == 0)

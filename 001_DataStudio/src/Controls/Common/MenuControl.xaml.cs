@@ -94,7 +94,7 @@ namespace DataStudio.Controls.Common
         private async void MenuCheckUpdate_Click(object sender, RoutedEventArgs e)
         {
             await ChildWindowManager.ShowChildWindowAsync(MainWindowSupport.CurrentWindow,
-                new CheckUpdateWindow(manualCheck: true), ChildWindowManager.OverlayFillBehavior.FullWindow);
+                new CheckUpdateWindow(runCheck: true), ChildWindowManager.OverlayFillBehavior.FullWindow);
         }
 
         /// <summary>

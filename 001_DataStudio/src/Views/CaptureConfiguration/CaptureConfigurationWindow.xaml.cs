@@ -21,7 +21,7 @@ namespace DataStudio.Views.CaptureConfiguration
         /// Shows one capture configuration; clearOnExit decides whether closing the window resets
         /// the shared selection.
         /// </summary>
-        public CaptureConfigurationWindow(BusinessAccess.CaptureConfiguration captureConfiguration, bool clearOnExit)
+        public CaptureConfigurationWindow(BusinessAccess.CaptureConfiguration captureConfiguration, bool clearOnExit = true)
         {
             // Set before InitializeComponent so bindings created while loading the XAML see this
             // configuration.

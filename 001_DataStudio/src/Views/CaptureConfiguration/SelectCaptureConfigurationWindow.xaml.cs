@@ -126,7 +126,7 @@ namespace DataStudio.Views.CaptureConfiguration
         private async void MenuItem_ViewDetails_Click(object sender, RoutedEventArgs e)
         {
             await MainWindowSupport.CurrentWindow.ShowChildWindowAsync(
-                new CaptureConfigurationWindow(SensorConfigurationSupport.Model.SelectedCaptureConfiguration, isEditable: false));
+                new CaptureConfigurationWindow(SensorConfigurationSupport.Model.SelectedCaptureConfiguration, clearOnExit: false));
         }
 
         private void MenuItem_Delete_Click(object sender, RoutedEventArgs e)

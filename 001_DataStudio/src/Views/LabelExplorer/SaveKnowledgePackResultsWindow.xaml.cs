@@ -13,7 +13,7 @@ namespace DataStudio.Views.LabelExplorer {
     public partial class SaveKnowledgePackResultsWindow {
 
         ///<inheritdoc cref="SaveKnowledgePackResultsWindow"/>
-        public SaveKnowledgePackResultsWindow(Session session, List<CaptureLabelValue> captureLabelValues, KnowledgePack knowledgePack) {
+        public SaveKnowledgePackResultsWindow(Session session, List<CaptureLabelValue> captureLabelValues, KnowledgePack knowledgePack = null) {
             // Shared support state is set before InitializeComponent so bindings see the session,
             // results and pack; Closing clears it again.
             RecognizeSignalResultSupport.Model.SelectedSession = session;

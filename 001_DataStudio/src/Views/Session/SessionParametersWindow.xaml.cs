@@ -24,7 +24,7 @@ namespace DataStudio.Views.Session
         /// <summary>
         /// Constructor
         /// </summary>
-        public SessionParametersWindow(BusinessAccess.Session session, bool isNewSession, bool isSecondarySession = false)
+        public SessionParametersWindow(BusinessAccess.Session session, bool isNewSession = false, bool isSecondarySession = false)
         {
             this.isNewSession = isNewSession;
             this.isSecondarySession = isSecondarySession;

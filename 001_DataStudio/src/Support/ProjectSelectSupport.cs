@@ -435,6 +435,12 @@ namespace DataStudio.Support
             {
                 var projectName = projectSummary.ProjectDao.Name;
                 var localProjectDirectory = Path.Combine(Model.Directory, projectName);
+                if (projectName.IndexOfAny(Path.GetInvalidFileNameChars()) >= 0)
+                {
+                    LogManager.ErrorToast($"The cloud project name '{projectName}' cannot be used as a folder name. Rename the project to download it");
+                    return false;
+                }
+
                 if (Directory.Exists(localProjectDirectory))
                 {
                     LogManager.ErrorToast($"A folder named '{projectName}' already exists in '{Model.Directory}'. Move or rename it to download the project");

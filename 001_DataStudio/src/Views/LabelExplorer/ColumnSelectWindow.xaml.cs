@@ -6,7 +6,7 @@ using MahApps.Metro.SimpleChildWindow;
 
 namespace DataStudio.Views.LabelExplorer
 {
-    public partial class ColumnSelectWindow : Common.Utilities.ChildWindowBase
+    public partial class ColumnSelectWindow : DataStudio.Common.Utilities.ChildWindowBase
     {
         private readonly int trackIndex;
         private readonly GraphTrackModel track;

@@ -6,7 +6,7 @@ using DataStudio.Support;
 
 namespace DataStudio.Views.LabelExplorer
 {
-    public partial class SpectrogramSettingsWindow : Common.Utilities.ChildWindowBase
+    public partial class SpectrogramSettingsWindow : DataStudio.Common.Utilities.ChildWindowBase
     {
         private readonly SpectrogramSettingsModel model;
 

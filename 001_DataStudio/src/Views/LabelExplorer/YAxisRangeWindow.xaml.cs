@@ -4,7 +4,7 @@ using DataStudio.Support;
 
 namespace DataStudio.Views.LabelExplorer
 {
-    public partial class YAxisRangeWindow : Common.Utilities.ChildWindowBase
+    public partial class YAxisRangeWindow : DataStudio.Common.Utilities.ChildWindowBase
     {
         private readonly GraphTrackModel model;
 

@@ -1,6 +1,7 @@
 using DataStudio.Common.Utilities;
 using DataStudio.Common.Utilities.Enumerations;
 using DataStudio.Models.Graphing;
+using DataStudio.Models.LabelExplorer;
 using DataStudio.Support;
 using System.Collections.Generic;
 using System.Linq;

@@ -18,6 +18,7 @@ namespace DataStudio.Models.Graphing
         private int startSample;
         private int endSample;
         private int segmentNumber;
+        private bool isEditSize;
 
         /// <param name="startSample">first sample of the segment</param>
         /// <param name="endSample">last sample of the segment</param>
@@ -70,9 +71,21 @@ namespace DataStudio.Models.Graphing
         public List<string> Labels => LinkedSegmentBoxModels.Select(s => s.CaptureLabelValue?.Value).Where(v => v != null).ToList();
 
         /// <summary>
-        /// Set while a resize grip is dragged: a location change then moves only that edge.
+        /// Set while a resize grip is dragged: a location change then moves only that edge. A
+        /// resize drops the locked length, so a later move keeps the new length.
         /// </summary>
-        public bool IsEditSize { get; set; }
+        public bool IsEditSize
+        {
+            get => isEditSize;
+            set
+            {
+                isEditSize = value;
+                if (value)
+                {
+                    LockedSegmentLength = null;
+                }
+            }
+        }
 
         /// <summary>
         /// Length kept while the segment is moved, set when a move starts.

@@ -610,18 +610,15 @@ namespace DataStudio.Models.LabelExplorer
         public void ScrollToSegment()
         {
             var segmentModel = CurrentSegmentModel;
-            if (segmentModel == null)
+            if (segmentModel == null || !isInitialized)
             {
                 return;
             }
 
-            if (isInitialized)
+            var captureLabelValue = segmentModel.LinkedSegmentBoxModels.FirstOrDefault()?.CaptureLabelValue;
+            if (captureLabelValue != null)
             {
-                var captureLabelValue = segmentModel.LinkedSegmentBoxModels.FirstOrDefault()?.CaptureLabelValue;
-                if (captureLabelValue != null)
-                {
-                    segmentExplorerControl.ListViewSegmentExplorer.ScrollIntoView(captureLabelValue);
-                }
+                segmentExplorerControl.ListViewSegmentExplorer.ScrollIntoView(captureLabelValue);
             }
 
             var visibleRange = GraphSupport.Model.XVisibleRange;

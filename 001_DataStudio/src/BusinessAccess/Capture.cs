@@ -526,6 +526,12 @@ namespace DataStudio.BusinessAccess
             return DatabaseSupport.GetCaptureLabelValues(captureLabelValueEntities, sessions.ToList(), new List<Capture> { this }, labels);
         }
 
+        public List<CaptureMetadataValue> GetCaptureMetadataValues(List<Label> labels)
+        {
+            var captureMetadataValueEntities = DatabaseSupport.GetCaptureMetadataValueEntities(this);
+            return DatabaseSupport.GetCaptureMetadataValues(captureMetadataValueEntities, new List<Capture> { this }, labels);
+        }
+
         private CaptureEntity GetCaptureEntity()
         {
             return DatabaseSupport.GetCaptureEntities().FirstOrDefault(c => c.Id == LocalId);

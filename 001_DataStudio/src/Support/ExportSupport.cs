@@ -110,7 +110,7 @@ namespace DataStudio.Support
         {
             if (Model.IsMissingDataFiles && Model.CanDownloadDataFiles)
             {
-                await ProjectExplorerSupport.DownloadCapturesFromCloud(Model.MissingDataFiles);
+                await ProjectExplorerSupport.Download(Model.MissingDataFiles);
             }
 
             var controller = await ObjectHelper.LoadProgressDialogController("Please Wait", "Exporting files...");

@@ -323,9 +323,9 @@ namespace DataStudio.Support
         /// created before their values because AutoCreateMissingLabelValues looks each label up
         /// with First. Returns null when either step fails, otherwise the pairs.
         /// </summary>
-        public static List<(ImportFile, ImportMetadata)> AutoCreateImportMetadataDependencies(List<ImportFile> importFiles)
+        public static List<(ImportFile importFile, ImportMetadata importMetadata)> AutoCreateImportMetadataDependencies(List<ImportFile> importFiles)
         {
-            var metaDependencies = new List<(ImportFile, ImportMetadata)>();
+            var metaDependencies = new List<(ImportFile importFile, ImportMetadata importMetadata)>();
 
             // get all unique labels, label values
             foreach (var importFile in importFiles)

@@ -66,12 +66,12 @@ namespace DataStudio.Support
                 // if the files carry that data.
                 if (ImportModel.ImportSegments)
                 {
-                    // Files with null Classifications are skipped, not counted as zero, so a file
+                    // Files with null Sessions are skipped, not counted as zero, so a file
                     // with no segment list cannot throw here.
-                    totalNewSegments = ImportModel.FilesToBeAdded.Where(f => f.Classifications != null).Sum(f => f.Classifications.Count);
+                    totalNewSegments = ImportModel.FilesToBeAdded.Where(f => f.Sessions != null).Sum(f => f.Sessions.Sum(s => s.Segments?.Count ?? 0));
                     totalSegments += totalNewSegments;
 
-                    totalUpdatedSegments = ImportModel.FilesToBeUpdated.Where(f => f.Classifications != null).Sum(f => f.Classifications.Count);
+                    totalUpdatedSegments = ImportModel.FilesToBeUpdated.Where(f => f.Sessions != null).Sum(f => f.Sessions.Sum(s => s.Segments?.Count ?? 0));
                     totalSegments += totalUpdatedSegments;
                 }
                 var totalSegmentsString = $"{totalSegments:N0}";
@@ -81,10 +81,10 @@ namespace DataStudio.Support
                 var totalMetadata = 0;
                 if (ImportModel.ImportMetadata)
                 {
-                    totalNewMetadata = ImportModel.FilesToBeAdded.Where(f => f.MetadataInfo != null).Sum(f => f.MetadataInfo.Count);
+                    totalNewMetadata = ImportModel.FilesToBeAdded.Where(f => f.Metadata != null).Sum(f => f.Metadata.Count);
                     totalMetadata += totalNewMetadata;
 
-                    totalUpdatedMetadata = ImportModel.FilesToBeUpdated.Where(f => f.MetadataInfo != null).Sum(f => f.MetadataInfo.Count);
+                    totalUpdatedMetadata = ImportModel.FilesToBeUpdated.Where(f => f.Metadata != null).Sum(f => f.Metadata.Count);
                     totalMetadata += totalUpdatedMetadata;
                 }
                 var totalMetadataString = $"{totalMetadata:N0}";
@@ -92,8 +92,8 @@ namespace DataStudio.Support
                 var totalVideos = 0;
                 if (ImportModel.ImportVideoInformation)
                 {
-                    totalVideos += ImportModel.FilesToBeAdded.Where(f => f.VideoInfo != null).Sum(f => f.VideoInfo.Count);
-                    totalVideos += ImportModel.FilesToBeUpdated.Where(f => f.VideoInfo != null).Sum(f => f.VideoInfo.Count);
+                    totalVideos += ImportModel.FilesToBeAdded.Where(f => f.Videos != null).Sum(f => f.Videos.Count);
+                    totalVideos += ImportModel.FilesToBeUpdated.Where(f => f.Videos != null).Sum(f => f.Videos.Count);
                 }
 
                 var deviceInfo = ImportModel.ImportCaptureConfiguration?.DevicePlugin;

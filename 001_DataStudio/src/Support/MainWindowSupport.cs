@@ -142,7 +142,7 @@ namespace DataStudio.Support
                         WebcamSupport.CheckCameraStatus();
 
                         // check the project's data collectioon configuration first and foremost
-                        IEnumerable<DataCollectionConfiguration> configurations = CaptureDataSupport.Model.DataCollectionConfigurations;
+                        IEnumerable<BusinessAccess.CaptureConfiguration> configurations = CaptureDataSupport.Model.DataCollectionConfigurations;
                         // A project with no data collection configuration gets the selector
                         // window. The mode still switches after the window closes, whatever the
                         // user chose.

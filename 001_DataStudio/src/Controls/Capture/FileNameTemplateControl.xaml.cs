@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using DataStudio.Properties;
+using DataStudio.Models.ProjectProperties;
 using DataStudio.Support;
 using static DataStudio.Support.MainWindowSupport;
 using static DataStudio.Support.CaptureDataSupport;

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using DataStudio.BusinessAccess;
 using Newtonsoft.Json;
 
@@ -105,5 +106,24 @@ public class KnowledgePackDao
     public DataAccessResults GetBuildLogs()
     {
         return connection.Get($"{EndPoint}generate_lib/logs/");
+    }
+
+    /// <summary>
+    /// Starts running the model on the server over the named capture files; GetModelStatus then
+    /// answers with the task state and, once it has finished, the recognized segments.
+    /// </summary>
+    public DataAccessResults RunModel(List<string> captureNames)
+    {
+        return connection.Post($"{EndPoint}recognize_signal/", new Dictionary<string, object> { { "capture_names", captureNames } });
+    }
+
+    public DataAccessResults GetModelStatus()
+    {
+        return connection.Get($"{EndPoint}recognize_signal/");
+    }
+
+    public DataAccessResults StopModel()
+    {
+        return connection.Delete($"{EndPoint}recognize_signal/", null);
     }
 }

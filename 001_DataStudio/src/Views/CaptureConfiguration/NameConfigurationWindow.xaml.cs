@@ -87,7 +87,7 @@ namespace DataStudio.Views.CaptureConfiguration
                     await ImportSupport.ImportFiles();
                 }
 
-                if (SensorConfigurationSupport.Model.WindowOrigin == WindowOrigin.FromFindDevicesWindow)
+                if (SensorConfigurationSupport.Model.WindowOrigin == Enumerations.WindowOriginSensorConfiguration.FindDevices)
                 {
                     // The find devices window is queued rather than awaited, so Close runs
                     // straight away and the user goes back to where the flow began.

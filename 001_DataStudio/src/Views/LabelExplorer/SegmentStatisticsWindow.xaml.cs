@@ -130,5 +130,10 @@ namespace DataStudio.Views.LabelExplorer {
             }
            
         }
+
+        /// <summary>The window's top-left corner on the screen once it is shown.</summary>
+        public Point GetActualPosition() {
+            return new Point(Left, Top);
+        }
     }
 }

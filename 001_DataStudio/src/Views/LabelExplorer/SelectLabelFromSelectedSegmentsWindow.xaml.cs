@@ -61,7 +61,7 @@ namespace DataStudio.Views.LabelExplorer
             void action() => LabelExplorerSupport.EditSegmentLabel();
 
             await MainWindowSupport.Model.ProjectPropertiesModel.OpenProjectPropertiesWindow(
-                Models.Project.ProjectPropertyCategory.SegmentLabels,
+                Models.ProjectProperties.ProjectPropertiesViewModel.Tab.SegmentLabels,
                 action);
         }
     }

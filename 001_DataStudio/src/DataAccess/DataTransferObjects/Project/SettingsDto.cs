@@ -196,5 +196,14 @@ namespace DataStudio.DataAccess.DataTransferObjects.Project
             StepForwardLengthTrim = 100;
         }
         #endregion
+
+        /// <summary>
+        /// Carries the settings kept in the deprecated CaptureSettings column over to Settings.
+        /// Both hold this type, and fields the old JSON lacked already have their defaults.
+        /// </summary>
+        public SettingsDto UpgradeCaptureSettings()
+        {
+            return this;
+        }
     }
 }

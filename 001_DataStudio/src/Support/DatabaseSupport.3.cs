@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using FluentMigrator.Runner;
+using FluentMigrator.Runner.Initialization;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json;
 
@@ -51,8 +52,8 @@ namespace DataStudio.Support
                 .AddFluentMigratorCore()
                 .ConfigureRunner(runner => runner
                     .AddSQLite()
-                    .WithGlobalConnectionString($"Data Source={projectFilePath}")
-                    .ScanIn(typeof(M0001_InitialMigration).Assembly).For.Migrations())
+                    .WithGlobalConnectionString($"Data Source={projectFilePath}"))
+                .AddSingleton<IMigrationSourceItem>(new ProjectMigrations())
                 .BuildServiceProvider(false);
 
             using (serviceProvider)
@@ -60,6 +61,21 @@ namespace DataStudio.Support
             {
                 scope.ServiceProvider.GetRequiredService<IMigrationRunner>().MigrateUp();
             }
+        }
+
+        /// <summary>
+        /// The migrations of a project database, named one by one rather than found by scanning
+        /// every type of the program.
+        /// </summary>
+        private class ProjectMigrations : IMigrationSourceItem
+        {
+            public IEnumerable<Type> MigrationTypeCandidates => new[]
+            {
+                typeof(M0001_InitialMigration), typeof(M0002_CreateTable_KnowledgePack),
+                typeof(M0003_AddColumn_Project_CaptureSettings), typeof(M0004_AddColumn_LabelValue_Color),
+                typeof(M0005_AddColumn_Settings), typeof(M0006_AddColumn_LastAccessed),
+                typeof(M0007_Session_AddColumn_IsLocked), typeof(M0008_CreateTransformTable)
+            };
         }
 
         /// <summary>

@@ -152,9 +152,10 @@ namespace DataStudio.BusinessAccess
             set
             {
                 videoConfigurations = value;
-                var projectDirectory = Path.GetDirectoryName(ProjectExplorerSupport.Model.CurrentProjectFilePath ?? "") ?? "";
                 foreach (var videoInfo in videoConfigurations?.Where(v => v.AbsoluteFilePath == null && v.FilePath != null) ?? Enumerable.Empty<VideoInfo>())
                 {
+                    // The open project is read only when a video needs its folder.
+                    var projectDirectory = Path.GetDirectoryName(ProjectExplorerSupport.Model.CurrentProjectFilePath ?? "") ?? "";
                     videoInfo.AbsoluteFilePath = Path.GetFullPath(Path.Combine(projectDirectory, videoInfo.FilePath));
                 }
                 OnPropertyChanged();

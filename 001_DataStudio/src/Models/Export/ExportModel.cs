@@ -234,7 +234,7 @@ namespace DataStudio.Models.Export
         /// Kept in step only through SelectedVideoPathTypeText. Unrecognised text leaves the
         /// previous value in place.
         /// </summary>
-        public VideoPathType VideoPathType { get; set; }
+        public VideoPathType VideoPathType { get; set; } = VideoPathType.Absolute;
 
         private string selectedVideoPathTypeText = Resources.PathTypeAbsolute;
         public string SelectedVideoPathTypeText

@@ -44,7 +44,7 @@ namespace DataStudio.Views.CaptureConfiguration
                 ListViewDevicePlugins.Items.SortDescriptions.Add(
                     new System.ComponentModel.SortDescription("DeviceName", System.ComponentModel.ListSortDirection.Ascending));
                 ListViewDevicePlugins.Items.SortDescriptions.Add(
-                    new System.ComponentModel.SortDescription("ProtocolText", System.ComponentModel.ListSortDirection.Ascending));
+                    new System.ComponentModel.SortDescription("CaptureProtocolText", System.ComponentModel.ListSortDirection.Ascending));
             }
         }
 

@@ -37,11 +37,11 @@ namespace DataStudio.Views.ProjectExplorer
     #endregion
 
     #region Helpers
-    private void MakeUpdates()
+    private async void MakeUpdates()
     {
-      // A null result leaves the window open; any other result closes it.
-      var result = Support.ImportPythonModelSupport.SaveKnowledgePack();
-      if (result == null) return;
+      // A false result leaves the window open; a true one closes it.
+      var result = await Support.ImportPythonModelSupport.SaveKnowledgePack();
+      if (!result) return;
       Close();
     }
     #endregion

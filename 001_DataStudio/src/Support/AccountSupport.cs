@@ -9,6 +9,8 @@ public static class AccountSupport {
 
     public static void Initialize() {
         Model.IsLoading = true;
+        // An error of an earlier opening would hide the details loaded now.
+        Model.ErrorMessage = null;
         
         // Runs on a background thread so that startup does not wait on the network call.
         ObjectHelper.RunBackgroundThread(() => {

@@ -867,7 +867,14 @@ namespace DataStudio.Models.Common
                     // reads it to locate the Python library. Any load failure lands in the catch
                     // block and is shown to the user.
                     Environment.SetEnvironmentVariable("PYTHONNET_PYDLL", PythonPath);
-                    Python.Runtime.PythonEngine.Initialize();
+                    // An engine started here lets go of the GIL as FileOperations.InitializePythonInstance
+                    // does, since transforms and models take it on other threads; a running engine
+                    // is left as it is.
+                    if (!Python.Runtime.PythonEngine.IsInitialized)
+                    {
+                        Python.Runtime.PythonEngine.Initialize();
+                        Python.Runtime.PythonEngine.BeginAllowThreads();
+                    }
                 }
                 catch (Exception ex)
                 {

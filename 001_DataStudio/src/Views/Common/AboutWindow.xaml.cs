@@ -16,5 +16,10 @@ namespace DataStudio.Views.Common
             this.DataContext = new AboutModel();
             InitializeComponent();
         }
+
+        private void ButtonClose_Click(object sender, System.Windows.RoutedEventArgs e)
+        {
+            Close();
+        }
     }
 }

@@ -143,5 +143,10 @@ namespace DataStudio.Views.Common
             // example, offset 300 with delta 120 becomes 180, which moves the view up.
             ScrollViewerKeyboardShortcuts.ScrollToVerticalOffset(ScrollViewerKeyboardShortcuts.ContentVerticalOffset - e.Delta);
         }
+
+        private void ButtonClose_Click(object sender, RoutedEventArgs e)
+        {
+            Close();
+        }
     }
 }

@@ -374,7 +374,11 @@ namespace DataStudio.BusinessAccess
             // If connected, close the knowledge pack port.
             CaptureDataSupport.DisconnectFromKnowledgePack();
 
+            // Updating opens this project's database, so the open project's database is set back
+            // afterwards (a rename of the open project moves it below).
+            var databaseFileLocation = DatabaseSupport.DatabaseFileLocation;
             var results = UpdateProjectDatabases(newName);
+            DatabaseSupport.DatabaseFileLocation = databaseFileLocation;
             if (!results.Success)
             {
                 results.PrintErrorToast("Could not rename project");

@@ -32,7 +32,11 @@ namespace DataStudio.Properties
         /// </summary>
         public string DevicePlugins { get; set; } = "";
 
-        public string BaseProjectDirectory { get; set; } = "";
+        /// <summary>
+        /// Documents\&lt;company name&gt;\Projects until a sign-in sets the team's directory or
+        /// the user picks another.
+        /// </summary>
+        public string BaseProjectDirectory { get; set; } = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), Resources.CompanyName, "Projects");
 
         public string ExportFolderLocation { get; set; } = "";
 

@@ -285,6 +285,9 @@ namespace DataStudio.Support
                 result.PrintErrorToast("Could not create project");
                 return false;
             }
+            // The new cloud project becomes the linked one: the callers open it with it, and a later
+            // failure removes it again.
+            MainWindowSupport.Model.ConnectModel.SetSelectedProject(MainWindowSupport.Model.ConnectModel.ProjectList.FirstOrDefault(p => p.Uuid == newProject.Uuid));
 
             // This always returns true once Upload succeeds. The cancellation token is never
             // checked.

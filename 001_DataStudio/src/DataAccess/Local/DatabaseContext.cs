@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
 using Newtonsoft.Json;
 using DataStudio.Common.Utilities;
 using DataStudio.DataAccess.DataTransferObjects.CaptureConfigurationInfo;
@@ -39,25 +40,31 @@ namespace DataStudio.DataAccess.Local
         }
 
         /// <summary>
-        /// Structured columns are stored as JSON text.
+        /// Structured columns are stored as JSON text. They are configured by type before the
+        /// model is built, so EF never searches the stored classes for entities of their own.
         /// </summary>
-        protected override void OnModelCreating(ModelBuilder modelBuilder)
+        protected override void ConfigureConventions(ModelConfigurationBuilder configurationBuilder)
         {
-            JsonColumn<ProjectEntity, Dictionary<string, Dictionary<string, string>>>(modelBuilder, nameof(ProjectEntity.CaptureSampleSchema));
-            JsonColumn<ProjectEntity, ImportSettings>(modelBuilder, nameof(ProjectEntity.ImportSettings));
-            JsonColumn<ProjectEntity, List<TrackInfoDto>>(modelBuilder, nameof(ProjectEntity.TrackConfiguration));
-            JsonColumn<ProjectEntity, List<PairedMetadata>>(modelBuilder, nameof(ProjectEntity.PairedCaptureMetadata));
-            JsonColumn<ProjectEntity, SettingsDto>(modelBuilder, "CaptureSettings");
-            JsonColumn<ProjectEntity, SettingsDto>(modelBuilder, nameof(ProjectEntity.Settings));
-            JsonColumn<CaptureEntity, List<VideoInfo>>(modelBuilder, nameof(CaptureEntity.VideoConfigurations));
-            JsonColumn<CaptureConfigurationEntity, CaptureDeviceInfo>(modelBuilder, nameof(CaptureConfigurationEntity.Configuration));
+            JsonColumn<Dictionary<string, Dictionary<string, string>>>(configurationBuilder);
+            JsonColumn<ImportSettings>(configurationBuilder);
+            JsonColumn<List<TrackInfoDto>>(configurationBuilder);
+            JsonColumn<List<PairedMetadata>>(configurationBuilder);
+            JsonColumn<SettingsDto>(configurationBuilder);
+            JsonColumn<List<VideoInfo>>(configurationBuilder);
+            JsonColumn<CaptureDeviceInfo>(configurationBuilder);
         }
 
-        private static void JsonColumn<TEntity, TProperty>(ModelBuilder modelBuilder, string propertyName) where TEntity : class
+        private static void JsonColumn<TProperty>(ModelConfigurationBuilder configurationBuilder)
         {
-            modelBuilder.Entity<TEntity>().Property<TProperty>(propertyName).HasConversion(
-                value => JsonConvert.SerializeObject(value),
-                json => JsonConvert.DeserializeObject<TProperty>(json));
+            configurationBuilder.Properties<TProperty>().HaveConversion<JsonValueConverter<TProperty>>();
+        }
+
+        private class JsonValueConverter<TProperty> : ValueConverter<TProperty, string>
+        {
+            public JsonValueConverter()
+                : base(value => JsonConvert.SerializeObject(value), json => JsonConvert.DeserializeObject<TProperty>(json))
+            {
+            }
         }
 
         public virtual DbSet<ProjectEntity> Project { get; set; }

@@ -11,7 +11,8 @@ namespace DataStudio.Models.Graphing
     /// <summary>
     /// One segment on the graph: a sample range that one or more labels share. The range always
     /// stays inside the capture's samples, SequenceStart to SequenceEnd, and keeps at least two
-    /// samples. Moving keeps the length; resizing (IsEditSize) moves the edge that is set.
+    /// samples. A move sets both edges in turn with the length locked, which keeps the length at
+    /// the capture's ends; resizing (IsEditSize) pushes the other edge when one passes it.
     /// </summary>
     public class SegmentModel : ObservableContent
     {
@@ -125,7 +126,7 @@ namespace DataStudio.Models.Graphing
                 {
                     int length = LockedSegmentLength ?? endSample - startSample;
                     int start = Math.Max(SequenceStart, Math.Min(location, SequenceEnd - length));
-                    SetLocation(start, start + length);
+                    SetLocation(start, endSample);
                 }
             }
         }
@@ -154,7 +155,7 @@ namespace DataStudio.Models.Graphing
                 {
                     int length = LockedSegmentLength ?? endSample - startSample;
                     int end = Math.Min(SequenceEnd, Math.Max(location, SequenceStart + length));
-                    SetLocation(end - length, end);
+                    SetLocation(startSample, end);
                 }
             }
         }

@@ -548,16 +548,22 @@ namespace DataStudio.Models.LabelExplorer
         }
 
         /// <summary>
-        /// Selects the rows and shows the selection in the list, without the list sending it back.
+        /// Selects the rows and shows the selection in the bound list.
         /// </summary>
         private void SelectCaptureLabelValues(List<CaptureLabelValue> captureLabelValues)
         {
             SelectedCaptureLabelValues = captureLabelValues;
-            if (!isInitialized)
+            if (isInitialized)
             {
-                return;
+                ShowSelectionInList(captureLabelValues);
             }
+        }
 
+        /// <summary>
+        /// Selects the rows in the list without the list sending the selection back.
+        /// </summary>
+        private void ShowSelectionInList(List<CaptureLabelValue> captureLabelValues)
+        {
             var listView = segmentExplorerControl.ListViewSegmentExplorer;
             var isSuspended = LabelExplorerSupport.Model.IsSegmentSelectedBindingsSuspended;
             LabelExplorerSupport.Model.IsSegmentSelectedBindingsSuspended = true;
@@ -615,11 +621,7 @@ namespace DataStudio.Models.LabelExplorer
                 return;
             }
 
-            var captureLabelValue = segmentModel.LinkedSegmentBoxModels.FirstOrDefault()?.CaptureLabelValue;
-            if (captureLabelValue != null)
-            {
-                segmentExplorerControl.ListViewSegmentExplorer.ScrollIntoView(captureLabelValue);
-            }
+            ScrollListToSegment(segmentModel);
 
             var visibleRange = GraphSupport.Model.XVisibleRange;
             if (visibleRange != null && segmentModel.StartSample >= visibleRange.Min && segmentModel.EndSample <= visibleRange.Max)
@@ -627,6 +629,18 @@ namespace DataStudio.Models.LabelExplorer
                 return;
             }
             ZoomToSegment();
+        }
+
+        /// <summary>
+        /// Brings the segment's first row into view in the list.
+        /// </summary>
+        private void ScrollListToSegment(SegmentModel segmentModel)
+        {
+            var captureLabelValue = segmentModel.LinkedSegmentBoxModels.FirstOrDefault()?.CaptureLabelValue;
+            if (captureLabelValue != null)
+            {
+                segmentExplorerControl.ListViewSegmentExplorer.ScrollIntoView(captureLabelValue);
+            }
         }
 
         /// <summary>

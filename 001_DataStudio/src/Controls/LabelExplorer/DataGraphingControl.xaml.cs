@@ -41,6 +41,33 @@ namespace DataStudio.Controls.LabelExplorer
 
         #region Events
 
+        /// <summary>
+        /// Records where a right-drag starts on the graph. A right-click on a segment box is handled
+        /// by the box, so it starts no drag.
+        /// </summary>
+        private void SciChartSurface_MouseRightButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        {
+            GraphSupport.Model.MouseLocationStart = GetMouseSample(sender as SciChartSurface, e);
+        }
+
+        /// <summary>
+        /// Records where a right-drag ends, before the segment is added on mouse up.
+        /// </summary>
+        private void SciChartSurface_PreviewMouseRightButtonUp(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        {
+            GraphSupport.Model.MouseLocationEnd = GetMouseSample(sender as SciChartSurface, e);
+        }
+
+        /// <summary>
+        /// The sample under the mouse, from its place across the surface in the visible range.
+        /// </summary>
+        private static long GetMouseSample(SciChartSurface surface, System.Windows.Input.MouseButtonEventArgs e)
+        {
+            var range = GraphSupport.Model.XVisibleRange;
+            if (surface == null || range == null || surface.ActualWidth <= 0) return -1;
+            return (long)Math.Round(range.Min + (range.Max - range.Min) * e.GetPosition(surface).X / surface.ActualWidth);
+        }
+
         private void SciChartSurface_MouseRightButtonUp(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
             // only add segments when having samples in selction

@@ -140,6 +140,7 @@ namespace DataStudio.Models.LabelExplorer
             }
             LabelExplorerSupport.ModelPrimarySession.LoadCaptureLabelValues(CaptureLabelValueList);
             LabelExplorerSupport.ModelSecondarySession.LoadCaptureLabelValues(CaptureLabelValueList);
+            ConfusionMatrixSupport.Model.StartConfusionMatrixThread();
             CaptureNeedSaving = false;
         }
 
@@ -313,6 +314,10 @@ namespace DataStudio.Models.LabelExplorer
                 }
                 RefreshSecondarySessionBindings();
                 RefreshActiveSessionList();
+                if (IsCaptureOpen)
+                {
+                    ConfusionMatrixSupport.Model.StartConfusionMatrixThread();
+                }
             }
         }
 

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using DataStudio.BusinessAccess;
@@ -77,6 +78,13 @@ namespace DataStudio.Views.LabelExplorer {
         private async void ChildWindowBase_PreviewKeyDown(object sender, KeyEventArgs e) {
             CaptureLabelValueResultModel model = DataContext as CaptureLabelValueResultModel;
             await model.KeyEvent(e);
+        }
+
+        /// <summary>
+        /// The rows selected in the list are the ones the keyboard shortcuts act on.
+        /// </summary>
+        private void ListViewResults_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e) {
+            (DataContext as CaptureLabelValueResultModel).SelectedCaptureLabelValueResults = (sender as System.Windows.Controls.ListView).SelectedItems.Cast<CaptureLabelValue>().ToList();
         }
 
         private void Button_ViewDetails_Click(object sender, RoutedEventArgs e) {

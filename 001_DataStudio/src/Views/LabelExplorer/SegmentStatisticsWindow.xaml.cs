@@ -69,8 +69,8 @@ namespace DataStudio.Views.LabelExplorer {
         private void GridViewColumnHeader_Click(object sender, RoutedEventArgs e) {
             GridViewColumnHeader column = sender as GridViewColumnHeader;
             // Headers that map to no sortable property return empty and are ignored rather than
-            // sorted.
-            string sortColumn = ObjectHelper.SortByPropertName(column);
+            // sorted. A header's Tag names the numeric property behind a formatted text column.
+            string sortColumn = column?.Tag as string ?? ObjectHelper.SortByPropertName(column);
             if (string.IsNullOrEmpty(sortColumn)) {
                 return;
             }

@@ -565,11 +565,12 @@ namespace DataStudio.Support
                             {
                                 var newVideoFilePath = Path.Combine(videoLink.NewVideoDirectoryPath, videoLink.NewVideoName);
 
-                                // Only the project-relative FilePath is rewritten here;
-                                // AbsoluteFilePath is left as it was.
+                                // The stored project-relative FilePath and the AbsoluteFilePath
+                                // that the player and the video status read both move.
                                 modifiedVideoConfiguration.FilePath =
                                     ObjectHelper.MakeRelativePath(ProjectExplorerSupport.Model.CurrentProjectFilePath,
                                         newVideoFilePath);
+                                modifiedVideoConfiguration.AbsoluteFilePath = newVideoFilePath;
                                 videoLink.Capture.VideoConfigurations = currentVideoConfigurations;
                                 videoCount++;
 

@@ -295,6 +295,14 @@ namespace DataStudio.Models.LabelExplorer
                 LabelExplorerSupport.ModelPrimarySession.CurrentSession = value;
                 RefreshPrimarySessionBindings();
                 RefreshActiveSessionList();
+                if (value != null)
+                {
+                    // Kept in the project so it opens on the same session, and the Project
+                    // Explorer totals follow the session.
+                    ProjectExplorerSupport.Model.CurrentProject.Settings.LastLabelModeSessionId = value.LocalId;
+                    SettingsSupport.SaveProjectSettings();
+                    ProjectExplorerSupport.RefreshProjectExplorerSegmentTotals(LabelExplorerSupport.ModelPrimarySession);
+                }
             }
         }
 
@@ -307,10 +315,22 @@ namespace DataStudio.Models.LabelExplorer
                 selectedSecondarySession = value;
                 previous?.Unselect();
                 value?.Unselect();
+                if (value == null && previous != null)
+                {
+                    // Its track is found through the session, so it goes before the list is emptied.
+                    LabelExplorerSupport.CloseSecondarySession(previous);
+                }
                 LabelExplorerSupport.ModelSecondarySession.CurrentSession = value;
                 if (value != null && !IsSecondarySessionTrackAdded)
                 {
                     LabelExplorerSupport.AddSecondarySessionTrack();
+                }
+                if (value != null)
+                {
+                    ProjectExplorerSupport.Model.CurrentProject.Settings.LastSecondarySessionId = value.LocalId;
+                    SettingsSupport.SaveProjectSettings();
+                    ProjectExplorerSupport.AddSecondarySessionColumns(value);
+                    ProjectExplorerSupport.RefreshProjectExplorerSegmentTotals(LabelExplorerSupport.ModelSecondarySession);
                 }
                 RefreshSecondarySessionBindings();
                 RefreshActiveSessionList();

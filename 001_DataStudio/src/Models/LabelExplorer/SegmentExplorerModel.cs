@@ -118,6 +118,12 @@ namespace DataStudio.Models.LabelExplorer
                 }
                 OnPropertyChanged(nameof(SelectedCaptureLabelValues));
                 OnPropertyChanged(nameof(IsSingleSegmentModelSelected));
+
+                // The segment commands act on the session whose segments were selected last.
+                if (selectedCaptureLabelValues.Count > 0)
+                {
+                    LabelExplorerSupport.Model.FocusSessionModel(this);
+                }
             }
         }
 

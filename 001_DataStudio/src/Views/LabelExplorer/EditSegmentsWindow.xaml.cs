@@ -71,6 +71,11 @@ namespace DataStudio.Views.LabelExplorer
             await model.KeyEvent(e);
         }
 
+        private void ListViewResults_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
+        {
+            EditSegmentSupport.Model.SelectedCaptureLabelValueResults = (sender as System.Windows.Controls.ListView).SelectedItems.Cast<BusinessAccess.CaptureLabelValue>().ToList();
+        }
+
         private void Button_ViewDetails_Click(object sender, RoutedEventArgs e)
         {
             LogManager.Model.OpenEventLogWindow();

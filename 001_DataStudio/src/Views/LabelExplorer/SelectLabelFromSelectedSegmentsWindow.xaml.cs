@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Windows;
 using DataStudio.Common.Utilities;
 using DataStudio.Support;
@@ -26,6 +27,12 @@ namespace DataStudio.Views.LabelExplorer
             // segments and then closes the window.
             LabelSelectSupport.UpdateLabelsAction = () => {                
                 LabelExplorerSupport.Model.SelectedSessionModel.SelectLabelValues();
+                // With "Auto add" on, the picked values label the segments added from now on.
+                if (LabelExplorerSupport.Model.AutoAddSegmentLabel)
+                {
+                    LabelExplorerSupport.Model.AutoAddSegmentLabels.Clear();
+                    LabelExplorerSupport.Model.AutoAddSegmentLabels.AddRange(LabelSelectSupport.Model.AvailableSegmentLabelsList.Select(a => a.SelectedLabelValue).Where(v => v != null));
+                }
                 Close();                
             };
 

@@ -99,6 +99,18 @@ namespace DataStudio.Support
         }
 
         /// <summary>
+        /// Makes one change (a bulk add, update or remove) in a context of its own and saves it.
+        /// </summary>
+        private static DataAccessResults SaveInNewContext(Action<DatabaseContext> change)
+        {
+            using (var databaseContext = new DatabaseContext())
+            {
+                change(databaseContext);
+                return SaveChanges(databaseContext);
+            }
+        }
+
+        /// <summary>
         /// Cuts every row of the project loose from the cloud so the project can be uploaded as new.
         /// Children are handled before the tables they belong to, so a cascade delete never removes
         /// a row that is still to be written.
@@ -328,29 +340,17 @@ namespace DataStudio.Support
 
         public static DataAccessResults BulkAddCaptureLabelValueEntities(List<CaptureLabelValueEntity> captureLabelValueEntities)
         {
-            using (var databaseContext = new DatabaseContext())
-            {
-                databaseContext.CaptureLabelValue.AddRange(captureLabelValueEntities);
-                return SaveChanges(databaseContext);
-            }
+            return SaveInNewContext(databaseContext => databaseContext.CaptureLabelValue.AddRange(captureLabelValueEntities));
         }
 
         public static DataAccessResults BulkUpdateCaptureLabelValueEntities(List<CaptureLabelValueEntity> captureLabelValueEntities)
         {
-            using (var databaseContext = new DatabaseContext())
-            {
-                databaseContext.UpdateRange(captureLabelValueEntities);
-                return SaveChanges(databaseContext);
-            }
+            return SaveInNewContext(databaseContext => databaseContext.UpdateRange(captureLabelValueEntities));
         }
 
         public static DataAccessResults BulkRemoveCaptureLabelValueEntities(List<CaptureLabelValueEntity> captureLabelValueEntities)
         {
-            using (var databaseContext = new DatabaseContext())
-            {
-                databaseContext.RemoveRange(captureLabelValueEntities);
-                return SaveChanges(databaseContext);
-            }
+            return SaveInNewContext(databaseContext => databaseContext.RemoveRange(captureLabelValueEntities));
         }
 
         #endregion
@@ -424,38 +424,22 @@ namespace DataStudio.Support
 
         public static DataAccessResults BulkAddCaptureMetadataValueEntities(List<CaptureMetadataValueEntity> captureMetadataValueEntities)
         {
-            using (var databaseContext = new DatabaseContext())
-            {
-                databaseContext.CaptureMetadataValue.AddRange(captureMetadataValueEntities);
-                return SaveChanges(databaseContext);
-            }
+            return SaveInNewContext(databaseContext => databaseContext.CaptureMetadataValue.AddRange(captureMetadataValueEntities));
         }
 
         public static DataAccessResults BulkUpdateCaptureMetadataValueEntities(List<CaptureMetadataValueEntity> captureMetadataValueEntities)
         {
-            using (var databaseContext = new DatabaseContext())
-            {
-                databaseContext.UpdateRange(captureMetadataValueEntities);
-                return SaveChanges(databaseContext);
-            }
+            return SaveInNewContext(databaseContext => databaseContext.UpdateRange(captureMetadataValueEntities));
         }
 
         public static DataAccessResults BulkRemoveCaptureMetadataValueEntities(List<CaptureMetadataValueEntity> captureMetadataValueEntities)
         {
-            using (var databaseContext = new DatabaseContext())
-            {
-                databaseContext.RemoveRange(captureMetadataValueEntities);
-                return SaveChanges(databaseContext);
-            }
+            return SaveInNewContext(databaseContext => databaseContext.RemoveRange(captureMetadataValueEntities));
         }
 
         public static DataAccessResults BulkUpdateCaptureEntities(List<CaptureEntity> captureEntities)
         {
-            using (var databaseContext = new DatabaseContext())
-            {
-                databaseContext.UpdateRange(captureEntities);
-                return SaveChanges(databaseContext);
-            }
+            return SaveInNewContext(databaseContext => databaseContext.UpdateRange(captureEntities));
         }
 
         #endregion

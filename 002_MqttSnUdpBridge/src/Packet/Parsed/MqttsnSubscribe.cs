@@ -2,7 +2,7 @@ using MqttSnUdpBridge.Utilities;
 
 namespace MqttSnUdpBridge.Packet.Parsed
 {
-    sealed internal class MqttsnSubscribe : MqttsnParsedMsg
+    internal class MqttsnSubscribe : MqttsnParsedMsg
     {
         public MqttsnFlags Flags;
         public int MsgId;
@@ -13,7 +13,12 @@ namespace MqttSnUdpBridge.Packet.Parsed
         public MqttsnTopicId TopicIdDecoded;
 
         // [len][type][flags][msgid][topicname or topicid]
-        public MqttsnSubscribe(MqttsnRawPacket raw) : base(null, MqttsnMsgType.Subscribe)
+        public MqttsnSubscribe(MqttsnRawPacket raw) : this(raw, MqttsnMsgType.Subscribe)
+        {
+        }
+
+        // UNSUBSCRIBE has the same layout and passes its own type here.
+        protected MqttsnSubscribe(MqttsnRawPacket raw, MqttsnMsgType t) : base(null, t)
         {
             Flags = new MqttsnFlags();
             MsgId = 0;

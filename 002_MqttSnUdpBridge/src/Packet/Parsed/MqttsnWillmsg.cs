@@ -2,12 +2,17 @@ using MqttSnUdpBridge.Utilities;
 
 namespace MqttSnUdpBridge.Packet.Parsed
 {
-    sealed internal class MqttsnWillmsg : MqttsnParsedMsg
+    internal class MqttsnWillmsg : MqttsnParsedMsg
     {
         public MqttsnStringByteConverter WillMsg;
 
         // [len][type][willmsg]
-        public MqttsnWillmsg(MqttsnRawPacket raw) : base(null, MqttsnMsgType.Willmsg)
+        public MqttsnWillmsg(MqttsnRawPacket raw) : this(raw, MqttsnMsgType.Willmsg)
+        {
+        }
+
+        // WILLMSGUPD has the same layout and passes its own type here.
+        protected MqttsnWillmsg(MqttsnRawPacket raw, MqttsnMsgType t) : base(null, t)
         {
             WillMsg = new MqttsnStringByteConverter();
             if (raw != null)

@@ -1,31 +1,10 @@
-using MqttSnUdpBridge.Utilities;
-
 namespace MqttSnUdpBridge.Packet.Parsed
 {
-    sealed internal class MqttsnWillmsgupd : MqttsnParsedMsg
+    // [len][type][willmsg], decoded as WILLMSG
+    sealed internal class MqttsnWillmsgupd : MqttsnWillmsg
     {
-        public MqttsnStringByteConverter WillMsg;
-
-        // [len][type][willmsg]
-        public MqttsnWillmsgupd(MqttsnRawPacket raw) : base(null, MqttsnMsgType.Willmsgupd)
+        public MqttsnWillmsgupd(MqttsnRawPacket raw) : base(raw, MqttsnMsgType.Willmsgupd)
         {
-            WillMsg = new MqttsnStringByteConverter();
-            if (raw != null)
-            {
-                Decode(raw);
-            }
-        }
-
-        public override void Decode(MqttsnRawPacket pkt)
-        {
-            DecodeStart(pkt);
-            // The will message is the whole body.
-            WillMsg = RdString(-1);
-            DecodeEnd();
-            if (DecodeOk)
-            {
-                DecodedText += " m:" + WillMsg.AsStringSafe;
-            }
         }
     }
 }

@@ -2,13 +2,18 @@ using MqttSnUdpBridge.Utilities;
 
 namespace MqttSnUdpBridge.Packet.Parsed
 {
-    sealed internal class MqttsnWilltopic : MqttsnParsedMsg
+    internal class MqttsnWilltopic : MqttsnParsedMsg
     {
         public MqttsnFlags Flags;
         public MqttsnStringByteConverter WillTopic;
 
         // [len][type][flags][willtopic], or [len][type] alone to delete the will
-        public MqttsnWilltopic(MqttsnRawPacket raw) : base(null, MqttsnMsgType.Willtopic)
+        public MqttsnWilltopic(MqttsnRawPacket raw) : this(raw, MqttsnMsgType.Willtopic)
+        {
+        }
+
+        // WILLTOPICUPD has the same layout and passes its own type here.
+        protected MqttsnWilltopic(MqttsnRawPacket raw, MqttsnMsgType t) : base(null, t)
         {
             Flags = new MqttsnFlags();
             WillTopic = new MqttsnStringByteConverter();

@@ -114,13 +114,45 @@ namespace SciChart.Charting.Model.DataSeries
         private readonly TZ[,] zValues;
         private readonly TX xStart;
         private readonly TX xStep;
+        private readonly TY yStart;
+        private readonly TY yStep;
 
         public UniformHeatmapDataSeries(TZ[,] zValues, TX xStart, TX xStep, TY yStart, TY yStep)
         {
             this.zValues = zValues;
             this.xStart = xStart;
             this.xStep = xStep;
+            this.yStart = yStart;
+            this.yStep = yStep;
         }
+
+        public string SeriesName { get; set; }
+
+        public object Tag { get; set; }
+
+        public IComparable XMin => xStart;
+
+        public IComparable YMin => yStart;
+
+        /// <summary>
+        /// The top edge of the last row: yStart + yStep * number of rows.
+        /// </summary>
+        public IComparable YMax => RowStart(zValues.GetLength(0));
+
+        /// <summary>
+        /// The bottom edge of each row.
+        /// </summary>
+        public IList YValues => Enumerable.Range(0, zValues.GetLength(0)).Select(RowStart).ToList();
+
+        /// <summary>
+        /// Sets every cell to the default value.
+        /// </summary>
+        public void Clear(bool flag)
+        {
+            Array.Clear(zValues);
+        }
+
+        private IComparable RowStart(int row) => (IComparable)Convert.ChangeType(Convert.ToDouble(yStart) + Convert.ToDouble(yStep) * row, typeof(TY));
 
         /// <summary>
         /// The right edge of the last column: xStart + xStep * number of columns.
@@ -134,8 +166,7 @@ namespace SciChart.Charting.Model.DataSeries.Heatmap2DArrayDataSeries
     /// <summary>
     /// A heatmap of values on an X/Y grid.
     /// </summary>
-    public interface IHeatmapDataSeries
+    public interface IHeatmapDataSeries : IDataSeries
     {
-        IComparable XMax { get; }
     }
 }

@@ -103,6 +103,13 @@ namespace SciChart.Charting.Visuals.RenderableSeries
     }
 
     /// <summary>
+    /// A heatmap whose cells sit on an even grid.
+    /// </summary>
+    public class FastUniformHeatmapRenderableSeries : BaseRenderableSeries
+    {
+    }
+
+    /// <summary>
     /// A column from ZeroLineY to each point, filled with Fill.
     /// </summary>
     public class FastColumnRenderableSeries : BaseRenderableSeries

@@ -1,10 +1,13 @@
 // Stand-in for SciChart, which no registry serves: chart surfaces, overview and scrollbar that hold their axes, annotations and ranges, drawing nothing.
 using System;
+using System.Collections.ObjectModel;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using SciChart.Charting.Visuals.Annotations;
 using SciChart.Charting.Visuals.Axes;
 using SciChart.Charting.Visuals.Events;
+using SciChart.Charting.Visuals.RenderableSeries;
 using SciChart.Data.Model;
 
 namespace SciChart.Charting.Visuals
@@ -18,7 +21,7 @@ namespace SciChart.Charting.Visuals
     }
 
     /// <summary>
-    /// Holds a chart's X and Y axes and its annotations.
+    /// Holds a chart's X and Y axes, its series and its annotations.
     /// </summary>
     public class SciChartSurface : Control, ISciChartSurface
     {
@@ -28,9 +31,21 @@ namespace SciChart.Charting.Visuals
 
         public static readonly DependencyProperty AnnotationsProperty = DependencyProperty.Register(nameof(Annotations), typeof(AnnotationCollection), typeof(SciChartSurface));
 
+        public static readonly DependencyProperty RenderableSeriesProperty = DependencyProperty.Register(nameof(RenderableSeries), typeof(ObservableCollection<IRenderableSeries>), typeof(SciChartSurface));
+
         public SciChartSurface()
         {
             Annotations = new AnnotationCollection();
+            var declaredSeries = new ObservableCollection<IRenderableSeries>();
+            RenderableSeries = declaredSeries;
+            // Series declared on the surface in XAML bind against the surface's data context.
+            DataContextChanged += (sender, e) =>
+            {
+                foreach (var series in declaredSeries.OfType<FrameworkElement>())
+                {
+                    series.DataContext = e.NewValue;
+                }
+            };
         }
 
         public IAxis XAxis
@@ -49,6 +64,12 @@ namespace SciChart.Charting.Visuals
         {
             get => (AnnotationCollection)GetValue(AnnotationsProperty);
             set => SetValue(AnnotationsProperty, value);
+        }
+
+        public ObservableCollection<IRenderableSeries> RenderableSeries
+        {
+            get => (ObservableCollection<IRenderableSeries>)GetValue(RenderableSeriesProperty);
+            set => SetValue(RenderableSeriesProperty, value);
         }
 
         /// <summary>

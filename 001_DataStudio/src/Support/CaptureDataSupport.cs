@@ -58,14 +58,14 @@ namespace DataStudio.Support
     {
         private static DateTime LastUpdateTime { get; set; }
         private static double TotalSecondsElapsed { get; set; }
-        public static List<LogDetailDto> RecordCaptureUpdates { get; set; }
+        public static List<LogDetailDto> RecordCaptureUpdates { get; set; } = new List<LogDetailDto>();
 
         public static readonly CaptureDataModel Model = new CaptureDataModel();
 
         public static FileStream KnowledgePackDllFileStream { get; set; }
         public static ModelRunnerInterface KnowledgePackRunner { get; set; }
 
-        private static readonly DispatcherTimer RecordingDispatcherTimer = new DispatcherTimer();
+        private static readonly DispatcherTimer RecordingDispatcherTimer = new DispatcherTimer(TimeSpan.FromSeconds(1), DispatcherPriority.Normal, RecordTimerTick, Dispatcher.CurrentDispatcher) { IsEnabled = false };
         private static readonly Stopwatch RecordingTimeStopwatch = new Stopwatch();
         private static readonly Stopwatch LiveLabelTimerStopwatch = new Stopwatch();
 

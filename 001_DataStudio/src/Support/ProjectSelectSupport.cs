@@ -552,6 +552,7 @@ namespace DataStudio.Support
 
             LabelExplorerSupport.LoadLabelSettings();
             CaptureDataSupport.LoadCaptureSettings();
+            CaptureDataSupport.RefreshLabelValueBindings();
             ProjectExplorerSupport.Model.LoadKnowledgePackModelSettings();
 
             if (!string.IsNullOrEmpty(Settings.Default.UserSettings.PythonPath))

@@ -7,6 +7,7 @@ using DataStudio.Views.LabelExplorer;
 using MahApps.Metro.SimpleChildWindow;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -97,6 +98,14 @@ namespace DataStudio.Views.Capture
         {
             var vm = DataContext as CaptureLabelValueResultModel;
             await vm.KeyEvent(e);
+        }
+
+        /// <summary>
+        /// The rows selected in the list are the ones the keyboard shortcuts act on.
+        /// </summary>
+        private void ListViewResults_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            (DataContext as CaptureLabelValueResultModel).SelectedCaptureLabelValueResults = (sender as ListView).SelectedItems.Cast<CaptureLabelValue>().ToList();
         }
 
         private void Button_ViewDetails_Click(object sender, RoutedEventArgs e)

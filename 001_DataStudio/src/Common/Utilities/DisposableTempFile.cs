@@ -19,14 +19,16 @@ namespace DataStudio.Common.Utilities
         }
 
         /// <summary>
-        /// A file named name plus the extension of type (for example "walk.qlsm"), in a folder of
-        /// its own so that files of the same name do not meet. The file itself is not created.
+        /// A file named name plus the extension of type (for example "walk.qlsm"), unless name
+        /// already ends with it, in a folder of its own so that files of the same name do not meet.
+        /// The file itself is not created.
         /// </summary>
         public DisposableTempFile(string name, Enumerations.FileType type)
         {
             directoryPath = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
             Directory.CreateDirectory(directoryPath);
-            FilePath = Path.Combine(directoryPath, name + "." + type.ToString().ToLowerInvariant());
+            string extension = "." + type.ToString().ToLowerInvariant();
+            FilePath = Path.Combine(directoryPath, name.EndsWith(extension, StringComparison.OrdinalIgnoreCase) ? name : name + extension);
         }
 
         public string FilePath { get; }

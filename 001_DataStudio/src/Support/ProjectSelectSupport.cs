@@ -553,6 +553,7 @@ namespace DataStudio.Support
             LabelExplorerSupport.LoadLabelSettings();
             CaptureDataSupport.LoadCaptureSettings();
             ProjectExplorerSupport.Model.LoadKnowledgePackModelSettings();
+            ImportSupport.LoadImportConfiguration(project.ImportSettings);
 
             if (!string.IsNullOrEmpty(Settings.Default.UserSettings.PythonPath))
             {

@@ -201,6 +201,10 @@ namespace DataStudio.Models.Import
             {
                 skipLines = value;
                 OnPropertyChanged(nameof(SkipLines));
+                if (FilesToBeAdded.Count > 0)
+                {
+                    SelectBaseFile();
+                }
             }
         }
 

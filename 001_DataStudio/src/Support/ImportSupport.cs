@@ -186,8 +186,8 @@ namespace DataStudio.Support
 
 				    if (!validConfiguration)
 				    {
-					    // Switches to tab 1 so the unmapped columns are in view.
-					    ImportModel.SelectedTabIndex = 1;
+					    // Switches to tab 2 (Project Schema) so the unmapped columns are in view.
+					    ImportModel.SelectedTabIndex = 2;
 				    }
 			    }
             }

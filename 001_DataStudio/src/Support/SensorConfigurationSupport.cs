@@ -254,6 +254,7 @@ namespace DataStudio.Support
             {
                 case WindowOriginSensorConfiguration.Import:
                     ImportSupport.ImportModel.ImportCaptureConfiguration = Model.SelectedCaptureConfiguration;
+                    Model.IsFileImport = false;
                     await ImportSupport.ImportFiles();
                     break;
                 case WindowOriginSensorConfiguration.DataCollection:

@@ -21,10 +21,14 @@ namespace DataStudio.Models.CaptureConfiguration
         public WindowOriginSensorConfiguration WindowOrigin
         {
             get => windowOrigin;
-            set { windowOrigin = value; OnPropertyChanged(); OnPropertyChanged(nameof(IsFileImport)); }
+            set { windowOrigin = value; IsFileImport = value == WindowOriginSensorConfiguration.Import; OnPropertyChanged(); OnPropertyChanged(nameof(IsFileImport)); }
         }
 
-        public bool IsFileImport => WindowOrigin == WindowOriginSensorConfiguration.Import;
+        /// <summary>
+        /// True from an import's opening of these windows until the configuration is bound, which
+        /// imports the files.
+        /// </summary>
+        public bool IsFileImport { get; set; }
 
         public bool HasCaptureConfigurations => SelectCaptureConfigurationList.Count > 0;
 

@@ -106,7 +106,6 @@ namespace DataStudio.Views.Session
                 Name = SessionSupport.Model.NewSessionName.Trim(),
             };
 
-            // If neither radio button is checked, nothing is saved and the window just closes.
             if (RadioManual.IsChecked.Value)
             {
                 session.Custom = true;

@@ -121,9 +121,9 @@ namespace DataStudio.Support
                 }
                 Capture capture = LabelExplorerSupport.Model.CurrentFileInfo;
                 List<CaptureLabelValue> currentSegments = session.CaptureLabelValues.Where(s => s.Capture.LocalId == capture.LocalId).Select(s => s).ToList();
-                // The open file's segments being edited are the ground truth for the chosen
-                // session's segments at the same capture.
-                List<CaptureLabelValue> newCaptureLabelValues = FindOverlappingLabels(label, session, capture, secondCaptureLabelValues,
+                // The chosen session's segments at the open file are the ground truth for the
+                // segments being edited, and new rows belong to the session being edited.
+                List<CaptureLabelValue> newCaptureLabelValues = FindOverlappingLabels(label, explorer.CurrentSession, capture, secondCaptureLabelValues,
                     currentSegments, overlapPercent, noMatchEmpty, false);
                 
                 //Add Label Value results to CaptureLabelValueResults

@@ -554,6 +554,7 @@ namespace DataStudio.Support
             CaptureDataSupport.LoadCaptureSettings();
             CaptureDataSupport.RefreshLabelValueBindings();
             ProjectExplorerSupport.Model.LoadKnowledgePackModelSettings();
+            ImportSupport.LoadImportConfiguration(project.ImportSettings);
 
             if (!string.IsNullOrEmpty(Settings.Default.UserSettings.PythonPath))
             {

@@ -26,6 +26,7 @@ namespace DataStudio.Models.LabelExplorer
     using Label = DataStudio.BusinessAccess.Label;
     using Capture = DataStudio.BusinessAccess.Capture;
     using Session = DataStudio.BusinessAccess.Session;
+    using CustomSessionObject = DataStudio.Models.Session.CustomSessionObject;
 
     /// <summary>
     /// State of Label mode: the open capture, its segments and metadata, the primary and secondary
@@ -282,6 +283,21 @@ namespace DataStudio.Models.LabelExplorer
         #endregion Metadata selection
 
         #region Sessions
+
+        /// <summary>
+        /// The project's sessions, for the Project Explorer's "in session" menus.
+        /// </summary>
+        public ObservableCollection<Session> Sessions => SessionSupport.Model.ProjectSessions;
+
+        /// <summary>
+        /// The project's sessions as menu items; rebuilt when a session is added or removed.
+        /// </summary>
+        public List<CustomSessionObject> CustomSessionObjects => Sessions.Select(s => new CustomSessionObject(s, null)).ToList();
+
+        public void RefreshCustomSessionObjects()
+        {
+            OnPropertyChanged(nameof(CustomSessionObjects));
+        }
 
         public Session SelectedPrimarySession
         {

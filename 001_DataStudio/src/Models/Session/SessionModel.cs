@@ -34,6 +34,11 @@ namespace DataStudio.Models.Session
 
         public ObservableCollection<DataStudio.BusinessAccess.Session> ProjectSessions { get; } = new ObservableCollection<DataStudio.BusinessAccess.Session>();
 
+        public SessionModel()
+        {
+            ProjectSessions.CollectionChanged += (sender, e) => LabelExplorerSupport.Model.RefreshCustomSessionObjects();
+        }
+
         private bool isSessionSegmentsEmpty = false;
         public bool IsSessionSegmentsEmpty
         {

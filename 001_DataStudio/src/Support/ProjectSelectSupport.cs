@@ -695,6 +695,7 @@ namespace DataStudio.Support
             ProjectExplorerSupport.LoadCaptureConfigurations();
             controller?.SetMessage("Loading files...");
             ProjectExplorerSupport.LoadCaptures();
+            SessionSupport.RefreshSessionSegmentTotals(SessionSupport.Model.ProjectSessions.ToList());
             ProjectExplorerSupport.LoadCaptureMetadataValues(ProjectExplorerSupport.Model.CaptureFileInfos);
             ProjectExplorerSupport.LoadColumns();
             ProjectExplorerSupport.LoadProjectSchema();

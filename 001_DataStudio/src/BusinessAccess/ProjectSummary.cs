@@ -388,6 +388,8 @@ namespace DataStudio.BusinessAccess
             //Update project files
             if (!string.IsNullOrEmpty(LocalProjectPath))
             {
+                // Pooled connections keep the project file open, which blocks the moves on Windows.
+                Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
                 //Rename project directory and files
                 var oldDirectory = Path.GetDirectoryName(LocalProjectPath);
                 // The project is expected to sit in a folder named after it inside a shared

@@ -80,6 +80,8 @@ namespace DataStudio.Support
 
                     if (isLocal && project.HasLocalProject)
                     {
+                        // Pooled connections keep the project file open, which blocks the delete on Windows.
+                        Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
                         var projectDirectory = Path.GetDirectoryName(project.LocalProjectPath);
                         var isDeleted = Path.GetFileName(projectDirectory).Equals(project.LocalProjectNameNoExtension, StringComparison.OrdinalIgnoreCase)
                             ? FileOperations.DeleteDirectory(projectDirectory)

@@ -64,7 +64,7 @@ namespace DataStudio.Controls.ProjectProperties
 
         private void TextBox_KeyDown(object sender, KeyEventArgs e)
         {
-            // The TextBox binding uses UpdateSourceTrigger=Explicit, so typed text reaches Value
+            // The TextBox binding uses UpdateSourceTrigger=Explicit, so typed text reaches Rename
             // only here; Return, Tab and Escape all commit, and Escape does not discard the edit.
             if (e.Key == Key.Return || e.Key == Key.Tab || e.Key == Key.Escape)
             {

@@ -77,7 +77,7 @@ namespace DataStudio.Views.ProjectProperties
 
         private void TextBox_KeyDown(object sender, KeyEventArgs e)
         {
-            // The Name binding is Explicit, so the edited name reaches the label only on Return,
+            // The Rename binding is Explicit, so the edited name reaches the label only on Return,
             // Tab or Escape. Escape commits as well.
             if (e.Key == Key.Return || e.Key == Key.Tab || e.Key == Key.Escape)
             {

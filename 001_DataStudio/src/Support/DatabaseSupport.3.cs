@@ -498,13 +498,17 @@ namespace DataStudio.Support
         #region Sync
 
         /// <summary>
-        /// Returns quietly without a connected cloud project; download runs before upload.
+        /// Returns quietly without a connected cloud project. The list is reloaded from the cloud
+        /// first, as for sessions; download runs before upload.
         /// </summary>
         public static void SyncCaptureConfigurations()
         {
             if (!MainWindowSupport.Model.ConnectModel.IsCloudProjectConnected)
                 return;
             LogManager.Info("Syncing sensor configurations");
+            var results = MainWindowSupport.Model.ConnectModel.LoadCaptureConfigurationList();
+            if (!results.Success)
+                throw new SyncException(CAPTURE_CONFIGURATION_NAME, results);
             SyncDownCaptureConfigurations();
             SyncUpCaptureConfigurations();
         }

@@ -226,7 +226,7 @@ namespace DataStudio.Models.Connection
             SelectedProject = project;
             if (IsCloudProjectConnected)
             {
-                var results = LoadList(Connection.Get($"project/{project.Uuid}/captureconfiguration/"), CaptureConfigurations, c => c.Initialize(Connection, project));
+                var results = LoadCaptureConfigurationList();
                 if (!results.Success)
                 {
                     results.PrintError("Could not load sensor configurations");
@@ -252,6 +252,11 @@ namespace DataStudio.Models.Connection
         {
             OnPropertyChanged(nameof(IsCloudProjectConnected));
             OnPropertyChanged(nameof(IsSyncProject));
+        }
+
+        public DataAccessResults LoadCaptureConfigurationList()
+        {
+            return LoadList(Connection.Get($"project/{SelectedProject.Uuid}/captureconfiguration/"), CaptureConfigurations, c => c.Initialize(Connection, SelectedProject));
         }
 
         public bool LoadSessionList()

@@ -1190,7 +1190,8 @@ namespace DataStudio.Views.ProjectExplorer
 
         private async void MenuItem_EditKnowledgePackParameters_Click(object sender, RoutedEventArgs e)
         {
-            if (ListViewKnowledgePacks.SelectedItem is BusinessAccess.KnowledgePack knowledgePack)
+            // Only Python models have parameters to edit; DLL and cloud-only models have none.
+            if (ListViewKnowledgePacks.SelectedItem is BusinessAccess.KnowledgePack knowledgePack && knowledgePack.IsPython)
             {
                 await EditParametersSupport.LoadEditParametersWindow(knowledgePack, false);
             }

@@ -240,7 +240,7 @@ namespace DataStudio.Support
 
         public static void LoadVideoConfigurations(List<VideoInfo> videoConfigurations)
         {
-            if (videoConfigurations is null) { return; }
+            videoConfigurations ??= new List<VideoInfo>();
 
             foreach (var currentVideo in videoConfigurations)
             {

@@ -14,6 +14,7 @@ namespace DataStudio.Tests
     /// change on a labelled box marks the open file as changed, which refreshes the window title
     /// (WPF), so the location rules run on segments without boxes.
     /// </summary>
+    [Collection("LabelExplorer")]
     public class SegmentRulesTests
     {
         private static SegmentModel Segment(int start, int end, SegmentExplorerModel model = null) => new SegmentModel(start, end, 100, 0, 999, model);

@@ -120,6 +120,7 @@ namespace DataStudio.Support
             if (Model.RemoteDeviceSensors != null && Model.RemoteDeviceSensors.Count > 0)
             {
                 result = true;
+                Model.XVisibleRangeLimit = new DoubleRange(MainWindowSupport.Extractor.FirstExtractedTimeValue, MainWindowSupport.Extractor.LastExtractedTimeValue);
 
                 AddTransformSensors();
 
@@ -574,7 +575,7 @@ namespace DataStudio.Support
         /// </summary>
         public static void MoveSegments(int sampleNumber)
         {
-            foreach (CaptureLabelValue captureLabelValue in LabelExplorerSupport.Model.SelectedSessionModel.SelectedCaptureLabelValues)
+            foreach (CaptureLabelValue captureLabelValue in LabelExplorerSupport.Model.SelectedSessionModel.SelectedCaptureLabelValues.DistinctBy(c => c.SegmentModel))
             {
                 captureLabelValue.SegmentModel.ResetFileStatus();
                 // The length is locked before the move so that the segment keeps its size while

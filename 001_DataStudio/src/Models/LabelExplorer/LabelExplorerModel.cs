@@ -63,6 +63,10 @@ namespace DataStudio.Models.LabelExplorer
             {
                 currentFileInfo = value;
                 CurrentFileCaptureConfiguration = value?.CaptureConfiguration;
+                if (value == null)
+                {
+                    CaptureLabelValueList.Clear();
+                }
                 OnPropertyChanged(nameof(CurrentFileInfo));
                 RefreshCaptureOpen();
             }

@@ -48,7 +48,7 @@ namespace DataStudio.Common.Utilities.Enumerations
 
     public enum ApplicationWindow { Main, Project }
 
-    public enum ZIndexDirection { Bottom0To1000, BringToFront, SendToBack }
+    public enum ZIndexDirection { Bottom0To1000, BringToFront, SendToBack = Bottom0To1000 }
 
     public enum VideoTimeStatus { Update, DoNotUpdate, CalculateTimeSpan }
 

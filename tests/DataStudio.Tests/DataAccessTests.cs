@@ -130,6 +130,42 @@ public class ConnectionDaoTests
     }
 
     /// <summary>
+    /// A project item is added at its collection and updated at its Uuid below it, taking back
+    /// what the server assigns.
+    /// </summary>
+    [Fact]
+    public void ProjectItemAddAndUpdate_UseItsEndpointAndTakeBackServerFields()
+    {
+        var itemUuid = Guid.NewGuid();
+        using var server = new LoopbackServer(HttpStatusCode.OK, $"{{\"uuid\":\"{itemUuid}\",\"value\":\"Run\",\"created_at\":\"2026-01-02T03:04:05\",\"last_modified\":\"2026-02-03T04:05:06\"}}");
+        var userSettings = Settings.Default.UserSettings;
+        var savedAddress = userSettings.ServerAddress;
+        userSettings.ServerAddress = server.Address;
+        var connection = new ConnectionDao();
+        try
+        {
+            connection.PrepareClient();
+        }
+        finally
+        {
+            userSettings.ServerAddress = savedAddress;
+        }
+        var project = new ProjectDao { Uuid = Guid.NewGuid() };
+        var labelUuid = Guid.NewGuid();
+        var labelValue = new LabelValueDao(true, labelUuid) { Value = "Walk" };
+        labelValue.Initialize(connection, project);
+
+        Assert.True(labelValue.Add().Success);
+        Assert.Equal(("POST", $"/project/{project.Uuid}/metadata/{labelUuid}/labelvalue/"), (server.Method, server.Path));
+        Assert.Equal((itemUuid, new DateTime(2026, 1, 2, 3, 4, 5), "Walk"), (labelValue.Uuid, labelValue.CreatedAt, labelValue.Value));
+
+        labelValue.LastModified = null;
+        Assert.True(labelValue.Update().Success);
+        Assert.Equal(("PUT", $"/project/{project.Uuid}/metadata/{labelUuid}/labelvalue/{itemUuid}/"), (server.Method, server.Path));
+        Assert.Equal(new DateTime(2026, 2, 3, 4, 5, 6), labelValue.LastModified);
+    }
+
+    /// <summary>
     /// HTTP server on 127.0.0.1 at a free port giving every request the same reply; keeps the last
     /// request.
     /// </summary>

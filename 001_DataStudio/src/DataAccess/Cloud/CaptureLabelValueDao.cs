@@ -8,20 +8,8 @@ namespace DataStudio.DataAccess.Cloud;
 /// A segment on the cloud: a sample range of a capture with a label value in a session. Capture,
 /// label and value are cloud Uuids, the session is its server id.
 /// </summary>
-public class CaptureLabelValueDao
+public class CaptureLabelValueDao : ProjectItemDao
 {
-    private ConnectionDao connection;
-    private ProjectDao project;
-
-    public void Initialize(ConnectionDao initialConnection, ProjectDao parentProject)
-    {
-        connection = initialConnection;
-        project = parentProject;
-    }
-
-    [JsonProperty(PropertyName = "uuid")]
-    public Guid? Uuid { get; set; }
-
     [JsonProperty(PropertyName = "capture")]
     public Guid? Capture { get; set; }
 
@@ -40,12 +28,6 @@ public class CaptureLabelValueDao
     [JsonProperty(PropertyName = "capture_sample_sequence_end")]
     public int CaptureSampleSequenceEnd { get; set; }
 
-    [JsonProperty(PropertyName = "created_at")]
-    public DateTime? CreatedAt { get; set; }
-
-    [JsonProperty(PropertyName = "last_modified")]
-    public DateTime? LastModified { get; set; }
-
     public void Map(CaptureLabelValue dto)
     {
         Capture = dto.Capture?.Uuid;
@@ -59,33 +41,5 @@ public class CaptureLabelValueDao
     /// <summary>
     /// Capture must be set, since it forms part of the endpoint path.
     /// </summary>
-    public DataAccessResults Add()
-    {
-        var results = connection.Post($"project/{project.Uuid}/capture/{Capture}/label-relationship/", this);
-        if (results.Success)
-        {
-            var reloadItem = JsonConvert.DeserializeObject<CaptureLabelValueDao>(results.ResponseContent);
-            Uuid = reloadItem.Uuid;
-            CreatedAt = reloadItem.CreatedAt;
-            LastModified = reloadItem.LastModified;
-        }
-
-        return results;
-    }
-
-    public DataAccessResults Update()
-    {
-        var results = connection.Put($"project/{project.Uuid}/capture/{Capture}/label-relationship/{Uuid}/", this);
-        if (results.Success)
-        {
-            LastModified = JsonConvert.DeserializeObject<CaptureLabelValueDao>(results.ResponseContent).LastModified;
-        }
-
-        return results;
-    }
-
-    public DataAccessResults Remove()
-    {
-        return connection.Delete($"project/{project.Uuid}/capture/{Capture}/label-relationship/{Uuid}/", this);
-    }
+    protected override string EndPoint => $"project/{project.Uuid}/capture/{Capture}/label-relationship/";
 }

@@ -9,14 +9,8 @@ namespace DataStudio.DataAccess.Cloud;
 /// A label of a project on the cloud with its values. Metadata labels and segment labels live
 /// under different endpoints.
 /// </summary>
-public class LabelDao
+public class LabelDao : ProjectItemDao
 {
-    private ConnectionDao connection;
-    private ProjectDao project;
-
-    [JsonProperty(PropertyName = "uuid")]
-    public Guid? Uuid { get; set; }
-
     [JsonProperty(PropertyName = "name")]
     public string Name { get; set; }
 
@@ -32,20 +26,13 @@ public class LabelDao
     [JsonProperty(PropertyName = "label_values")]
     public List<LabelValueDao> LabelValues { get; set; } = new List<LabelValueDao>();
 
-    [JsonProperty(PropertyName = "created_at")]
-    public DateTime? CreatedAt { get; set; }
-
-    [JsonProperty(PropertyName = "last_modified")]
-    public DateTime? LastModified { get; set; }
-
     /// <summary>
     /// Also initializes the values already held, so they can be updated and removed under this
     /// label.
     /// </summary>
-    public void Initialize(ConnectionDao initialConnection, ProjectDao parentProject)
+    public override void Initialize(ConnectionDao initialConnection, ProjectDao parentProject)
     {
-        connection = initialConnection;
-        project = parentProject;
+        base.Initialize(initialConnection, parentProject);
         foreach (var labelValueDao in LabelValues)
         {
             labelValueDao.SetLabel(IsMetadata, Uuid);
@@ -61,35 +48,5 @@ public class LabelDao
         IsDropdown = dto.IsDropdown;
     }
 
-    private string EndPoint => $"project/{project.Uuid}/{(IsMetadata ? "metadata" : "label")}/";
-
-    public DataAccessResults Add()
-    {
-        var results = connection.Post(EndPoint, this);
-        if (results.Success)
-        {
-            var reloadItem = JsonConvert.DeserializeObject<LabelDao>(results.ResponseContent);
-            Uuid = reloadItem.Uuid;
-            CreatedAt = reloadItem.CreatedAt;
-            LastModified = reloadItem.LastModified;
-        }
-
-        return results;
-    }
-
-    public DataAccessResults Update()
-    {
-        var results = connection.Put($"{EndPoint}{Uuid}/", this);
-        if (results.Success)
-        {
-            LastModified = JsonConvert.DeserializeObject<LabelDao>(results.ResponseContent).LastModified;
-        }
-
-        return results;
-    }
-
-    public DataAccessResults Remove()
-    {
-        return connection.Delete($"{EndPoint}{Uuid}/", this);
-    }
+    protected override string EndPoint => $"project/{project.Uuid}/{(IsMetadata ? "metadata" : "label")}/";
 }

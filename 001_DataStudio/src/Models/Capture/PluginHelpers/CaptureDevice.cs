@@ -54,6 +54,29 @@ namespace DataStudio.Models.Capture.PluginHelpers
 
 
         /// <summary>
+        /// Stops the notifications of a data characteristic. Without one, or once the device is
+        /// gone, nothing more streams, which counts as stopped.
+        /// </summary>
+        protected static async Task<bool> StopNotifications(GattCharacteristic characteristic, Windows.Foundation.TypedEventHandler<GattCharacteristic, GattValueChangedEventArgs> valueChanged)
+        {
+            if (characteristic == null)
+            {
+                return true;
+            }
+            try
+            {
+                characteristic.ValueChanged -= valueChanged;
+                var status = await characteristic.WriteClientCharacteristicConfigurationDescriptorAsync(
+                    GattClientCharacteristicConfigurationDescriptorValue.None);
+                return status == GattCommunicationStatus.Success;
+            }
+            catch (ObjectDisposedException)
+            {
+                return true;
+            }
+        }
+
+        /// <summary>
         /// Conditional("DEBUG") removes every call to this method from non-debug builds, so it can
         /// only be used for diagnostics.
         /// </summary>

@@ -230,23 +230,9 @@ namespace DataStudio.Models.Capture.PluginHelpers.NordicThingy
             return samples;
         }
 
-        public override async Task<bool> StopReceivingSensorData()
+        public override Task<bool> StopReceivingSensorData()
         {
-            if (dataCharacteristic == null)
-            {
-                return true;
-            }
-            try
-            {
-                dataCharacteristic.ValueChanged -= DataCharacteristicValueChanged;
-                var status = await dataCharacteristic.WriteClientCharacteristicConfigurationDescriptorAsync(
-                    GattClientCharacteristicConfigurationDescriptorValue.None);
-                return status == GattCommunicationStatus.Success;
-            }
-            catch (ObjectDisposedException)
-            {
-                return true;
-            }
+            return StopNotifications(dataCharacteristic, DataCharacteristicValueChanged);
         }
 
         public override Task<bool> Disconnect()

@@ -303,23 +303,9 @@ namespace DataStudio.Models.Capture.PluginHelpers.QuickAI
             }
         }
 
-        public override async Task<bool> StopReceivingSensorData()
+        public override Task<bool> StopReceivingSensorData()
         {
-            if (rawDataChar == null)
-            {
-                return true;
-            }
-            try
-            {
-                rawDataChar.ValueChanged -= RawDataCharacteristicValueChanged;
-                var status = await rawDataChar.WriteClientCharacteristicConfigurationDescriptorAsync(
-                    GattClientCharacteristicConfigurationDescriptorValue.None);
-                return status == GattCommunicationStatus.Success;
-            }
-            catch (ObjectDisposedException)
-            {
-                return true;
-            }
+            return StopNotifications(rawDataChar, RawDataCharacteristicValueChanged);
         }
 
         public override Task<bool> Disconnect()

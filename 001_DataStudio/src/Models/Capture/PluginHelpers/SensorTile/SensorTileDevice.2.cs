@@ -127,25 +127,9 @@ namespace DataStudio.Models.Capture.PluginHelpers.SensorTile
             }
         }
 
-        public async override Task<bool> StopReceivingSensorData()
+        public override Task<bool> StopReceivingSensorData()
         {
-            if (sensorTileRawChar == null)
-            {
-                return true;
-            }
-
-            try
-            {
-                sensorTileRawChar.ValueChanged -= SensorTileRawDataChanged;
-                var status = await sensorTileRawChar.WriteClientCharacteristicConfigurationDescriptorAsync(
-                    GattClientCharacteristicConfigurationDescriptorValue.None);
-                return status == GattCommunicationStatus.Success;
-            }
-            catch (ObjectDisposedException)
-            {
-                // A device that is already gone streams nothing more.
-                return true;
-            }
+            return StopNotifications(sensorTileRawChar, SensorTileRawDataChanged);
         }
 
         /// <summary>

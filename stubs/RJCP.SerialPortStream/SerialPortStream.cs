@@ -32,10 +32,14 @@ namespace RJCP.IO.Ports
     /// <summary>
     /// A serial port read and written as a Stream. As in the library, a read that times out
     /// returns no bytes (ReadByte gives -1) instead of throwing; ReadLine throws TimeoutException.
+    /// Once disposed, reads, writes and buffer calls throw ObjectDisposedException.
     /// </summary>
     public class SerialPortStream : Stream
     {
         private readonly System.IO.Ports.SerialPort port = new System.IO.Ports.SerialPort();
+        private bool disposed;
+
+        private System.IO.Ports.SerialPort OpenPort => disposed ? throw new ObjectDisposedException(nameof(SerialPortStream)) : port;
 
         public string PortName
         {
@@ -81,7 +85,7 @@ namespace RJCP.IO.Ports
         /// <summary>
         /// The bytes received and not yet read.
         /// </summary>
-        public int BytesToRead => port.BytesToRead;
+        public int BytesToRead => OpenPort.BytesToRead;
 
         public override bool CanRead => true;
 
@@ -110,19 +114,19 @@ namespace RJCP.IO.Ports
 
         public void Open()
         {
-            port.Open();
+            OpenPort.Open();
         }
 
         public void DiscardInBuffer()
         {
-            port.DiscardInBuffer();
+            OpenPort.DiscardInBuffer();
         }
 
         public override int Read(byte[] buffer, int offset, int count)
         {
             try
             {
-                return port.Read(buffer, offset, count);
+                return OpenPort.Read(buffer, offset, count);
             }
             catch (TimeoutException)
             {
@@ -138,17 +142,17 @@ namespace RJCP.IO.Ports
 
         public string ReadLine()
         {
-            return port.ReadLine();
+            return OpenPort.ReadLine();
         }
 
         public override void Write(byte[] buffer, int offset, int count)
         {
-            port.Write(buffer, offset, count);
+            OpenPort.Write(buffer, offset, count);
         }
 
         public void Write(string text)
         {
-            port.Write(text);
+            OpenPort.Write(text);
         }
 
         /// <summary>
@@ -156,7 +160,7 @@ namespace RJCP.IO.Ports
         /// </summary>
         public override void Flush()
         {
-            port.BaseStream.Flush();
+            OpenPort.BaseStream.Flush();
         }
 
         public override long Seek(long offset, SeekOrigin origin)
@@ -172,7 +176,10 @@ namespace RJCP.IO.Ports
         protected override void Dispose(bool disposing)
         {
             if (disposing)
+            {
+                disposed = true;
                 port.Dispose();
+            }
             base.Dispose(disposing);
         }
     }

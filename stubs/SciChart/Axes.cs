@@ -50,6 +50,8 @@ namespace SciChart.Charting.Visuals.Axes
 
         public static readonly DependencyProperty VisibleRangeLimitProperty = DependencyProperty.Register(nameof(VisibleRangeLimit), typeof(IRange), typeof(AxisBase));
 
+        public static readonly DependencyProperty AutoRangeProperty = DependencyProperty.Register(nameof(AutoRange), typeof(AutoRange), typeof(AxisBase), new PropertyMetadata(AutoRange.Never));
+
         public event EventHandler<VisibleRangeChangedEventArgs> VisibleRangeChanged;
 
         public bool DrawLabels
@@ -74,6 +76,15 @@ namespace SciChart.Charting.Visuals.Axes
         {
             get => (IRange)GetValue(VisibleRangeLimitProperty);
             set => SetValue(VisibleRangeLimitProperty, value);
+        }
+
+        /// <summary>
+        /// Always: the surface fits a Y axis to its series data when they are set or change.
+        /// </summary>
+        public AutoRange AutoRange
+        {
+            get => (AutoRange)GetValue(AutoRangeProperty);
+            set => SetValue(AutoRangeProperty, value);
         }
 
         /// <summary>

@@ -1,4 +1,5 @@
 // Stand-in for SciChart, which no registry serves: renderable series and point markers that hold their data series and style, drawing nothing.
+using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Media;
 using SciChart.Charting.Model.DataSeries;
@@ -107,6 +108,49 @@ namespace SciChart.Charting.Visuals.RenderableSeries
     /// </summary>
     public class FastUniformHeatmapRenderableSeries : BaseRenderableSeries
     {
+        public static readonly DependencyProperty ColorMapProperty = DependencyProperty.Register(nameof(ColorMap), typeof(HeatmapColorPalette), typeof(FastUniformHeatmapRenderableSeries));
+
+        public HeatmapColorPalette ColorMap
+        {
+            get => (HeatmapColorPalette)GetValue(ColorMapProperty);
+            set => SetValue(ColorMapProperty, value);
+        }
+    }
+
+    /// <summary>
+    /// Maps heatmap values onto colours: Minimum onto the first gradient stop, Maximum onto the
+    /// last. As a Freezable set on its series, it binds against the series' data context.
+    /// </summary>
+    public class HeatmapColorPalette : Freezable
+    {
+        public static readonly DependencyProperty GradientStopsProperty = DependencyProperty.Register(nameof(GradientStops), typeof(ObservableCollection<GradientStop>), typeof(HeatmapColorPalette));
+
+        public static readonly DependencyProperty MinimumProperty = DependencyProperty.Register(nameof(Minimum), typeof(double), typeof(HeatmapColorPalette));
+
+        public static readonly DependencyProperty MaximumProperty = DependencyProperty.Register(nameof(Maximum), typeof(double), typeof(HeatmapColorPalette));
+
+        public ObservableCollection<GradientStop> GradientStops
+        {
+            get => (ObservableCollection<GradientStop>)GetValue(GradientStopsProperty);
+            set => SetValue(GradientStopsProperty, value);
+        }
+
+        public double Minimum
+        {
+            get => (double)GetValue(MinimumProperty);
+            set => SetValue(MinimumProperty, value);
+        }
+
+        public double Maximum
+        {
+            get => (double)GetValue(MaximumProperty);
+            set => SetValue(MaximumProperty, value);
+        }
+
+        protected override Freezable CreateInstanceCore()
+        {
+            return new HeatmapColorPalette();
+        }
     }
 
     /// <summary>

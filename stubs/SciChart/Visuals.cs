@@ -1,9 +1,11 @@
 // Stand-in for SciChart, which no registry serves: chart surfaces, overview and scrollbar that hold their axes, annotations and ranges, drawing nothing.
 using System;
 using System.Collections.ObjectModel;
+using System.Collections.Specialized;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Media;
 using SciChart.Charting.Visuals.Annotations;
 using SciChart.Charting.Visuals.Axes;
 using SciChart.Charting.Visuals.Events;
@@ -31,20 +33,25 @@ namespace SciChart.Charting.Visuals
 
         public static readonly DependencyProperty AnnotationsProperty = DependencyProperty.Register(nameof(Annotations), typeof(AnnotationCollection), typeof(SciChartSurface));
 
-        public static readonly DependencyProperty RenderableSeriesProperty = DependencyProperty.Register(nameof(RenderableSeries), typeof(ObservableCollection<IRenderableSeries>), typeof(SciChartSurface));
+        public static readonly DependencyProperty RenderableSeriesProperty = DependencyProperty.Register(nameof(RenderableSeries), typeof(ObservableCollection<IRenderableSeries>), typeof(SciChartSurface),
+            new PropertyMetadata(null, OnRenderableSeriesChanged));
 
         public SciChartSurface()
         {
+            // A transparent background makes the surface take mouse input, though it draws nothing.
+            Background = Brushes.Transparent;
             Annotations = new AnnotationCollection();
             var declaredSeries = new ObservableCollection<IRenderableSeries>();
             RenderableSeries = declaredSeries;
-            // Series declared on the surface in XAML bind against the surface's data context.
+            // Series and axes declared on the surface in XAML bind against the surface's data
+            // context.
             DataContextChanged += (sender, e) =>
             {
-                foreach (var series in declaredSeries.OfType<FrameworkElement>())
+                foreach (var element in declaredSeries.Concat<object>(new[] { XAxis, YAxis }).OfType<FrameworkElement>())
                 {
-                    series.DataContext = e.NewValue;
+                    element.DataContext = e.NewValue;
                 }
+                FitYAxis();
             };
         }
 
@@ -70,6 +77,46 @@ namespace SciChart.Charting.Visuals
         {
             get => (ObservableCollection<IRenderableSeries>)GetValue(RenderableSeriesProperty);
             set => SetValue(RenderableSeriesProperty, value);
+        }
+
+        /// <summary>
+        /// Fills the surface with its transparent background, so that WPF hit-tests it.
+        /// </summary>
+        protected override void OnRender(DrawingContext drawingContext)
+        {
+            drawingContext.DrawRectangle(Background, null, new Rect(RenderSize));
+        }
+
+        private static void OnRenderableSeriesChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var surface = (SciChartSurface)d;
+            if (e.OldValue is INotifyCollectionChanged oldSeries)
+            {
+                oldSeries.CollectionChanged -= surface.RenderableSeries_CollectionChanged;
+            }
+            if (e.NewValue is INotifyCollectionChanged newSeries)
+            {
+                newSeries.CollectionChanged += surface.RenderableSeries_CollectionChanged;
+            }
+            surface.FitYAxis();
+        }
+
+        private void RenderableSeries_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            FitYAxis();
+        }
+
+        /// <summary>
+        /// A Y axis set to AutoRange Always takes the smallest and largest Y values of the
+        /// surface's series data. Its own VisibleRange binding stays.
+        /// </summary>
+        private void FitYAxis()
+        {
+            var dataSeries = RenderableSeries?.Select(s => s.DataSeries).Where(d => d != null && d.YValues.Count > 0).ToList();
+            if (YAxis is AxisBase axis && axis.AutoRange == AutoRange.Always && dataSeries?.Count > 0)
+            {
+                axis.SetCurrentValue(AxisBase.VisibleRangeProperty, new DoubleRange(dataSeries.Min(d => Convert.ToDouble(d.YMin)), dataSeries.Max(d => Convert.ToDouble(d.YMax))));
+            }
         }
 
         /// <summary>

@@ -689,7 +689,7 @@ namespace DataStudio.Support
             Model.LastZoomedSegment = null;
             //Get Total Range
             var axisSurfaces = new List<SciChartSurface>();
-            DataGridHelper.FindChildGroup(Model.Window.LiveGraphList, "SciChartSurface",
+            DataGridHelper.FindChildGroup(Model.Window.LiveGraphList, "TrackSurface",
                 ref axisSurfaces);
 
             var axisSurface = axisSurfaces.FirstOrDefault();
@@ -704,7 +704,7 @@ namespace DataStudio.Support
             Model.LastZoomedSegment = segmentModel;
             //Get Total Range
             var axisSurfaces = new List<SciChartSurface>();
-            DataGridHelper.FindChildGroup(Model.Window.LiveGraphList, "SciChartSurface",
+            DataGridHelper.FindChildGroup(Model.Window.LiveGraphList, "TrackSurface",
                 ref axisSurfaces);
 
             

@@ -350,6 +350,7 @@ namespace DataStudio.Models.LabelExplorer
                     ProjectExplorerSupport.Model.CurrentProject.Settings.LastSecondarySessionId = value.LocalId;
                     SettingsSupport.SaveProjectSettings();
                     ProjectExplorerSupport.AddSecondarySessionColumns(value);
+                    ProjectExplorerSupport.LoadSavedSecondarySessionColumnsSettings(value);
                     ProjectExplorerSupport.RefreshProjectExplorerSegmentTotals(LabelExplorerSupport.ModelSecondarySession);
                 }
                 RefreshSecondarySessionBindings();

@@ -149,6 +149,7 @@ namespace DataStudio.Views.LabelExplorer
             ResetVideoPosition();
             if (MainWindowSupport.Model.MediaDataModel.CurrentMediaSourcePath == null)
             {
+                GraphSupport.RemoveMediaTimelines();
                 return;
             }
 

@@ -142,7 +142,7 @@ namespace DataStudio.Views.ProjectExplorer
             // Only the first chart in the list is checked, so all charts are assumed to share one
             // visible X range.
             var surfaces = new List<SciChartSurface>();
-            DataGridHelper.FindChildGroup(LiveGraphList, "SciChartSurface", ref surfaces);
+            DataGridHelper.FindChildGroup(LiveGraphList, "TrackSurface", ref surfaces);
             var surface = surfaces.FirstOrDefault();
             if (surface == null)
             {

@@ -680,8 +680,7 @@ namespace DataStudio.Models.Capture.PluginHelpers.GenericSimpleDevice
                 }
                 catch (IOException)
                 {
-                    // None of these handlers return or cancel the token, so the loop can keep
-                    // running after StopDevice.
+                    // The loop ends once Disconnect, queued by StopDevice, cancels the token.
                     LogManager.ErrorToast("Could not establish connection with the COM port");
                     StopDevice();
                 }
@@ -715,6 +714,7 @@ namespace DataStudio.Models.Capture.PluginHelpers.GenericSimpleDevice
             {
                 try
                 {
+                    SerialPortTaskCancellation?.Cancel();
                     SimpleSerialPort?.Close();
                     SimpleSerialPort?.Dispose();
                     // This is reset so that a new connection discards a partial first packet

@@ -142,11 +142,13 @@ namespace DataStudio.BusinessAccess
         {
             var entity = DatabaseSupport.GetCaptureConfigurationEntity(this);
             entity.Map(this);
-            if (ConnectModel.IsCloudProjectConnected)
+            // When no cached cloud entry has this Uuid, the record is stored locally with a
+            // pending status instead.
+            var dao = ConnectModel.IsCloudProjectConnected
+                ? ConnectModel.CaptureConfigurations.FirstOrDefault(c => c.Uuid.Equals(Uuid))
+                : null;
+            if (dao != null)
             {
-                // Assumes the cached cloud list holds an entry with this Uuid; if none matches,
-                // the lookup gives null and the next call throws.
-                var dao = ConnectModel.CaptureConfigurations.FirstOrDefault(c => c.Uuid.Equals(Uuid));
                 dao.Map(this);
                 var results = dao.Update();
                 if (results.Success)
@@ -166,9 +168,11 @@ namespace DataStudio.BusinessAccess
         public DataAccessResults Remove()
         {
             var entity = DatabaseSupport.GetCaptureConfigurationEntity(this);
-            if (ConnectModel.IsCloudProjectConnected)
+            var dao = ConnectModel.IsCloudProjectConnected
+                ? ConnectModel.CaptureConfigurations.FirstOrDefault(c => c.Uuid.Equals(Uuid))
+                : null;
+            if (dao != null)
             {
-                var dao = ConnectModel.CaptureConfigurations.FirstOrDefault(c => c.Uuid.Equals(Uuid));
                 var results = dao.Remove();
                 if (results.Success)
                 {
@@ -199,6 +203,7 @@ namespace DataStudio.BusinessAccess
             var results = dao.Add();
             if (results.Success)
             {
+                ConnectModel.CaptureConfigurations.Add(dao);
                 Uuid = dao.Uuid;
                 entity.SetCloudProperties(dao);
                 return entity.Update();

@@ -195,17 +195,17 @@ namespace DataStudio.BusinessAccess
         }
 
         /// <summary>
-        /// The cloud object is found by Uuid in LabelList, so a connected label without a matching
-        /// entry there yields null at Map.
+        /// The cloud object is found by Uuid in LabelList; a label without a matching entry there
+        /// is saved locally, as offline.
         /// </summary>
         public DataAccessResults Update()
         {
             var labelEntity = DatabaseSupport.GetLabelEntity(this);
             labelEntity.Map(this);
 
-            if (MainWindowSupport.Model.ConnectModel.IsCloudProjectConnected)
+            var labelDao = MainWindowSupport.Model.ConnectModel.LabelList.FirstOrDefault(c => c.Uuid.Equals(Uuid));
+            if (MainWindowSupport.Model.ConnectModel.IsCloudProjectConnected && labelDao != null)
             {
-                var labelDao = MainWindowSupport.Model.ConnectModel.LabelList.FirstOrDefault(c => c.Uuid.Equals(Uuid));
                 labelDao.Map(this);
                 var results = labelDao.Update();
                 if (results.Success)
@@ -233,9 +233,9 @@ namespace DataStudio.BusinessAccess
         public DataAccessResults Remove()
         {
             var labelEntity = DatabaseSupport.GetLabelEntity(this);
-            if (MainWindowSupport.Model.ConnectModel.IsCloudProjectConnected)
+            var labelDao = MainWindowSupport.Model.ConnectModel.LabelList.FirstOrDefault(c => c.Uuid.Equals(Uuid));
+            if (MainWindowSupport.Model.ConnectModel.IsCloudProjectConnected && labelDao != null)
             {
-                var labelDao = MainWindowSupport.Model.ConnectModel.LabelList.FirstOrDefault(c => c.Uuid.Equals(Uuid));
                 var results = labelDao.Remove();
                 if (results.Success)
                 {

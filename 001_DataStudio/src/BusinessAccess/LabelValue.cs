@@ -251,12 +251,12 @@ namespace DataStudio.BusinessAccess
             LabelValueEntity labelValueEntity = DatabaseSupport.GetLabelValueEntity(this);
             labelValueEntity.Map(this);
 
-            if (MainWindowSupport.Model.ConnectModel.IsCloudProjectConnected)
+            LabelDao labelDao = MainWindowSupport.Model.ConnectModel.LabelList.FirstOrDefault(s => s.Uuid.Equals(Label.Uuid));
+            // The record is found through the parent label's cached list, matched on this
+            // value's Uuid; without one the change is saved locally.
+            LabelValueDao labelValueDao = labelDao?.LabelValues.FirstOrDefault(c => c.Uuid.Equals(Uuid));
+            if (MainWindowSupport.Model.ConnectModel.IsCloudProjectConnected && labelValueDao != null)
             {
-                LabelDao labelDao = MainWindowSupport.Model.ConnectModel.LabelList.FirstOrDefault(s => s.Uuid.Equals(Label.Uuid));
-                // The record is found through the parent label's cached list, matched on this
-                // value's Uuid.
-                LabelValueDao labelValueDao = labelDao.LabelValues.FirstOrDefault(c => c.Uuid.Equals(Uuid));
                 labelValueDao.Map(this);
                 DataAccessResults dataAccessResults = labelValueDao.Update();
                 if (dataAccessResults.Success)
@@ -285,10 +285,10 @@ namespace DataStudio.BusinessAccess
         {
             LabelValueEntity labelValueEntity = DatabaseSupport.GetLabelValueEntity(this);
 
-            if (MainWindowSupport.Model.ConnectModel.IsCloudProjectConnected)
+            LabelDao labelDao = MainWindowSupport.Model.ConnectModel.LabelList.FirstOrDefault(s => s.Uuid.Equals(Label.Uuid));
+            LabelValueDao labelValueDao = labelDao?.LabelValues.FirstOrDefault(c => c.Uuid.Equals(Uuid));
+            if (MainWindowSupport.Model.ConnectModel.IsCloudProjectConnected && labelValueDao != null)
             {
-                LabelDao labelDao = MainWindowSupport.Model.ConnectModel.LabelList.FirstOrDefault(s => s.Uuid.Equals(Label.Uuid));
-                LabelValueDao labelValueDao = labelDao.LabelValues.FirstOrDefault(c => c.Uuid.Equals(Uuid));
                 DataAccessResults dataAccessResults = labelValueDao.Remove();
                 if (dataAccessResults.Success)
                 {
@@ -332,6 +332,7 @@ namespace DataStudio.BusinessAccess
             DataAccessResults dataAccessResults = labelValueDao.Add();
             if (dataAccessResults.Success)
             {
+                MainWindowSupport.Model.ConnectModel.LabelList.FirstOrDefault(c => c.Uuid.Equals(Label.Uuid))?.LabelValues.Add(labelValueDao);
                 Uuid = labelValueDao.Uuid;
                 labelValueEntity.SetCloudProperties(labelValueDao);
                 return labelValueEntity.Update();

@@ -495,16 +495,15 @@ namespace DataStudio.BusinessAccess
         }
 
         /// <summary>
-        /// When connected, this expects a cached server session with a matching ServerId.
+        /// Without a cached server session with a matching ServerId, the change is saved locally.
         /// </summary>
         public DataAccess.Cloud.DataAccessResults Update()
         {
             var sessionEntity = DatabaseSupport.GetSessionEntity(this);
 
-            if (MainWindowSupport.Model.ConnectModel.IsCloudProjectConnected)
+            var sessionDao = MainWindowSupport.Model.ConnectModel.ProjectSessions.FirstOrDefault(c => c.ServerId.Equals(ServerId));
+            if (MainWindowSupport.Model.ConnectModel.IsCloudProjectConnected && sessionDao != null)
             {
-                var sessionDao = MainWindowSupport.Model.ConnectModel.ProjectSessions.FirstOrDefault(c => c.ServerId.Equals(ServerId));
-
                 sessionDao.Map(this);
 
                 var d1 = sessionDao.Update();
@@ -535,10 +534,9 @@ namespace DataStudio.BusinessAccess
         {
             var sessionEntity = DatabaseSupport.GetSessionEntity(this);
 
-            if (MainWindowSupport.Model.ConnectModel.IsCloudProjectConnected)
+            var sessionDao = MainWindowSupport.Model.ConnectModel.ProjectSessions.FirstOrDefault(c => c.ServerId.Equals(ServerId));
+            if (MainWindowSupport.Model.ConnectModel.IsCloudProjectConnected && sessionDao != null)
             {
-                var sessionDao = MainWindowSupport.Model.ConnectModel.ProjectSessions.FirstOrDefault(c => c.ServerId.Equals(ServerId));
-
                 var d = sessionDao.Remove();
                 if (d.Success)
                 {
@@ -585,6 +583,7 @@ namespace DataStudio.BusinessAccess
 
             if (d.Success)
             {
+                MainWindowSupport.Model.ConnectModel.ProjectSessions.Add(sessionDao);
                 this.ServerId = sessionDao.ServerId;
                 sessionEntity.SetCloudProperties(sessionDao);
                 return sessionEntity.Update();

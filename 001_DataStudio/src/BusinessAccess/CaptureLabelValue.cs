@@ -441,6 +441,7 @@ namespace DataStudio.BusinessAccess
             DataAccessResults dataAccessResults = captureLabelValueDao.Add();
             if (dataAccessResults.Success)
             {
+                MainWindowSupport.Model.ConnectModel.CaptureLabelValueList.Add(captureLabelValueDao);
                 Uuid = captureLabelValueDao.Uuid;
                 // Every successful server change bumps the capture version. Add, Update and Remove
                 // keep the same rule.
@@ -509,10 +510,11 @@ namespace DataStudio.BusinessAccess
             CaptureLabelValueEntity captureLabelValueEntity = DatabaseSupport.GetCaptureLabelValueEntity(this);
             captureLabelValueEntity.Map(this);
 
-            if (Capture.Uuid.HasValue && uploadToCloud && MainWindowSupport.Model.ConnectModel.IsCloudProjectConnected)
+            // This uses the cached server record added by Add or Upload or loaded with the project.
+            // Without one, the change is saved locally.
+            CaptureLabelValueDao captureLabelValueDao = MainWindowSupport.Model.ConnectModel.CaptureLabelValueList.FirstOrDefault(c => c.Uuid.Equals(Uuid));
+            if (Capture.Uuid.HasValue && uploadToCloud && MainWindowSupport.Model.ConnectModel.IsCloudProjectConnected && captureLabelValueDao != null)
             {
-                // This expects the cached server record added by Add or loaded with the project.
-                CaptureLabelValueDao captureLabelValueDao = MainWindowSupport.Model.ConnectModel.CaptureLabelValueList.FirstOrDefault(c => c.Uuid.Equals(Uuid));
                 captureLabelValueDao.Map(this);
                 DataAccessResults dataAccessResults = captureLabelValueDao.Update();
                 if (dataAccessResults.Success)
@@ -544,10 +546,10 @@ namespace DataStudio.BusinessAccess
             CaptureLabelValueEntity captureLabelValueEntity = DatabaseSupport.GetCaptureLabelValueEntity(this);
 
             // Removal does not take uploadToCloud, so it goes straight to the server whenever the
-            // capture is uploaded and a project is connected.
-            if (Capture.Uuid.HasValue && MainWindowSupport.Model.ConnectModel.IsCloudProjectConnected)
+            // capture is uploaded, a project is connected and the cached server record exists.
+            CaptureLabelValueDao captureLabelValueDao = MainWindowSupport.Model.ConnectModel.CaptureLabelValueList.FirstOrDefault(c => c.Uuid.Equals(Uuid));
+            if (Capture.Uuid.HasValue && MainWindowSupport.Model.ConnectModel.IsCloudProjectConnected && captureLabelValueDao != null)
             {
-                CaptureLabelValueDao captureLabelValueDao = MainWindowSupport.Model.ConnectModel.CaptureLabelValueList.FirstOrDefault(c => c.Uuid.Equals(Uuid));
                 DataAccessResults dataAccessResults = captureLabelValueDao.Remove();
                 if (dataAccessResults.Success)
                 {

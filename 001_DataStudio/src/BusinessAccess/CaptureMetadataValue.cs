@@ -239,7 +239,7 @@ namespace DataStudio.BusinessAccess
             var captureMetadataValueEntity = DatabaseSupport.GetCaptureMetadataValueEntity(this);
             captureMetadataValueEntity.Map(this);
 
-            if (this.Capture.Uuid != null && uploadToCloud && MainWindowSupport.Model.ConnectModel.IsCloudProjectConnected)
+            if (this.Capture.Uuid != null && this.Uuid != null && uploadToCloud && MainWindowSupport.Model.ConnectModel.IsCloudProjectConnected)
             {
                 var captureMetadataValueDao = MainWindowSupport.Model.ConnectModel.CaptureMetadataValueList.FirstOrDefault(c => c.Uuid.Equals(this.Uuid));
 
@@ -271,7 +271,7 @@ namespace DataStudio.BusinessAccess
         {
             var captureMetadataValueEntity = DatabaseSupport.GetCaptureMetadataValueEntity(this);
 
-            if (this.Capture.Uuid != null && MainWindowSupport.Model.ConnectModel.IsCloudProjectConnected)
+            if (this.Capture.Uuid != null && this.Uuid != null && MainWindowSupport.Model.ConnectModel.IsCloudProjectConnected)
             {
                 var captureMetadataValueDao = MainWindowSupport.Model.ConnectModel.CaptureMetadataValueList.FirstOrDefault(c => c.Uuid.Equals(this.Uuid));
                 DataAccessResults results = captureMetadataValueDao.Remove();

@@ -137,10 +137,10 @@ namespace DataStudio.BusinessAccess
         public string ServerStateText => $"{Properties.Resources.TitleModel} {ServerStateToolTip.GetServerToolTip(ServerState)}";
 
         /// <summary>
-        /// IsCloud and IsLocal share the same test, so both are true for every state except
-        /// CloudOnly.
+        /// IsCloud is true for the states that exist in the cloud, CloudOnly and
+        /// LocalAndCloud.
         /// </summary>
-        public bool IsCloud => ServerState != ServerState.CloudOnly;
+        public bool IsCloud => ServerState == ServerState.CloudOnly || ServerState == ServerState.LocalAndCloud;
 
         // The local directory exist, so the model is local
         public bool IsLocal => ServerState != ServerState.CloudOnly;

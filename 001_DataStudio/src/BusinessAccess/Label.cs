@@ -272,6 +272,7 @@ namespace DataStudio.BusinessAccess
             var results = labelDao.Add();
             if (results.Success)
             {
+                MainWindowSupport.Model.ConnectModel.LabelList.Add(labelDao);
                 Uuid = labelDao.Uuid;
                 labelEntity.SetCloudProperties(labelDao);
                 return labelEntity.Update();

@@ -180,5 +180,15 @@ namespace DataStudio.Tests
             Assert.Equal((error == null, error == null ? null : string.Format(error, folder.ProjectPath)), (results.Success, results.ErrorMessage));
             Assert.Equal(hasProjectRow ? new[] { "Gait" } : new string[0], DatabaseSupport.GetProjectEntities().Select(p => p.Name));
         }
+
+        [Fact]
+        public void RenameWithoutProjectFileOrConnectionFailsCleanly()
+        {
+            var summary = new ProjectSummary(new RecentProjectDto());
+
+            var results = summary.UpdateProjectDatabases("Gait");
+
+            Assert.Equal((false, "Cloud project cannot be renamed while disconnected"), (results.Success, results.ErrorMessage));
+        }
     }
 }

@@ -357,6 +357,12 @@ namespace DataStudio.BusinessAccess
             
             // Reached with no local path and no connected cloud project, projectEntity is null
             // here.
+            if (projectEntity == null)
+            {
+                var offlineResults = new DataAccessResults();
+                offlineResults.ErrorResponse("Cloud project cannot be renamed while disconnected");
+                return offlineResults;
+            }
             projectEntity.Name = newName;
             return projectEntity.Update();
         }
@@ -451,12 +457,12 @@ namespace DataStudio.BusinessAccess
                 }
 
                 //Update Recent Project List
+                var previousProjectPath = LocalProjectPath;
                 foreach (var item in ProjectSelectSupport.Model.RecentProjects)
                 {
-                    // Recent entries are matched ignoring case, in line with Windows paths. This
-                    // must run before the summary's own path changes, since the comparison uses
-                    // it.
-                    if (item.LocalProjectPath.Equals(LocalProjectPath,
+                    // Recent entries are matched ignoring case, in line with Windows paths. The
+                    // comparison uses the path captured before any entry changes.
+                    if (item.LocalProjectPath.Equals(previousProjectPath,
                         StringComparison.OrdinalIgnoreCase))
                     {
                         item.ProjectSummaryDto.LocalProjectPath = newProjectPath;
@@ -464,7 +470,7 @@ namespace DataStudio.BusinessAccess
                 }
 
                 //Update project builder, if open
-                ProjectExplorerSupport.UpdateProjectLocation(LocalProjectPath, newProjectPath);
+                ProjectExplorerSupport.UpdateProjectLocation(previousProjectPath, newProjectPath);
 
                 //Update Project Summary
                 ProjectSummaryDto.LocalProjectPath = newProjectPath;

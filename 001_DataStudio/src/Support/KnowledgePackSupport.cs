@@ -920,7 +920,7 @@ namespace DataStudio.Support
             var rowNum = 0;
             foreach (var line in lines)
             {
-                var columns = line.Split(',');
+                var columns = line.Split(CSVSensorExtractor.CsvSeparators);
                 if (headerColumns.Count() != columns.Count())
                 {
                     LogManager.Error("Parsing data: '" + line + "'");

@@ -60,6 +60,10 @@ namespace DataStudio.Common.Extractors
                     currentFileLines = ReadFile(capture.LocalFilePath);
                 }
 
+                if (currentFileLines.Count == 0)
+                {
+                    continue;
+                }
                 List<string> currentFileHeaders = GetHeaders(currentFileLines);
                 // A time base of zero marks the first capture. Its header row becomes the
                 // reference and is written out once. Later captures contribute only their data
@@ -81,6 +85,14 @@ namespace DataStudio.Common.Extractors
                 // build new time
                 int timeColumn = headers.IndexOf(Resources.ServerTimeColumn);
                 long[] timeData = CSVSensorExtractor.GetTimeData(currentFileLines, timeColumn);
+                if (timeData == null)
+                {
+                    if (currentTimeBase == 0)
+                    {
+                        lines.Clear();
+                    }
+                    continue;
+                }
                 if (currentTimeBase == 0)
                 {
                     currentTimeBase = timeData[0];
@@ -93,9 +105,8 @@ namespace DataStudio.Common.Extractors
                 capture.SequenceStart = currentTimeBase;
                 for (int i = 1; i < currentFileLines.Count; i++)
                 {
-                    // Data rows are split on commas only, although headers and time data also
-                    // accept tabs and semicolons.
-                    string[] values = currentFileLines[i].Split(',');
+                    // Data rows are split on the same separators as headers and time data.
+                    string[] values = currentFileLines[i].Split(CSVSensorExtractor.CsvSeparators);
                     values[timeColumn] = currentTimeBase.ToString();
                     lines.Add(string.Join(",",  values));
 
@@ -105,9 +116,9 @@ namespace DataStudio.Common.Extractors
                     currentTimeBase += timeDiff;
                     lastTimeValue = currentTimeValue;
                 }
-                // The base has already stepped past the last row, so the last sequence value used
-                // is one less.
-                capture.SequenceEnd = currentTimeBase - 1;
+                // The base has already stepped past the last row by the last row's step, so the
+                // last sequence value used is that much less.
+                capture.SequenceEnd = currentTimeBase - (timeData.Length > 1 ? timeData[timeData.Length - 1] - timeData[timeData.Length - 2] : 1);
             }
 
             return lines;
@@ -132,7 +143,7 @@ namespace DataStudio.Common.Extractors
             for (int i = 0; i < lines.Count(); i++)
             {
                 string line = lines[i];
-                string[] splitLine = line.Split(',');
+                string[] splitLine = line.Split(CsvSeparators);
                 string[] newLine = new string[currentFileHeaders.Count];
                 for (int j = 0; j < splitLine.Count(); j++)
                 {

@@ -1,6 +1,7 @@
 using System.Linq;
 using System.Windows.Media;
 using DataStudio.BusinessAccess;
+using DataStudio.Common.Extractors;
 using DataStudio.Common.Utilities;
 using DataStudio.Support;
 using SciChart.Charting.Model.DataSeries;
@@ -89,7 +90,7 @@ namespace DataStudio.Models.Graphing
 
             for (var i = 1; i < rawData.Length; i++)
             {
-                var columns = rawData[i].Split(',');
+                var columns = rawData[i].Split(CSVSensorExtractor.CsvSeparators);
                 double value;
                 try
                 {

@@ -237,9 +237,9 @@ namespace DataStudio.Common.Extractors
             var sensorList = new List<Sensor>();
             try
             {
-                // The decoder reads the original file path, not the temporary WAV written above,
-                // which serves only as a conversion check.
-                using (var stream = new StreamReader(audioFilePath))
+                // The decoder reads the temporary WAV written above, which has normalised
+                // headers, not the original file path.
+                using (var stream = new StreamReader(tempFile.FilePath))
                 {
                     var reader = new WavReader();
                     var data = reader.Decode(stream.BaseStream);

@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using DataStudio.Models.Capture.PluginHelpers.DeviceCommandProtocol;
 using DataStudio.Models.Capture.PluginHelpers.GenericSimpleDevice;
 using DataStudio.Models.Capture.PluginHelpers.NordicThingy;
+using Newtonsoft.Json;
 using Xunit;
 
 namespace DataStudio.Tests
@@ -54,6 +55,14 @@ namespace DataStudio.Tests
 
             frame[0] = 0;
             Assert.Equal(SimpleStreamV2Parser.STATUS_SYNC_FAIL, await parser.ParseData(frame, 4));
+        }
+
+        [Fact]
+        public void DeviceDescriptionWithoutOptionalKeysKeepsItsDefaults()
+        {
+            var description = JsonConvert.DeserializeObject<GenericSimpleDeviceJsonDescription>("{\"column_location\":{\"AccelerometerX\":0}}");
+
+            Assert.Equal((-1, 6, 1), (description.SampleRate, description.SamplesPerPacket, description.Version));
         }
 
         [Theory]

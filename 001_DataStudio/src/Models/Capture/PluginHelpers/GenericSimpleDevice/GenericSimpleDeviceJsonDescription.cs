@@ -12,7 +12,7 @@ namespace DataStudio.Models.Capture.PluginHelpers.GenericSimpleDevice
         /// <summary>
         /// Absent means -1, which stands for no sample rate given.
         /// </summary>
-        [JsonProperty("sample_rate", DefaultValueHandling = DefaultValueHandling.Ignore)]
+        [JsonProperty("sample_rate", DefaultValueHandling = DefaultValueHandling.IgnoreAndPopulate)]
         [DefaultValue(-1)]
         public int SampleRate { get; set; }
 
@@ -25,7 +25,7 @@ namespace DataStudio.Models.Capture.PluginHelpers.GenericSimpleDevice
         /// <summary>
         /// Six samples per packet unless the JSON says otherwise.
         /// </summary>
-        [JsonProperty("samples_per_packet", DefaultValueHandling = DefaultValueHandling.Ignore)]
+        [JsonProperty("samples_per_packet", DefaultValueHandling = DefaultValueHandling.IgnoreAndPopulate)]
         [DefaultValue(6)]
         public int SamplesPerPacket { get; set; }
 
@@ -36,7 +36,7 @@ namespace DataStudio.Models.Capture.PluginHelpers.GenericSimpleDevice
         [DefaultValue(null)]
         public string DeviceNameOverride { get; set; }
 
-        [JsonProperty("version", DefaultValueHandling = DefaultValueHandling.Ignore)]
+        [JsonProperty("version", DefaultValueHandling = DefaultValueHandling.IgnoreAndPopulate)]
         [DefaultValue(1)]
         public int Version { get; set; }
 

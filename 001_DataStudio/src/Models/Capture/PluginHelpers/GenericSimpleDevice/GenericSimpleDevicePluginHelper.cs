@@ -64,6 +64,10 @@ namespace DataStudio.Models.Capture.PluginHelpers.GenericSimpleDevice
                     DeviceWatcher.Added += async (watcher, deviceInfo) =>
                     {
                         var bleDevice = await BluetoothLEDevice.FromIdAsync(deviceInfo.Id);
+                        if (bleDevice == null)
+                        {
+                            return;
+                        }
 
                         using (bleDevice)
                         {

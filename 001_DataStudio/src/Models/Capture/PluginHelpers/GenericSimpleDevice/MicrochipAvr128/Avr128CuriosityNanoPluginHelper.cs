@@ -287,9 +287,7 @@ namespace DataStudio.Models.Capture.PluginHelpers.GenericSimpleDevice.MicrochipA
                                 {
                                     new PluginSensorParameterDto
                                     {
-                                        // In this gyroscope list both +/- 2000 DPS and +/- 125 DPS
-                                        // carry IsDefault = true. Which one takes effect depends
-                                        // on how the reader picks a default from the Values list.
+                                        // In this gyroscope list +/- 2000 DPS is the default.
                                         Name = PARAMETER_RANGE_NAME,
                                         Values = new List<PluginSensorParameterValueDto>
                                         {
@@ -328,7 +326,7 @@ namespace DataStudio.Models.Capture.PluginHelpers.GenericSimpleDevice.MicrochipA
                                                 DisplayValue = "+/- 125 DPS",
                                                 Value = 125,
                                                 NumBytes = 4,
-                                                IsDefault = true
+                                                IsDefault = false
                                             },
                                         }
                                     },

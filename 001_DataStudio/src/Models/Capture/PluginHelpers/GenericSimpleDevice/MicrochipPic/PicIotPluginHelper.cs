@@ -332,7 +332,7 @@ namespace DataStudio.Models.Capture.PluginHelpers.GenericSimpleDevice.MicrochipP
                                                     DisplayValue = "+/- 125 DPS",
                                                     Value = 125,
                                                     NumBytes = 4,
-                                                    IsDefault = true
+                                                    IsDefault = false
                                                 }
                                             }
                                         }

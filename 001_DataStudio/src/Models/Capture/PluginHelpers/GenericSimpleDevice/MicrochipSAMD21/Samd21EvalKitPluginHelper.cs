@@ -313,15 +313,14 @@ namespace DataStudio.Models.Capture.PluginHelpers.GenericSimpleDevice.MicrochipS
                             {
                                 new PluginSensorParameterDto
                                 {
-                                    // The gyroscope range list holds five choices. Both the 2000
-                                    // DPS and the 125 DPS entries carry IsDefault = true.
+                                    // The gyroscope range list holds five choices; 2000 DPS is
+                                    // the default.
                                     Name = PARAMETER_RANGE_NAME,
                                     Values = new List<PluginSensorParameterValueDto>
                                     {
                                         new PluginSensorParameterValueDto
                                         {
-                                           // Marked as a default, together with the 125 DPS entry
-                                           // at the end of this list.
+                                           // Marked as the default.
                                            DisplayValue = "+/- 2000 DPS",
                                            Value = 2000,
                                            NumBytes = 4,
@@ -353,7 +352,7 @@ namespace DataStudio.Models.Capture.PluginHelpers.GenericSimpleDevice.MicrochipS
                                            DisplayValue = "+/- 125 DPS",
                                            Value = 125,
                                            NumBytes = 4,
-                                           IsDefault = true
+                                           IsDefault = false
                                         }
                                     }
                                 }

@@ -55,6 +55,11 @@ namespace DataStudio.Tests
 
             frame[0] = 0;
             Assert.Equal(SimpleStreamV2Parser.STATUS_SYNC_FAIL, await parser.ParseData(frame, 4));
+
+            // A short buffer fails on its length and leaves the parser usable.
+            Assert.Equal(SimpleStreamV2Parser.STATUS_LENGTH_FAIL, await parser.ParseData(new byte[] { 0xFF, 10, 0 }, 4));
+            frame[0] = 0xFF;
+            Assert.Equal(SimpleStreamV2Parser.STATUS_PARSE_OK, await parser.ParseData(frame, 4));
         }
 
         [Fact]

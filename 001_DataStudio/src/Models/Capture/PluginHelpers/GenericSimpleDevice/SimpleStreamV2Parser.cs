@@ -54,6 +54,12 @@ namespace DataStudio.Models.Capture.PluginHelpers.GenericSimpleDevice
         {
             await parseSemaphoreSlim.WaitAsync();
 
+            if (dataBuf.Length < DATA_INDEX)
+            {
+                parseSemaphoreSlim.Release();
+                return STATUS_LENGTH_FAIL;
+            }
+
             if (dataBuf[SYNC_INDEX] != SYNC_BYTE_VAL)
             {
                 parseSemaphoreSlim.Release();

@@ -90,6 +90,7 @@ namespace DataStudio.Models.Capture.PluginHelpers.MqttDevice
                     TransactionId = this.TransactionID,
                 };
 
+                this.dataAdded = false;
                 await this.clientConnection.PublishMessage(getData);
 
                 bool newint;
@@ -97,14 +98,14 @@ namespace DataStudio.Models.Capture.PluginHelpers.MqttDevice
                 do
                 {
                     newint = await WaitForNewData(customDialog);
-                } while (!newint);
+                } while (!newint && !this.dataAdded);
             }
         }
 
         /// <summary>
         /// Returns true only when data has arrived and the device reports no error. On an error it
-        /// sends the stop message, closes the dialog and returns false, which leaves a polling
-        /// caller looping.
+        /// sends the stop message, closes the dialog and returns false, so a polling caller must
+        /// check dataAdded and the device's AnyError to tell this from no data yet.
         /// </summary>
         private async Task<bool> WaitForNewData(CustomDialogController customDialog)
         {
@@ -212,6 +213,10 @@ namespace DataStudio.Models.Capture.PluginHelpers.MqttDevice
                     // Busy-polls with no delay, and the cancellation token is not checked here.
                     while (!await WaitForNewData(controller))
                     {
+                        if (this.dataAdded && this.refMqttDevice.deviceStatus.AnyError)
+                        {
+                            return false;
+                        }
                         if ((DateTime.Now-lastChunkTime).TotalSeconds > 5)
                         {
                             tokenSource.Cancel();
@@ -221,6 +226,10 @@ namespace DataStudio.Models.Capture.PluginHelpers.MqttDevice
                     }
 
                     await CheckLastPacket(controller);
+                    if (this.dataAdded && this.refMqttDevice.deviceStatus.AnyError)
+                    {
+                        return false;
+                    }
 
                     // The +2 in the divisor keeps the bar below full until the file is written:
                     // block 0 of 10 shows 1/12.

@@ -132,7 +132,7 @@ namespace DataStudio.Models.Capture.PluginHelpers.NordicThingy
                     {
                         // Name match is case-insensitive on either substring. Any other
                         // advertising device is ignored.
-                        if (ble.Name.ToLower().Contains("thingy") || ble.Name.ToLower().Contains("mckinley"))
+                        if (ble != null && (ble.Name.ToLower().Contains("thingy") || ble.Name.ToLower().Contains("mckinley")))
                         {
                             var model = new NordicThingyDevice(ble, DevicePlugin.DeviceName);
                             CaptureDataSupport.AddDeviceModel(model);

@@ -334,9 +334,9 @@ namespace DataStudio.Models.Capture.PluginHelpers.SensorTile
             DeviceCommander.ThreadSleepMs(750);
 
             success = await GetSensorStatus();
-            // The result counts as success only while the device reports IsRecording. A stop
-            // command therefore returns false even when it worked.
-            success = success && sensorStatusMessage.IsRecording;
+            // The result counts as success only when the device's reported IsRecording matches
+            // the requested state.
+            success = success && sensorStatusMessage.IsRecording == record;
             CaptureDataSupport.Model.DeviceFlashText = record & success ? Properties.Resources.DeviceFlashOnlyRecording : Properties.Resources.DeviceFlashOnlyNotRecording;
             if (!success)
             {

@@ -159,10 +159,8 @@ namespace DataStudio.Models.Capture
                     var labelEvent = CaptureDataSupport.Model.StartedLiveEvent;
                     if (labelEvent != null)
                     {
-                        var windowSize = CaptureDataSupport.Model.WindowSize;
-                        // The label end grows by the window size plus the samples in this batch on
-                        // every batch.
-                        labelEvent.GraphSampleEnd += windowSize + dataCountIncrement; 
+                        // The label end grows by the samples in this batch on every batch.
+                        labelEvent.GraphSampleEnd += dataCountIncrement; 
                         if (CaptureDataSupport.Model.IsMaxLiveLabelLengthEnabled)
                         {
                             var maxLength = CaptureDataSupport.Model.MaxLiveLabelLength;
@@ -189,7 +187,7 @@ namespace DataStudio.Models.Capture
                 // The buffers are copied first so the filter below reads a snapshot.
                 var recordedData = LiveSensorDefinitions.ToDictionary(liveSensorDefinition => liveSensorDefinition.Key, liveSensorDefinition => new SortedList<long, double>(liveSensorDefinition.Value.LiveDataBuffer));
                 
-                var lastSeqNum = 0;
+                var lastSeqNum = LastRecordedSequenceNum - 1;
                 var returnData = new Dictionary<string, SortedList<long, double>>();
                 foreach (var sortedList in recordedData)
                 {
@@ -209,7 +207,7 @@ namespace DataStudio.Models.Capture
                     returnData.Add(sortedList.Key, thisSortedList);
                 }
 
-                // If nothing new was found, lastSeqNum stays 0 and the mark resets to 1.
+                // If nothing new was found, the mark stays where it was.
                 LastRecordedSequenceNum = lastSeqNum+1;
                 return returnData;
             }

@@ -75,6 +75,8 @@ namespace DataStudio.Models.Common
             {
                 dialogButtonType = value;
                 OnPropertyChanged("DialogButtonType");
+                OnPropertyChanged("IsButtonOk");
+                OnPropertyChanged("IsButtonYesNo");
             }
         }
 

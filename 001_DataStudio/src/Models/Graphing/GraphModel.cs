@@ -419,7 +419,8 @@ namespace DataStudio.Models.Graphing
                                     else
                                     {
                                         //There is a chance for sensor columns that the ColumnName has "(Smooth)" so therefor we search ContainsKey
-                                        sensorRemote = RemoteDeviceSensors.FirstOrDefault(sensor => sensor.SensorName.Contains(column.ColumnName));
+                                        sensorRemote = RemoteDeviceSensors.FirstOrDefault(sensor => sensor.SensorName == column.ColumnName)
+                                            ?? RemoteDeviceSensors.Where(sensor => column.ColumnName.Contains(sensor.SensorName)).OrderByDescending(sensor => sensor.SensorName.Length).FirstOrDefault();
                                         if (sensorRemote != null)
                                             model.AddSensorColumn(sensorRemote, column);
                                     }

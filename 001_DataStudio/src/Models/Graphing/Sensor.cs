@@ -47,8 +47,7 @@ namespace DataStudio.Models.Graphing
             if (IsSensorSelected)
             {
                 // The add is marshalled through ObjectHelper.ThreadInvoke because the selection
-                // may change off the UI thread, while the removal below runs on the calling
-                // thread.
+                // may change off the UI thread, and the removal below is marshalled the same way.
                 ObjectHelper.ThreadInvoke(() =>
                 {
                     LiveDataSeries.SeriesName = SensorName;
@@ -66,13 +65,16 @@ namespace DataStudio.Models.Graphing
             {
                 // Matched by the data series it draws, since the renderable series object itself
                 // is not kept.
-                var existingSeries =
-                    deviceRenderCollection.RenderableSeriesCollection.FirstOrDefault(series =>
-                        series.DataSeries.Equals(LiveDataSeries));
+                ObjectHelper.ThreadInvoke(() =>
+                {
+                    var existingSeries =
+                        deviceRenderCollection.RenderableSeriesCollection.FirstOrDefault(series =>
+                            series.DataSeries.Equals(LiveDataSeries));
 
-                if (existingSeries == null)
-                    return;
-                deviceRenderCollection.RenderableSeriesCollection.Remove(existingSeries);
+                    if (existingSeries == null)
+                        return;
+                    deviceRenderCollection.RenderableSeriesCollection.Remove(existingSeries);
+                });
             }
         }
 

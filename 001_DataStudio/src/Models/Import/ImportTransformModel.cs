@@ -44,6 +44,7 @@ namespace DataStudio.Models.Import
             LocalFilePath = filePath;
             ModuleType = moduleType;
             TransformSource = TransformSource.Imported;
+            FunctionUuid = null;
         }
 
         public TransformSource TransformSource { get; set; }

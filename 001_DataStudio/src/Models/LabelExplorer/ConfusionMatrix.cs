@@ -175,6 +175,17 @@ namespace DataStudio.Models.LabelExplorer
             // it.
             foreach (var row in this)
             {
+                // In percentage mode the cells are turned back into counts from the row's support.
+                if (Mode is ConfusionMatrixMode.PercentageAnalysis && row.Value.TryGetValue(HEADER_SUPPORT, out var support))
+                {
+                    foreach (var col in row.Value.ToList())
+                    {
+                        if (col.Key != HEADER_SUPPORT && col.Key != HEADER_SENSITIVITY)
+                        {
+                            row.Value[col.Key] = col.Value * support / 100;
+                        }
+                    }
+                }
                 row.Value.Remove(HEADER_SUPPORT);
                 row.Value.Remove(HEADER_SENSITIVITY);
             }

@@ -66,10 +66,17 @@ namespace DataStudio.Models.LabelExplorer
                 else
                 {
                     var value = CellValue.ToString("N0");
-                    // In segment mode the ratio is against SupportTotal; zero there gives infinity
-                    // or NaN.
-                    var ratio = (CellValue / SupportTotal).ToString("P0");
-                    message = $"{message}{value} ({ratio})";
+                    // In segment mode the ratio is against SupportTotal; a normal matrix leaves it
+                    // at zero and shows the count alone.
+                    if (SupportTotal > 0)
+                    {
+                        var ratio = (CellValue / SupportTotal).ToString("P0");
+                        message = $"{message}{value} ({ratio})";
+                    }
+                    else
+                    {
+                        message = $"{message}{value}";
+                    }
                 }
 
                 return message;

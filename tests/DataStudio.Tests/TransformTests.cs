@@ -32,5 +32,11 @@ namespace DataStudio.Tests
             Assert.Equal(new[] { "AccX", "AccY" }, ((JArray)parameters["columns"]).ToObject<string[]>());
             Assert.Equal((3.5, 0), (Convert.ToDouble(parameters["scale_factor"]), Convert.ToInt32(parameters["zero_point"])));
         }
+
+        [Fact]
+        public void ConstantSignalNormalizesToZero()
+        {
+            Assert.Equal(new[] { 0d, 0d, double.NaN }, TransformHelper.NormalizeSignal(new[] { 4d, 4d, double.NaN }));
+        }
     }
 }

@@ -9,7 +9,7 @@ namespace DataStudio.Common.Utilities
         /// <summary>
         /// Z-score normalization. The mean and population standard deviation ignore NaN values, but
         /// NaN inputs stay NaN in the output. All-NaN or empty input makes Average throw, and a
-        /// constant signal divides by zero.
+        /// constant signal maps to 0.
         /// </summary>
         public static List<Double> NormalizeSignal(IEnumerable<double> values) 
         {
@@ -17,7 +17,7 @@ namespace DataStudio.Common.Utilities
             var filteredValues = values.Where(value => !Double.IsNaN(value));
             var avg = filteredValues.Average();
             var stdev = Math.Sqrt(filteredValues.Average(v => (v - avg) * (v - avg)));
-            var normalizedValues = values.Select(v => (v - avg) / stdev).ToList();
+            var normalizedValues = values.Select(v => (v - avg) / (stdev == 0 ? 1 : stdev)).ToList();
             return normalizedValues;
         }
     }

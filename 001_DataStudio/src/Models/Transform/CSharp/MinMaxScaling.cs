@@ -83,9 +83,9 @@ namespace DataStudio.Models.Transform.CSharp
 
 
                 // Example: bounds 0 and 255 on a stream from 2 to 6 map 4 to (4 - 2) * 255 / 4 + 0
-                // = 127.5; results are not rounded. A constant stream divides by zero.
+                // = 127.5; results are not rounded. A constant stream maps to Min Bound.
                 var scaledStream = sensorDict[stream].DataSource.YValues.Select(x => ((x - minStream) * (maxBound - minBound) /
-                                                                (maxStream - minStream) + minBound));
+                                                                (maxStream == minStream ? 1 : maxStream - minStream) + minBound));
                 var timeStamps = sensorDict[stream].DataSource.XValues;
 
                 var sensor = new Sensor();

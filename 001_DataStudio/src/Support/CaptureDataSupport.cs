@@ -195,13 +195,15 @@ namespace DataStudio.Support
                     BluetoothLEDevice bleDevice = null;
                     if (lastUsedDevice.DeviceConnectionMethod == DeviceConnectionMethod.Bluetooth)
                     {
-                        // The device is disposed on leaving this block, yet the same reference is
-                        // still handed to LoadDeviceModel below.
-                        using (bleDevice = await BluetoothLEDevice.FromIdAsync(lastUsedDevice.BluetoothDeviceId))
+                        // The device stays open because the same reference is handed to
+                        // LoadDeviceModel below.
+                        bleDevice = await BluetoothLEDevice.FromIdAsync(lastUsedDevice.BluetoothDeviceId);
+                        // No device, or a device whose name contains "Bluetooth", is treated as
+                        // unusable and loading stops.
+                        if (bleDevice == null || bleDevice.Name.Contains("Bluetooth"))
                         {
-                            // No device, or a device whose name contains "Bluetooth", is treated
-                            // as unusable and loading stops.
-                            if (bleDevice == null || bleDevice.Name.Contains("Bluetooth")) return;
+                            bleDevice?.Dispose();
+                            return;
                         }
                     }
                     if (Model.CollectionMethods.Any() && !string.IsNullOrEmpty(lastUsedDevice.CollectionMethodName))
@@ -432,10 +434,9 @@ namespace DataStudio.Support
                 // This adds a wait time for the device to drain waiting data
                 await Task.Delay(2500);
 
-                // After a fresh connection, the knowledge pack status is awaited as well; false
-                // aborts the start.
-                bool isKnowledgePackConnected = await Model.GetIsKnowledgePackConnectedStatus();
-                if (!isKnowledgePackConnected) return false;
+                // After a fresh connection, the knowledge pack status is awaited as well so any
+                // pending connection settles; the test model check below handles a missing one.
+                await Model.GetIsKnowledgePackConnectedStatus();
             }
 
             if (Model.IsTestModelMode && !Model.IsKnowledgePackConnected)

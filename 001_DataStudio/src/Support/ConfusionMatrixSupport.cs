@@ -135,11 +135,11 @@ namespace DataStudio.Support
                 int[] initialized = new int[length];
                 for (int i = 0; i < initialized.Length; i++)
                 {
-                    // On cancel the key is never added, so a later index into labelDictionary[key]
-                    // would throw; callers check IsThreadCancelled right after.
+                    // On cancel the fill stops early but the zeroed array is still added, so a later
+                    // index into labelDictionary[key] stays valid; callers check IsThreadCancelled after.
                     if (IsThreadCancelled)
                     {
-                        return;
+                        break;
                     }
 
                     initialized[i] = 0;

@@ -64,6 +64,7 @@ namespace DataStudio.Support
             Model.Name = name;
 
             Model.ParameterModels.Clear();
+            Model.ColumnInputContractDefinition = null;
             // The "columns" contract is the stream selection and is handled apart from the
             // editable parameters.
             foreach (ContractParameterDao contractParam in localParams.InputContractDefinitions)

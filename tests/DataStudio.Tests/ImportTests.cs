@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using DataStudio.Common.Extractors;
+using DataStudio.DataAccess.DataTransferObjects.DataAnnotationInterface;
 using DataStudio.Models.Import.QlsmParser;
 using DataStudio.Support;
 using Xunit;
@@ -125,6 +126,17 @@ namespace DataStudio.Tests
             var withSequence = Path.Combine(folder, "run2.csv");
             File.WriteAllLines(withSequence, lines);
             Assert.Equal(lines, CSVSensorExtractor.ReadFile(withSequence));
+        }
+
+        [Fact]
+        public void SegmentWithoutANameIsCheckedForDuplicatesLikeAnyOther()
+        {
+            var segments = new List<ImportSegment>
+            {
+                new ImportSegment { Name = null, Value = "A", Start = 0, End = 5 },
+                new ImportSegment { Name = "Walk", Value = "A", Start = 0, End = 5 }
+            };
+            Assert.True(ImportSupport.CheckDuplicateSegments(segments));
         }
     }
 }

@@ -118,9 +118,9 @@ namespace DataStudio.Support
             var returnValue = true;
 
             // Labels are compared case-insensitively, and Start and End must match exactly. Two
-            // segments with the same label at different positions are allowed. A null Name throws
-            // here.
-            var foundDuplicates = segments.GroupBy(s => new { Label = s.Name.ToLower(), s.Start, s.End })
+            // segments with the same label at different positions are allowed. Segments without
+            // a name are grouped under a null label.
+            var foundDuplicates = segments.GroupBy(s => new { Label = s.Name?.ToLower(), s.Start, s.End })
                                          .Where(g => g.Count() > 1)
                                          .Select(group => group.Key)
                                          .ToList();

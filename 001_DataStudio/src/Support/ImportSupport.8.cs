@@ -53,13 +53,24 @@ namespace DataStudio.Support
                 }
 
                 //Validate number, type and value of parameters
+                if (importSessionParametersDao.Inputs.Count != existingSessionParametersDao.Inputs.Count)
+                {
+                    LogManager.Error(Resources.LogTagImport + " Session parameter count does not match with server");
+                    return false;
+                }
+
                 bool paramMismatch = false;
                 foreach (var param in importSessionParametersDao.Inputs)
                 {
                     var importValue = param.Value;
-                    // Only keys present in both sets of inputs are compared. Imported keys that
-                    // are not saved are skipped, and saved keys that are not imported are never
-                    // visited.
+                    // Imported keys that are not saved reject the import. With equal counts,
+                    // this also means no saved key is left unmatched.
+                    if (!existingSessionParametersDao.Inputs.ContainsKey(param.Key))
+                    {
+                        LogManager.Error(
+                            $"{Resources.LogTagImport} Session import parameter ({param.Key}) is not a saved parameter");
+                        return false;
+                    }
                     if (existingSessionParametersDao.Inputs.ContainsKey(param.Key))
                     {
                         var existingValue = existingSessionParametersDao.Inputs[param.Key];

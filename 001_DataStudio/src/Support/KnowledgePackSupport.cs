@@ -202,7 +202,9 @@ namespace DataStudio.Support
                                 result.PrintError("Could not get Knowledge Pack download status");
                                 return false;
                             }
-                            var downloadStatusDao = JsonConvert.DeserializeObject<KnowledgePackStatusDao>(result.ResponseContent);
+                            var downloadStatusDao = result.ContentType == "application/octet-stream"
+                                ? new KnowledgePackStatusDao { TaskState = CaptureUploadState.Success }
+                                : JsonConvert.DeserializeObject<KnowledgePackStatusDao>(result.ResponseContent);
                             var startTime = DateTime.Now;
 
                             // This polls every 3 seconds while the server task is Started or Sent.
@@ -1255,9 +1257,10 @@ namespace DataStudio.Support
             var sequenceNum = CaptureDataSupport.Model.SelectedDeviceModel.DataFormatter.SequenceNum;
 
             var startSample = CaptureDataSupport.Model.ModelClassificationIndex;
-            // The feature-vector and class-probability flags are passed in the reverse order from
-            // RunKnowledgePack, and the API-gated values computed above are not used here.
-            var recognizeSegments = knowledgePackRunner.RecognizeCapture(CaptureDataSupport.Model.FileNamePreview, sequenceNum, startSample, columnValues, GetFeatureVector(), GetClassProbability(), false);
+            // The class-probability and feature-vector flags are passed in the same order as
+            // RunKnowledgePack, using the API-gated values computed above.
+            var recognizeSegments = knowledgePackRunner.RecognizeCapture(CaptureDataSupport.Model.FileNamePreview, sequenceNum, startSample, columnValues, classProbability, featureVector, false);
+            if (recognizeSegments == null) return null;
             // The classification index moves forward by the number of segments returned, so the
             // next batch starts numbering after them.
             CaptureDataSupport.Model.ModelClassificationIndex = CaptureDataSupport.Model.ModelClassificationIndex + recognizeSegments.Count();

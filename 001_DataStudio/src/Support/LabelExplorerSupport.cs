@@ -430,7 +430,7 @@ namespace DataStudio.Support
           // The database is read again because segment saves may have created metadata rows.
           // Matching these by label id lets an edit update an existing row instead of adding a
           // duplicate.
-          var newMetadataValueEntities = DatabaseSupport.GetCaptureMetadataValueEntities(captureFile).Where(c => c.LocalStatus == LocalStatus.ToBeDeleted).ToList();
+          var newMetadataValueEntities = DatabaseSupport.GetCaptureMetadataValueEntities(captureFile).Where(c => c.LocalStatus != LocalStatus.ToBeDeleted).ToList();
           foreach (var updatedMetadataValue in updatedMetadataValues)
           {
             // Only the first entity with the same label is used, one row per label.

@@ -35,7 +35,7 @@ namespace DataStudio.Support {
 			foreach (var capture in grouped) {
 				var captureMetadataValues = capture.Select(c => c.captureMetadataValue);
 				var captureMetadataValuesToLabelValuesOuterJoin = from labelValue in labels
-															  join cmv in captureMetadataValues on labelValue.LocalId equals cmv?.LabelValue into joined
+															  join cmv in captureMetadataValues on labelValue.LocalId equals labelValues.FirstOrDefault(v => Equals(v.LocalId, cmv?.LabelValue))?.Label.LocalId into joined
 															  from c in joined.DefaultIfEmpty()
 															  select new {
 																	label = labelValue,

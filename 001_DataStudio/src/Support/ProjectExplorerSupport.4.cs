@@ -25,8 +25,9 @@ namespace DataStudio.Support
 
             //Remove the SegmentID label
             var segmentIDLabel = MainWindowSupport.Model.ProjectPropertiesModel.Labels.FirstOrDefault(l => l.Name.Equals(Properties.Resources.SegmentIDLabelName));
-            // The SegmentID label is removed from the project through its own Remove call, not
-            // only hidden from the list; a failure is shown but the label stays in the list.
+            // The SegmentID label is removed from the project through its own Remove call and
+            // taken out of the list; a failure is shown and the removal is tried again at the
+            // next load.
             if (segmentIDLabel != null)
             {
                 var  result = segmentIDLabel.Remove();
@@ -34,6 +35,7 @@ namespace DataStudio.Support
                 {
                     result.PrintErrorToast("Could not sync label with cloud");
                 }
+                MainWindowSupport.Model.ProjectPropertiesModel.Labels.Remove(segmentIDLabel);
             }
         }
 

@@ -168,7 +168,7 @@ namespace DataStudio.Support
 
             // Finds the column by metadata label id rather than by property name, since the
             // property name is the thing being changed.
-            var column = gridView.Columns.FirstOrDefault(c => (c.Header as TextBlock)?.DataContext is ColumnHeader h 
+            var column = gridView.Columns.FirstOrDefault(c => c.Header is ColumnHeader h 
                 && h.MetadataLabel?.LocalId == header.MetadataLabel.LocalId);
             if (column == null) return;
 

@@ -327,9 +327,8 @@ namespace DataStudio.Support
 
                     var isCancel = false;
                     var isError = false;
-                    // The download loop runs synchronously on the UI thread, and the worker waits
-                    // for it. The flags set inside are read only after it finishes.
-                    Application.Current.Dispatcher.Invoke(() =>
+                    // The download loop runs on the worker thread, as in SaveCapturesFromCloud, so
+                    // the dialog stays live and a cancel is seen between captures.
                     {
                         var capturesProcessed = 0;
                         // The progress total uses the requested count, so skipped captures keep
@@ -374,7 +373,7 @@ namespace DataStudio.Support
                             }
 
                         }
-                    });
+                    }
 
                     // After a cancel, nothing is saved and no toast is shown, even for files
                     // already downloaded.

@@ -19,6 +19,22 @@ namespace DataStudio.Tests
     [Collection("ProjectDatabase")]
     public class ProjectSelectTests
     {
+        /// <summary>
+        /// A project file named apart from its folder, imported under the folder's name into the
+        /// same base folder, is renamed to the path the import then opens.
+        /// </summary>
+        [Fact]
+        public void ImportUnderTheFolderNameRenamesTheProjectFile()
+        {
+            using var folder = new ProjectTestFolder();
+            var oldPath = Path.Combine(folder.ProjectDirectory, "Walk" + Resources.ExtensionProjectFile);
+            File.Move(folder.ProjectPath, oldPath);
+
+            Assert.True(ProjectImportSupport.CopyProjectFiles(oldPath, folder.ProjectPath));
+            Assert.True(File.Exists(folder.ProjectPath));
+            Assert.False(File.Exists(oldPath));
+        }
+
         [Fact]
         public async Task NewLocalProjectOpensAgainWithItsRows()
         {

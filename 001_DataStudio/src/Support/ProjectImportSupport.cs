@@ -20,7 +20,7 @@ namespace DataStudio.Support
 
         /// <summary>
         /// Moves a project to the new file path. It returns false on any failed step, and true when
-        /// the folder does not change.
+        /// the path does not change.
         /// </summary>
         public static bool CopyProjectFiles(string oldProjectFilePath, string newProjectFilePath)
         {
@@ -28,13 +28,19 @@ namespace DataStudio.Support
             var newDirectoryPath = Path.GetDirectoryName(newProjectFilePath);
 
             // This first check is case-sensitive, so a path differing only in case still goes on.
-            if (!oldDirectoryPath.Equals(newDirectoryPath))
+            if (!oldProjectFilePath.Equals(newProjectFilePath))
             {
                 try
                 {
+                    // Pooled connections keep the project file open, which blocks the moves on Windows.
+                    Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
+                    if (oldDirectoryPath.Equals(newDirectoryPath))
+                    {
+                        // Same folder: only the project file is renamed below.
+                    }
                     // A case-only difference names the same folder on Windows, so copying it onto
                     // itself is avoided; it is renamed instead.
-                    if (oldDirectoryPath.Equals(newDirectoryPath, StringComparison.OrdinalIgnoreCase))
+                    else if (oldDirectoryPath.Equals(newDirectoryPath, StringComparison.OrdinalIgnoreCase))
                     {
                         var renameSuccess = FileOperations.RenameDirectory(oldDirectoryPath, newDirectoryPath);
                         if (!renameSuccess) return false;

@@ -26,6 +26,7 @@ namespace DataStudio.Support
         public static readonly SegmentStatisticsModel Model = new SegmentStatisticsModel();
         private static SegmentModel queuedModel = null;
         private static Thread threadRunCalculations;
+        private static readonly object sensorDataLock = new object();
         /// <summary>
         /// Created with the current dispatcher, so this class must first be used on the UI thread
         /// for the timer callbacks to run there.
@@ -81,7 +82,14 @@ namespace DataStudio.Support
         {
             ShowLoadingMessageTimer.Start();
 
-            foreach (SensorStatisticSummary sensorStatisticSummary in Model.SensorStatisticSummaryList)
+            List<SensorStatisticSummary> sensorStatisticSummaries;
+
+            lock (sensorDataLock)
+            {
+                sensorStatisticSummaries = Model.SensorStatisticSummaryList.ToList();
+            }
+
+            foreach (SensorStatisticSummary sensorStatisticSummary in sensorStatisticSummaries)
             {
                 // GetRange throws if the segment extends past the loaded values, and Min, Max and
                 // Average throw on a zero-length segment.
@@ -226,18 +234,21 @@ namespace DataStudio.Support
 
         public static void LoadSensorData(List<Sensor> sensors)
         {
-            Model.SensorStatisticSummaryList.Clear();
-
-            foreach (Sensor sensor in sensors)
+            lock (sensorDataLock)
             {
-                SensorStatisticSummary sensorStatisticSummary = new SensorStatisticSummary()
-                { 
-                    SensorColor = SolidColorBrushHelper.Load(sensor.SensorColor),
-                    ColumnName = sensor.SensorName, 
-                    YValues = ((DataSeries<long, double>)sensor.DataSource).YValues.ToList(),
-                };
+                Model.SensorStatisticSummaryList.Clear();
 
-                Model.SensorStatisticSummaryList.Add(sensorStatisticSummary);
+                foreach (Sensor sensor in sensors)
+                {
+                    SensorStatisticSummary sensorStatisticSummary = new SensorStatisticSummary()
+                    { 
+                        SensorColor = SolidColorBrushHelper.Load(sensor.SensorColor),
+                        ColumnName = sensor.SensorName, 
+                        YValues = ((DataSeries<long, double>)sensor.DataSource).YValues.ToList(),
+                    };
+
+                    Model.SensorStatisticSummaryList.Add(sensorStatisticSummary);
+                }
             }
         }
 

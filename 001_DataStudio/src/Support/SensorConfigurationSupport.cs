@@ -120,7 +120,7 @@ namespace DataStudio.Support
                 switch (currentSource.SampleRate)
                 {
                     case 54:
-                        currentSource.SampleRate = 55;
+                        currentSource.SampleRate = 50;
                         updated = true;
                         break;
                     case 105:

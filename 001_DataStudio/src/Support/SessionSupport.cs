@@ -1405,10 +1405,9 @@ namespace DataStudio.Support
             CancelLoadSessionDetailsTask();
 
             CancellationToken token = Model.CancellationTokenLoadingSessionDetails.Token;
-            // StartNew with an async lambda returns a Task<Task>. The stored task completes when
-            // the lambda reaches its first await, not when loading finishes, so the
-            // cancel-and-wait above may not wait for the full load.
-            Model.TaskLoadingSessionDetails = Task.Factory.StartNew(async () =>
+            // Task.Run unwraps the async lambda, so the stored task completes only when loading
+            // finishes and the cancel-and-wait above waits for the full load.
+            Model.TaskLoadingSessionDetails = Task.Run(async () =>
             {
                 await LoadSessionDetails(sessions, token);
             }, token);

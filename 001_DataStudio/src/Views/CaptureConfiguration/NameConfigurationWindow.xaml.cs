@@ -63,6 +63,8 @@ namespace DataStudio.Views.CaptureConfiguration
 
         private async Task MakeUpdates()
         {
+            if (!ButtonSave.IsEnabled)
+                return;
             ButtonSave.IsEnabled = false;
             // Every exit, including an early return on a failed save, goes through finally, which
             // restores the cursor and the button.

@@ -56,6 +56,8 @@ namespace DataStudio.Views.CaptureConfiguration
 
         private async Task MakeUpdates()
         {
+            if (!ButtonNext.IsEnabled)
+                return;
             // The button is disabled before the binding update and stays that way until finally,
             // so repeated Enter presses do not set up the configuration more than once.
             ButtonNext.IsEnabled = false;

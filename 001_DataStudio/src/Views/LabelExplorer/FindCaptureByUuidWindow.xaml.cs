@@ -33,10 +33,10 @@ namespace DataStudio.Views.LabelExplorer
             }
 
             // A pasted value wrapped in matching double or single quotes loses one character from
-            // each end. A single quote character alone is stripped to empty and then fails
-            // parsing.
-            if ((uri.StartsWith("\"") && uri.EndsWith("\"")) ||
-                (uri.StartsWith("'") && uri.EndsWith("'")))
+            // each end. A single quote character alone is left as it is and fails parsing.
+            if (uri.Length > 1 &&
+                ((uri.StartsWith("\"") && uri.EndsWith("\"")) ||
+                 (uri.StartsWith("'") && uri.EndsWith("'"))))
             {
                 uri = uri.Remove(0, 1);
                 uri = uri.Remove(uri.Length - 1, 1);

@@ -32,15 +32,16 @@ namespace DataStudio.Views.LabelExplorer
                 return;
             }
 
-            if ((uri.StartsWith("\"") && uri.EndsWith("\"")) ||
-                (uri.StartsWith("'") && uri.EndsWith("'")))
+            if (uri.Length > 1 &&
+                ((uri.StartsWith("\"") && uri.EndsWith("\"")) ||
+                 (uri.StartsWith("'") && uri.EndsWith("'"))))
             {
                 uri = uri.Remove(0, 1);
                 uri = uri.Remove(uri.Length - 1, 1);
             }
             // A second pass strips one more layer of double quotes, so "'x'" or ""x"" both reduce
             // to x. A leftover single quote layer inside double quotes is not stripped again.
-            if (uri.StartsWith("\"") && uri.EndsWith("\""))
+            if (uri.Length > 1 && uri.StartsWith("\"") && uri.EndsWith("\""))
             {
                 uri = uri.Remove(0, 1);
                 uri = uri.Remove(uri.Length - 1, 1);

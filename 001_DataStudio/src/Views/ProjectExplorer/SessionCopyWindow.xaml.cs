@@ -43,7 +43,7 @@ namespace DataStudio.Views.ProjectExplorer
         private async void ChildWindowBase_PreviewKeyDown(object sender, KeyEventArgs e)
         {
             var key = e.Key;
-            if (key == Key.Enter)
+            if (key == Key.Enter && OkButton.IsEnabled)
             {
                 await MakeUpdates();
             }

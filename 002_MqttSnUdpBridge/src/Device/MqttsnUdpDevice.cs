@@ -146,7 +146,7 @@ namespace MqttSnUdpBridge.Device
             {
                 InsurePacket();
 
-                if (UdpClient == null)
+                if (UdpClient == null || !Connected)
                 {
                     Connect();
                 }

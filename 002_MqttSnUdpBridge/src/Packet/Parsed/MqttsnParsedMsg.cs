@@ -93,6 +93,11 @@ namespace MqttSnUdpBridge.Packet.Parsed
             if (DataBytes[0] != 1)
             {
                 // Short form: byte 0 is the length, byte 1 is the type, fields start at offset 2.
+                if (DataBytes.Length < 2)
+                {
+                    DecodeFail = true;
+                    return;
+                }
                 this.MsgType = (MqttsnMsgType)DataBytes[1];
                 this.RdWrCursor = 2;
                 return;

@@ -146,8 +146,7 @@ namespace TelsaNo
         }
 
         /// <summary>
-        /// This is async void, so callers cannot await it. Disconnect errors other than the two
-        /// caught exceptions are lost.
+        /// This is async void, so callers cannot await it. Disconnect errors are not reported.
         /// </summary>
         public async void Disconnect()
         {
@@ -168,6 +167,10 @@ namespace TelsaNo
             catch (ObjectDisposedException)
             {
                 //the cancel task can disconnect before this is called.  Since we want to disconnect anyway we can ignore this exception
+            }
+            catch (Exception)
+            {
+                //other disconnect errors are not reported to the caller
             }
         }
     }

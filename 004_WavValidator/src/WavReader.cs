@@ -13,6 +13,8 @@ namespace WavValidator
 
         public WaveAudio Decode(Stream dataStream)
         {
+            _type = "";
+            _format = new WaveAudio();
             BinaryReader reader = new BinaryReader(dataStream);
 
             if (CheckHeader(reader))
@@ -78,7 +80,9 @@ namespace WavValidator
                     channels.Add(new List<float>());
                 }
                 long totalsize = 0;
-                while (totalsize < dataSize)
+                try
+                {
+                while (totalsize + bytes * _format.Channels <= dataSize)
                 {
                     for (int c = 0; c < _format.Channels; c++)
                     {
@@ -99,9 +103,15 @@ namespace WavValidator
                         totalsize += bytes;
                     }
                 }
+                }
+                catch (EndOfStreamException)
+                {
+                }
+                // A stream that ends inside a frame keeps only the whole frames.
+                int frames = channels.Min(channel => channel.Count);
                 for (int c = 0; c < _format.Channels; c++)
                 {
-                    _format.InitializeChannel(c, channels[c].ToArray());
+                    _format.InitializeChannel(c, channels[c].Take(frames).ToArray());
                 }
             }
         }

@@ -47,6 +47,18 @@ namespace WavValidator.Tests
         }
 
         [Fact]
+        public void StreamEndingInsideTheDataKeepsWholeFrames()
+        {
+            MemoryStream stream = Wav(2, 16, new short[] { 1, -1, 2, -2, 3, -3 });
+            stream.SetLength(stream.Length - 2);
+
+            WaveAudio audio = new WavReader().Decode(stream);
+
+            Assert.Equal(new float[] { 1, 2 }, audio.ChannelData(0));
+            Assert.Equal(new float[] { -1, -2 }, audio.ChannelData(1));
+        }
+
+        [Fact]
         public void UnsupportedSampleSizeIsReported()
         {
             WaveAudio audio = new WavReader().Decode(Wav(1, 24, new short[0]));

@@ -33,6 +33,14 @@ namespace WavValidator
             {
                writer.Write((ushort)audio.BitsPerSample);
             }
+            else if (audio.ChunkSize == 40)
+            {
+                writer.Write((ushort)audio.BitsPerSample);
+                writer.Write(audio.ExtensionSize);
+                writer.Write(audio.ValidBitsPerSample);
+                writer.Write(audio.ChannelMask);
+                writer.Write(audio.SubFormatGuid.ToByteArray());
+            }
             else
             {
                 writer.Write((uint)audio.BitsPerSample);

@@ -37,8 +37,7 @@ namespace TelsaNo.Topics.Storage
         {
             // Example: 2500 bytes with BlockSize 1024 gives 2 full blocks, numbered 0 and 1.
             int NumberOfFullBlocks = (int)(fileDataBytes.Length / BlockSize);
-            // This holds the leftover byte count, not a block count: 2500 % 1024 = 452.
-            long remainingBlocks = fileDataBytes.Length % BlockSize;
+            long remainingBytes = fileDataBytes.Length % BlockSize;
 
             for (int i = 0; i < NumberOfFullBlocks; i++)
             {
@@ -55,11 +54,11 @@ namespace TelsaNo.Topics.Storage
 
             // The short tail block is added only when the length is not an exact multiple; in the
             // example it gets BlockNumber 2 and 452 bytes.
-            if (remainingBlocks != 0)
+            if (remainingBytes != 0)
             {
                 StorageFileDataBlock dataBlock = new StorageFileDataBlock()
                 {
-                    ActualSize = (ushort)remainingBlocks,
+                    ActualSize = (ushort)remainingBytes,
                     BlockNumber = (uint)NumberOfFullBlocks,
                     TransactionId = this.TransactionId
                 };

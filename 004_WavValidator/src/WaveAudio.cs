@@ -15,15 +15,15 @@ namespace WavValidator
         public void ApplyFilter(Filter filter)
         {
             Dictionary<int, float[]> newChannels = new Dictionary<int, float[]>();
-            foreach (int o in _channels.Keys)
+            foreach (int channel in _channels.Keys)
             {
-                float[] values= _channels[o];
+                float[] values= _channels[channel];
                 float[] newValues = new float[values.Length];
-                for (int c = 0; c < values.Length; c++)
+                for (int i = 0; i < values.Length; i++)
                 {
-                    newValues[c] = filter(values[c]);
+                    newValues[i] = filter(values[i]);
                 }
-                newChannels.Add(o, newValues);
+                newChannels.Add(channel, newValues);
             }
             _channels = newChannels;
         }

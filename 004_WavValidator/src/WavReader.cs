@@ -68,7 +68,7 @@ namespace WavValidator
             {
                 uint dataSize = reader.ReadUInt32();
                 _format.DataSize = (int)dataSize;
-                uint bytes = (uint)_format.BitsPerSample / 8;
+                uint bytes = _format.BitsPerSample / 8;
                 if (_format.Channels == 0 || (bytes != 1 && bytes != 2 && bytes != 4))
                 {
                     _format.ErrorMessage = "Wav sample format is not supported";

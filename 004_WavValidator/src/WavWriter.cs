@@ -14,7 +14,7 @@ namespace WavValidator
             writer.Write((byte)73);
             writer.Write((byte)70);
             writer.Write((byte)70);
-            writer.Write((byte[])BitConverter.GetBytes(audio.TotalSize));
+            writer.Write(BitConverter.GetBytes(audio.TotalSize));
             writer.Write((byte)87);
             writer.Write((byte)65);
             writer.Write((byte)86);
@@ -23,12 +23,12 @@ namespace WavValidator
             writer.Write((byte)109);
             writer.Write((byte)116);
             writer.Write((byte)32);
-            writer.Write((uint)audio.ChunkSize);
-            writer.Write((ushort)audio.FormatTag);
-            writer.Write((ushort)audio.Channels);
-            writer.Write((uint)audio.SamplesPerSecond);
-            writer.Write((uint)audio.AverageBytesPerSecond);
-            writer.Write((ushort)audio.BlockAlign);
+            writer.Write(audio.ChunkSize);
+            writer.Write(audio.FormatTag);
+            writer.Write(audio.Channels);
+            writer.Write(audio.SamplesPerSecond);
+            writer.Write(audio.AverageBytesPerSecond);
+            writer.Write(audio.BlockAlign);
             if (audio.ChunkSize == 16)
             {
                writer.Write((ushort)audio.BitsPerSample);
@@ -43,7 +43,7 @@ namespace WavValidator
             }
             else
             {
-                writer.Write((uint)audio.BitsPerSample);
+                writer.Write(audio.BitsPerSample);
             }
             writer.Write((byte)100);
             writer.Write((byte)97);
@@ -62,10 +62,10 @@ namespace WavValidator
                             writer.Write((byte)audio.ChannelData(c)[i]);
                             break;
                         case 16:
-                            writer.Write((byte[])BitConverter.GetBytes((Int16)audio.ChannelData(c)[i]));
+                            writer.Write(BitConverter.GetBytes((Int16)audio.ChannelData(c)[i]));
                             break;
                         case 32:
-                            writer.Write((byte[])BitConverter.GetBytes((float)audio.ChannelData(c)[i]));
+                            writer.Write(BitConverter.GetBytes(audio.ChannelData(c)[i]));
                             break;
                         default:
                             break;

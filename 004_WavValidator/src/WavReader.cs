@@ -170,9 +170,7 @@ namespace WavValidator
 
         private bool CheckHeader(BinaryReader reader)
         {
-            string ChunkId = ReadByteToString(reader, 4);
-            bool isRIFF = ChunkId == "RIFF";
-            return isRIFF;
+            return ReadByteToString(reader, 4) == "RIFF";
         }
 
         private string ReadByteToString(BinaryReader reader,int size)
@@ -200,8 +198,7 @@ namespace WavValidator
         {
             byte[] bytes = new byte[16];
             reader.Read(bytes, 0, 16);
-            Guid result = new Guid(bytes);
-            return result;
+            return new Guid(bytes);
         }
     }
 }

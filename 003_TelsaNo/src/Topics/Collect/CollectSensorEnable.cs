@@ -21,7 +21,7 @@ namespace TelsaNo.Topics.Collect
         public byte[] PayloadBytes()
         {
             // Always four bytes, most significant byte first.
-            return ArrayUtilities.BigEndianConverter.GetBytes((uint)SensorId);
+            return ArrayUtilities.BigEndianConverter.GetBytes(SensorId);
         }
     }
 }

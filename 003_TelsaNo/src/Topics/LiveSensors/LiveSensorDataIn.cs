@@ -37,7 +37,7 @@ namespace TelsaNo.Topics.LiveSensors
             this.SensorId = BigEndianConverter.ToUInt32(data, index);
             index += 4;
             // The sequence number is one byte, so it wraps after 255.
-            this.PacketSequenceNum = (byte)data[index++];
+            this.PacketSequenceNum = data[index++];
 
             this.SamplesAsBytes.AddRange(data.Skip(index));
             // With an odd byte count the bytes are kept but no Int16 samples are produced, because

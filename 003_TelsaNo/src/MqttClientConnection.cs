@@ -63,14 +63,7 @@ namespace TelsaNo
 
             // One filter is built for each entry in SupportedResponseTopics, and all of them are
             // subscribed in a single call.
-            var topicsString = ResponseTopics.SupportedResponseTopics;
-            var topics = topicsString.Select(expectedTopic =>
-            {
-                var topic = new MqttTopicFilterBuilder()
-                    .WithTopic(expectedTopic)
-                        .Build();
-                return topic;
-            }).ToArray();
+            var topics = ResponseTopics.SupportedResponseTopics.Select(expectedTopic => new MqttTopicFilterBuilder().WithTopic(expectedTopic).Build()).ToArray();
 
             await Client.SubscribeAsync(new MqttClientSubscribeOptions { TopicFilters = topics.ToList() });
 

@@ -33,8 +33,7 @@ namespace TelsaNo.Topics.Storage
             UInt32 epochSeconds = Utilities.ArrayUtilities.BigEndianConverter.ToUInt32(payload, 6);
             // The time is built without DateTimeKind.Utc, so its Kind is Unspecified. For example,
             // 86400 gives 1970-01-02.
-            var _epoch = new DateTime(1970, 1, 1);
-            UnixTime = _epoch.Add(TimeSpan.FromSeconds(epochSeconds));
+            UnixTime = new DateTime(1970, 1, 1).Add(TimeSpan.FromSeconds(epochSeconds));
 
             // Payloads shorter than 10 bytes throw here or in the reads above.
             FileName = Encoding.ASCII.GetString(payload, 10, payload.Length - 10);

@@ -101,7 +101,7 @@ namespace TelsaNo.Topics.System
         public SystemSetDateTime()
         {
             // Uses local time, not UTC, so the seconds include the machine's offset from UTC.
-            TimeEpochToSet = DateTime.Now.Subtract(new DateTime(1970, 1, 1));
+            TimeEpochToSet = DateTime.Now.Subtract(DateTime.UnixEpoch);
         }
 
     }

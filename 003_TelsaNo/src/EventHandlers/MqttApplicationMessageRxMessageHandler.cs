@@ -27,72 +27,72 @@ namespace TelsaNo.EventHandlers
             // parse exception propagates before the handler is called.
             switch (topic)
             {
-                case "norlerio/sensor/list/rsp":
+                case Topics.Sensor.SensorListResponse.Topic:
                     topicObject = new Topics.Sensor.SensorListResponse(arg.ApplicationMessage);
                     topicObject.ParseMessagePayload();
                     await ApplicationParsedMessageHandler(topic, topicObject);
                     break;
-                case "norlerio/sys/version/rsp":
+                case Topics.System.SystemVersionResponse.Topic:
                     topicObject = new Topics.System.SystemVersionResponse(arg.ApplicationMessage);
                     topicObject.ParseMessagePayload();
                     await ApplicationParsedMessageHandler(topic, topicObject);
                     break;
-                case "norlerio/sys/device/uuids/rsp": 
+                case Topics.System.SystemDeviceUuidResponse.Topic: 
                     topicObject = new Topics.System.SystemDeviceUuidResponse(arg.ApplicationMessage);
                     topicObject.ParseMessagePayload();
                     await ApplicationParsedMessageHandler(topic, topicObject);
                     break;
-                case "norlerio/sys/status/rsp":
+                case Topics.System.SystemStatusResponse.Topic:
                     topicObject = new Topics.System.SystemStatusResponse(arg.ApplicationMessage);
                     topicObject.ParseMessagePayload();
                     await ApplicationParsedMessageHandler(topic, topicObject);
                     break;
-                case "norlerio/storage/space/rsp":
+                case Topics.Storage.StorageSpaceResponse.Topic:
                     topicObject = new Topics.Storage.StorageSpaceResponse(arg.ApplicationMessage);
                     topicObject.ParseMessagePayload();
                     await ApplicationParsedMessageHandler(topic, topicObject);
                     break;
-                case "norlerio/sys/error":
+                case Topics.System.SystemErrorMessage.Topic:
                     topicObject = new Topics.System.SystemErrorMessage(arg.ApplicationMessage);
                     topicObject.ParseMessagePayload();
                     await ApplicationParsedMessageHandler(topic, topicObject);
                     break;
-                case "norlerio/sys/compdatetime/rsp":
+                case Topics.System.SystemCompileTimeResponse.Topic:
                     topicObject = new Topics.System.SystemCompileTimeResponse(arg.ApplicationMessage);
                     topicObject.ParseMessagePayload();
                     await ApplicationParsedMessageHandler(topic, topicObject);
                     break;
-                case "norlerio/live/raw/data":
+                case LiveSensorDataIn.Topic:
                     topicObject = new LiveSensorDataIn(arg.ApplicationMessage);
                     topicObject.ParseMessagePayload();
                     await ApplicationParsedMessageHandler(topic, topicObject);
                     break;
-                case "norlerio/live/set/rate/rsp":
+                case LiveSensorSetRateResponse.Topic:
                     topicObject = new LiveSensorSetRateResponse(arg.ApplicationMessage);
                     topicObject.ParseMessagePayload();
                     await ApplicationParsedMessageHandler(topic, topicObject);
                     break;
-                case "norlerio/live/sensor/list/rsp":
+                case LiveSensorListResponse.Topic:
                     topicObject = new LiveSensorListResponse(arg.ApplicationMessage);
                     topicObject.ParseMessagePayload();
                     await ApplicationParsedMessageHandler(topic, topicObject);
                     break;
-                case "norlerio/recog/model/uuid/rsp":
+                case RecognitionModelGuidResponse.Topic:
                     topicObject = new RecognitionModelGuidResponse(arg.ApplicationMessage);
                     topicObject.ParseMessagePayload();
                     await ApplicationParsedMessageHandler(topic, topicObject);
                     break;
-                case "norlerio/result/class/data":
+                case ResultClassData.Topic:
                     topicObject = new ResultClassData(arg.ApplicationMessage);
                     topicObject.ParseMessagePayload();
                     await ApplicationParsedMessageHandler(topic, topicObject);
                     break;
-                case "norlerio/storage/dir/rsp":
+                case StorageDirResponse.Topic:
                     topicObject = new StorageDirResponse(arg.ApplicationMessage);
                     topicObject.ParseMessagePayload();
                     await ApplicationParsedMessageHandler(topic, topicObject);
                     break;
-                case "norlerio/storage/get/data/rsp":
+                case StorageGetDataResponse.Topic:
                     topicObject = new StorageGetDataResponse(arg.ApplicationMessage);
                     topicObject.ParseMessagePayload();
                     await ApplicationParsedMessageHandler(topic, topicObject);

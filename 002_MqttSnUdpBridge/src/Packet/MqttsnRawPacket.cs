@@ -166,8 +166,8 @@ namespace MqttSnUdpBridge.Packet
                         this.DecodeFail = true;
                         return (-1);
                     }
-                    len  = (int)(DataBytes[1] & 0xff) * 256;
-                    len += (int)(DataBytes[2] & 0xff);
+                    len  = (DataBytes[1] & 0xff) * 256;
+                    len += (DataBytes[2] & 0xff);
                 } 
 
                 // [hh][xxxxxxxxxx]
@@ -294,7 +294,7 @@ namespace MqttSnUdpBridge.Packet
             {
                 throw new MqttsnRdError();
             }
-            return (int)((int)(DataBytes[RdWrCursor - 1]) & 0x00ff);
+            return DataBytes[RdWrCursor - 1] & 0x00ff;
         }
 
         /// <summary>

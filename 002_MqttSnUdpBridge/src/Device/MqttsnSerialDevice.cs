@@ -73,8 +73,7 @@ namespace MqttSnUdpBridge.Device
              catch (InvalidOperationException soe)
             {
                 bClose = true;
-                var ss = uart.PortName + ": error: " + soe.Message;
-                pkt.HexDump(LogLevel.Error, ss); // socket
+                pkt.HexDump(LogLevel.Error, uart.PortName + ": error: " + soe.Message); // socket
             }
             // Closing the port here lets the reader loop notice it is closed and start reopening
             // it.

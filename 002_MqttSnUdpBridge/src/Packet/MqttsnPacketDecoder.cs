@@ -16,9 +16,7 @@ namespace MqttSnUdpBridge.Packet
         static public Object DecodePacket(MqttsnRawPacket pkt)
         {
             Object ret;
-            MqttsnMsgType Type = pkt.ReadPacketType();
-
-            switch (Type)
+            switch (pkt.ReadPacketType())
             {
                 case MqttsnMsgType.Advertise: ret = new MqttsnAdvertise(pkt); break;
                 case MqttsnMsgType.Searchgw: ret = new MqttsnSearchGateway(pkt); break;

@@ -71,10 +71,8 @@ namespace MqttSnUdpBridge.Packet
         {
             get
             {
-                string st;
                 // Example result: "a->b Publish " followed by the decoded summary.
-                st = this.DirectionFrom + "->" + this.DirectionTo + " " + SafeTypeName + " " + this.DecodedText;
-                return (st);
+                return (this.DirectionFrom + "->" + this.DirectionTo + " " + SafeTypeName + " " + this.DecodedText);
             }
         }
 
@@ -360,10 +358,7 @@ namespace MqttSnUdpBridge.Packet
         /// <exception cref="MqttsnWrError"></exception>
         public void Wr32(uint value)
         {
-            uint x;
-            x = value;
-            x = x >> 16;
-            this.Wr16((int)x);
+            this.Wr16((int)(value >> 16));
             this.Wr16((int)value);
         }
 
@@ -392,10 +387,7 @@ namespace MqttSnUdpBridge.Packet
         /// <exception cref="MqttsnWrError"></exception>
         public void Wr64(ulong value)
         {
-            ulong val2;
-            val2 = value;
-            val2 >>= 32;
-            this.Wr32((uint)val2);
+            this.Wr32((uint)(value >> 32));
             this.Wr32((uint)value);
         }
 
@@ -468,9 +460,7 @@ namespace MqttSnUdpBridge.Packet
         /// <returns></returns>
         public int RdGetRemainingLength()
         {
-            int len;
-            len = DataBytes.Length - this.RdWrCursor;
-            return (len);
+            return (DataBytes.Length - this.RdWrCursor);
         }
 
         /// <summary>
@@ -530,9 +520,7 @@ namespace MqttSnUdpBridge.Packet
             MqttsnStringByteConverter a;
             if (display)
             {
-                string s;
-                s = Encoding.ASCII.GetString(workspace);
-                a = new MqttsnStringByteConverter(s);
+                a = new MqttsnStringByteConverter(Encoding.ASCII.GetString(workspace));
             }
             else
             {

@@ -49,12 +49,10 @@ namespace MqttSnUdpBridge.Packet.Parsed
 
         public void Encode()
         {
-            int clinetIdLen;
-            clinetIdLen = ClientId.Length;
             // Length 6 + id counts the prefix, type, flags, protocol id, two duration bytes and
             // the id bytes; the encode check in EncodeEnd fails if the sum differs from what is
             // written.
-            EncodeStart(6 + clinetIdLen);
+            EncodeStart(6 + ClientId.Length);
             Flags.Encode(this);
             Wr8(ProtocolId);
             Wr16(Duration);

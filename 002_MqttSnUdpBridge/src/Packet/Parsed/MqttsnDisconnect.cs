@@ -24,11 +24,9 @@ namespace MqttSnUdpBridge.Packet.Parsed
         public override void Decode(MqttsnRawPacket pkt)
         {
             DecodeStart(pkt);
-            int len;
-            len = RdGetRemainingLength();
             // Only an empty body or exactly two bytes are accepted; any other remaining length
             // fails the decode.
-            switch (len)
+            switch (RdGetRemainingLength())
             {
                 case 0:
                     DurationPresent = false;

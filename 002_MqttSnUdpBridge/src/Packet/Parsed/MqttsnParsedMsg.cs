@@ -56,9 +56,7 @@ namespace MqttSnUdpBridge.Packet.Parsed
             // Default decode consumes the whole body without interpreting it, so any type with no
             // fields of its own still decodes successfully.
             DecodeStart(pkt);
-            int n;
-            n = RdGetRemainingLength();
-            RdSkip(n);
+            RdSkip(RdGetRemainingLength());
             DecodeEnd();
         }
 

@@ -54,11 +54,9 @@ namespace MqttSnUdpBridge.Packet.Parsed
 
         public void Encode()
         {
-            int dataLen;
-            dataLen = Data.Length;
             // 7 + data counts length, type, flags, two topic id bytes and two msgid bytes before
             // the payload.
-            EncodeStart(7 + dataLen);
+            EncodeStart(7 + Data.Length);
             Flags.Encode(this);
             Wr16(TopicIdInPacket);
             Wr16(MsgId);

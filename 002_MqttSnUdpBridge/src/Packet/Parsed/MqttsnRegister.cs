@@ -52,10 +52,8 @@ namespace MqttSnUdpBridge.Packet.Parsed
 
         public void Encode()
         {
-            int len;
-            len = TopicName.Length;
             // 6 + name counts length, type, two topic id bytes and two msgid bytes.
-            EncodeStart(6 + len);
+            EncodeStart(6 + TopicName.Length);
             Wr16(TopicIdInPacket);
             Wr16(MsgId);
             TopicName.Encode(this);

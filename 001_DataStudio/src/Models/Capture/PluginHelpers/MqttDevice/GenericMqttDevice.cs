@@ -264,11 +264,11 @@ namespace DataStudio.Models.Capture.PluginHelpers.MqttDevice
                         // CollectSensorEnable.
                         if (CollectViaFlashOrSd())
                         {
-                            var chomboCommand = new CollectSensorEnable {
+                            var collectSensorEnable = new CollectSensorEnable {
                                 SensorId = combo.CombinedId
                             };
 
-                            await mqttClient.PublishMessageWithWait(chomboCommand, 100);
+                            await mqttClient.PublishMessageWithWait(collectSensorEnable, 100);
                         }
 
                         // The countdown is set after SensorAdd has been published, so it affects
@@ -316,11 +316,11 @@ namespace DataStudio.Models.Capture.PluginHelpers.MqttDevice
 
                     if (CollectViaFlashOrSd())
                     {
-                        var chomboCommand = new CollectSensorEnable {
+                        var collectSensorEnable = new CollectSensorEnable {
                             SensorId = sensorInfo.SensorId
                         };
 
-                        await mqttClient.PublishMessageWithWait(chomboCommand, 100);
+                        await mqttClient.PublishMessageWithWait(collectSensorEnable, 100);
                     }
 
                     sensorAdd.SensorCommon.SensorCountDown = GetLiveStreamCountDown();
@@ -974,7 +974,7 @@ namespace DataStudio.Models.Capture.PluginHelpers.MqttDevice
 
             var getDirListing = await GetDeviceDirectoryListing();
 
-            bool antiVirusDyingFix = false;
+            bool fileTransferred = false;
 
             // File names must match exactly, including case. If no entry matches, nothing is
             // transferred and the method returns false.
@@ -985,9 +985,9 @@ namespace DataStudio.Models.Capture.PluginHelpers.MqttDevice
                 // Assigning this routes incoming StorageGetDataResponse messages to the transfer
                 // until it is replaced.
                 mqttGetFileTask = new MqttGetFileTask(mqttClient, this, blockSize);
-                antiVirusDyingFix = await mqttGetFileTask.TransferData(foundFile, tempQlsm);
+                fileTransferred = await mqttGetFileTask.TransferData(foundFile, tempQlsm);
             }
-            return antiVirusDyingFix;
+            return fileTransferred;
         }
 
         /// <summary>

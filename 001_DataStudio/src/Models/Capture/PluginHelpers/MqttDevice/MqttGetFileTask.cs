@@ -93,12 +93,12 @@ namespace DataStudio.Models.Capture.PluginHelpers.MqttDevice
                 this.dataAdded = false;
                 await this.clientConnection.PublishMessage(getData);
 
-                bool newint;
+                bool newDataArrived;
 
                 do
                 {
-                    newint = await WaitForNewData(customDialog);
-                } while (!newint && !this.dataAdded);
+                    newDataArrived = await WaitForNewData(customDialog);
+                } while (!newDataArrived && !this.dataAdded);
             }
         }
 

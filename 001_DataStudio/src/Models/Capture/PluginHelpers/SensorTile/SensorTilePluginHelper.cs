@@ -202,10 +202,10 @@ namespace DataStudio.Models.Capture.PluginHelpers.SensorTile
                         {
                             // DevicePlugin rebuilds the whole plugin DTO on each access just to
                             // read DeviceName.
-                            var canoDevice = new SensorTileDevice(device, DevicePlugin.DeviceName);
+                            var sensorTileDevice = new SensorTileDevice(device, DevicePlugin.DeviceName);
                             // Adds one model per Added event. Nothing here filters out a board
                             // that is reported more than once.
-                            CaptureDataSupport.AddDeviceModel(canoDevice);
+                            CaptureDataSupport.AddDeviceModel(sensorTileDevice);
                         }
                     }
                 };

@@ -58,7 +58,7 @@ namespace DataStudio.Models.Graphing
                 // The join matches annotations whose DataContext is one of the given segment
                 // boxes, using default equality, so only annotations bound to those exact objects
                 // are removed.
-                var test = segmentBoxModels.Join(
+                var annotationsToRemove = segmentBoxModels.Join(
                         model.GetSegmentAnnotations(),
                         segmentBoxModel => segmentBoxModel,
                         annotation => annotation.DataContext,
@@ -66,8 +66,8 @@ namespace DataStudio.Models.Graphing
                     );
                 // The join is lazy and reads the annotation collection while items are being
                 // removed from it.
-                foreach(var anno in test)
-                    model.GetSegmentAnnotations().Remove(anno);
+                foreach(var annotation in annotationsToRemove)
+                    model.GetSegmentAnnotations().Remove(annotation);
             }
         }
 
@@ -207,22 +207,21 @@ namespace DataStudio.Models.Graphing
             // single-sample list adds no boxes.
             for (var annotationIndex = 1; annotationIndex < timeAnnotations.Count(); annotationIndex++)
             {
-                // The names are swapped relative to their roles: prevTimeAnnotation is the later
-                // sample time and timeAnnotation the earlier one, so the difference below is
-                // positive when time moves forward. A gap is any step larger than 1 between
-                // neighbouring samples, e.g. times 10, 11, 15 give one box from 11 to 15.
-                var prevTimeAnnotation = timeAnnotations[annotationIndex];
-                var timeAnnotation = timeAnnotations[annotationIndex - 1];
+                // The difference below is positive when time moves forward. A gap is any step
+                // larger than 1 between neighbouring samples, e.g. times 10, 11, 15 give one box
+                // from 11 to 15.
+                var currentTime = timeAnnotations[annotationIndex];
+                var previousTime = timeAnnotations[annotationIndex - 1];
 
                 // Only gaps wider than one time unit are marked; consecutive samples one unit
                 // apart count as continuous data.
-                if (prevTimeAnnotation - timeAnnotation > 1)
+                if (currentTime - previousTime > 1)
                 {
                     var annotation = new CustomBoxAnnotation()
                     {
                         IsEditable = false,
-                        X1 = timeAnnotation,
-                        X2 = prevTimeAnnotation,
+                        X1 = previousTime,
+                        X2 = currentTime,
                         Name = Resources.PacketLossGapName,
                         BorderBrush = Application.Current.FindResource("PacketLossGapColor") as SolidColorBrush,
                         Background = Application.Current.FindResource("PacketLossGapColor") as SolidColorBrush

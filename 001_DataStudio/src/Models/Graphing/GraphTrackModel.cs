@@ -518,13 +518,13 @@ namespace DataStudio.Models.Graphing {
         /// </summary>
         public void AddSensorColumn(Sensor sensor) {
             sensor.DataSource.SeriesName = sensor.SensorName.Trim();
-            var ss = new FastLineRenderableSeries {
+            var lineSeries = new FastLineRenderableSeries {
                 Stroke = sensor.SensorColor,
                 StrokeThickness = 1,
                 DataSeries = sensor.DataSource
             };
-            ss.DataSeries.Tag = sensor;
-            RenderableSeriesCollection.Add(ss);
+            lineSeries.DataSeries.Tag = sensor;
+            RenderableSeriesCollection.Add(lineSeries);
         }
 
         /// <summary>
@@ -546,58 +546,58 @@ namespace DataStudio.Models.Graphing {
             // Styles other than the five handled here add no series at all.
             switch (trackColumnDto.LineGraphStyle) {
                 case LineGraphStyle.Line:
-                    var ss = new FastLineRenderableSeries {
+                    var lineSeries = new FastLineRenderableSeries {
                         Stroke = sensor.SensorColor,
                         StrokeThickness = strokeThickness,
                         DataSeries = sensor.DataSource
                     };
-                    ss.DataSeries.Tag = sensor;
-                    RenderableSeriesCollection.Add(ss);
+                    lineSeries.DataSeries.Tag = sensor;
+                    RenderableSeriesCollection.Add(lineSeries);
                     break;
 
                 case LineGraphStyle.ScatterLine:
-                    var ss2 = new FastLineRenderableSeries {
+                    var scatterLineSeries = new FastLineRenderableSeries {
                         Stroke = sensor.SensorColor,
                         StrokeThickness = strokeThickness,
                         DataSeries = sensor.DataSource,
                         PointMarker = new EllipsePointMarker { Width = ellipsesSize, Height = ellipsesSize }
                     };
-                    ss2.DataSeries.Tag = sensor;
-                    RenderableSeriesCollection.Add(ss2);
+                    scatterLineSeries.DataSeries.Tag = sensor;
+                    RenderableSeriesCollection.Add(scatterLineSeries);
                     break;
 
                 case LineGraphStyle.Scatter:
-                    var ss3 = new XyScatterRenderableSeries {
+                    var scatterSeries = new XyScatterRenderableSeries {
                         Stroke = sensor.SensorColor,
                         DataSeries = sensor.DataSource,
                         PointMarker = new EllipsePointMarker { Width = ellipsesSize, Height = ellipsesSize }
                     };
-                    ss3.DataSeries.Tag = sensor;
-                    RenderableSeriesCollection.Add(ss3);
+                    scatterSeries.DataSeries.Tag = sensor;
+                    RenderableSeriesCollection.Add(scatterSeries);
                     break;
 
                 case LineGraphStyle.Bar:
-                    var ss4 = new FastColumnRenderableSeries {
+                    var columnSeries = new FastColumnRenderableSeries {
                         Stroke = sensor.SensorColor,
                         Fill = new SolidColorBrush(sensor.SensorColor),
                         StrokeThickness = strokeThickness,
                         DataSeries = sensor.DataSource,
                         ZeroLineY = sensor.DataSource.YValues.Average()
                     };
-                    ss4.DataSeries.Tag = sensor;
-                    RenderableSeriesCollection.Add(ss4);
+                    columnSeries.DataSeries.Tag = sensor;
+                    RenderableSeriesCollection.Add(columnSeries);
                     break;
 
                 case LineGraphStyle.ImpulseStem:
-                    var ss5 = new FastImpulseRenderableSeries {
+                    var impulseSeries = new FastImpulseRenderableSeries {
                         Stroke = sensor.SensorColor,
                         StrokeThickness = strokeThickness,
                         PointMarker = new EllipsePointMarker { Width = ellipsesSize, Height = ellipsesSize },
                         DataSeries = sensor.DataSource,
                         ZeroLineY = sensor.DataSource.YValues.Average()
                     };
-                    ss5.DataSeries.Tag = sensor;
-                    RenderableSeriesCollection.Add(ss5);
+                    impulseSeries.DataSeries.Tag = sensor;
+                    RenderableSeriesCollection.Add(impulseSeries);
                     break;
             }
         }

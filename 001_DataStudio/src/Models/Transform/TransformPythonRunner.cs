@@ -194,11 +194,8 @@ namespace DataStudio.Models.Transform
                             var values = sensorData[1];
                             var length = values.Length();
 
-                            List<double>xdat = new List<double>();
-                            // Despite the names, xdat holds the sample values and ydat the
-                            // timestamps, matching the argument order of InitializeFromArray
-                            // below.
-                            List<long> ydat = new List<long>();
+                            List<double>sampleValues = new List<double>();
+                            List<long> sampleTimes = new List<long>();
                             Sensor s = new Sensor();
                             s.Transform = Transform;
 
@@ -208,10 +205,10 @@ namespace DataStudio.Models.Transform
                                 // Each item becomes a value and the matching item of times the
                                 // timestamp; times must hold at least as many items as values, and
                                 // any extra times are ignored.
-                                xdat.Add(values.GetItem(i).As<double>());
-                                ydat.Add(times.GetItem(i).As<long>());
+                                sampleValues.Add(values.GetItem(i).As<double>());
+                                sampleTimes.Add(times.GetItem(i).As<long>());
                             }
-                            s.InitializeFromArray(name, ydat, xdat);
+                            s.InitializeFromArray(name, sampleTimes, sampleValues);
                             resultSensors.Add(s);
                         }
 

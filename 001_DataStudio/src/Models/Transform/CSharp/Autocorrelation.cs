@@ -72,10 +72,10 @@ namespace DataStudio.Models.Transform.CSharp
             foreach (string stream in columnList)
             {
                 var timeStamps = sensorDict[stream].DataSource.XValues;
-                var streamNormalized = sensorDict[stream].DataSource.YValues.ToArray();
+                var streamValues = sensorDict[stream].DataSource.YValues.ToArray();
 
                 // Normalizing first makes lag 0 about 100 for a stream without NaNs.
-                var streamNormalized1 = TransformHelper.NormalizeSignal(streamNormalized);
+                var streamNormalized = TransformHelper.NormalizeSignal(streamValues);
 
                 int numberOfRows = sensorDict[stream].DataSource.XValues.Count;
                 double[] acStream = new double[numberOfRows];
@@ -89,9 +89,9 @@ namespace DataStudio.Models.Transform.CSharp
                     {
                         // Pairs with a NaN on either side are skipped and not counted, so gaps do
                         // not poison the average.
-                        if (!double.IsNaN(streamNormalized1[j]) && !double.IsNaN(streamNormalized1[j + i]))
+                        if (!double.IsNaN(streamNormalized[j]) && !double.IsNaN(streamNormalized[j + i]))
                         {
-                            acStream[i] += 100 * streamNormalized1[j] * streamNormalized1[j + i];
+                            acStream[i] += 100 * streamNormalized[j] * streamNormalized[j + i];
                             itemCount++;
                         }
 

@@ -61,8 +61,8 @@ namespace DataStudio.Controls.LabelExplorer
             // While the shared model suspends selection bindings, list selection changes are not
             // pushed back to the model. This keeps selection set programmatically from echoing
             // back.
-            bool IsSegmentSelectBindingsSuspended = LabelExplorerSupport.Model.IsSegmentSelectedBindingsSuspended;
-            if (!IsSegmentSelectBindingsSuspended)
+            bool isSuspended = LabelExplorerSupport.Model.IsSegmentSelectedBindingsSuspended;
+            if (!isSuspended)
             {
                 Model.SelectedCaptureLabelValues = ListViewSegmentExplorer.SelectedItems.Cast<CaptureLabelValue>().ToList();
             }

@@ -212,20 +212,20 @@ namespace DataStudio.Views.LabelExplorer
                 return;
             }
 
-            var temp = MainWindowSupport.Model.MediaDataModel;
+            var mediaDataModel = MainWindowSupport.Model.MediaDataModel;
             // The video trim start is a fraction of the video from 0 to just under 1. A value
             // outside that range falls back to 0; for example, 1.2 becomes 0.
             if (videoInfo.TrimVideoStart >= 1 || videoInfo.TrimVideoStart < 0)
-                temp.TrimVideoStart = 0;
+                mediaDataModel.TrimVideoStart = 0;
             else
-                temp.TrimVideoStart = videoInfo.TrimVideoStart;
+                mediaDataModel.TrimVideoStart = videoInfo.TrimVideoStart;
 
             // The trim end must lie between the start and 1, otherwise it becomes 1. For example,
             // an end of 0.3 with a start of 0.5 becomes 1.
-            if (videoInfo.TrimVideoEnd > 1 || videoInfo.TrimVideoEnd < temp.TrimVideoStart)
-                temp.TrimVideoEnd = 1;
+            if (videoInfo.TrimVideoEnd > 1 || videoInfo.TrimVideoEnd < mediaDataModel.TrimVideoStart)
+                mediaDataModel.TrimVideoEnd = 1;
             else
-                temp.TrimVideoEnd = videoInfo.TrimVideoEnd;
+                mediaDataModel.TrimVideoEnd = videoInfo.TrimVideoEnd;
 
             // The clamped fractions must be in the model before LoadTrimVideoValues runs.
             MainWindowSupport.Model.MediaDataModel.LoadTrimVideoValues();
@@ -251,7 +251,7 @@ namespace DataStudio.Views.LabelExplorer
             MainWindowSupport.Model.MediaDataModel.PlayingVideo = false;
         }
 
-        private void PlotCanvas_Resize(object unsued, SizeChangedEventArgs alsounused)
+        private void PlotCanvas_Resize(object sender, SizeChangedEventArgs e)
         {
             InitializeMediaGraphingControls();
         }

@@ -50,7 +50,7 @@ namespace DataStudio.Views.ProjectExplorer
             this.InitializeComponent();
         }
 
-        private void FileViewerControlLoaded(object unused, RoutedEventArgs alsoUnused)
+        private void FileViewerControlLoaded(object sender, RoutedEventArgs e)
         {
             ProjectExplorerSupport.CollectionViewSource.Source = ProjectExplorerSupport.Model.CaptureFileInfos;
             // Live sorting re-sorts the list when a bound property of a capture changes, not only

@@ -977,7 +977,7 @@ namespace DataStudio.Views.LabelExplorer
 
         #endregion Event Handlers
 
-        private void Hyperlink_Click_1(object sender, RoutedEventArgs e)
+        private void Hyperlink_ImportFiles_Click(object sender, RoutedEventArgs e)
         {
             // The menu belongs to the TextBlock that holds the hyperlink, so it is opened from the
             // hyperlink's parent.

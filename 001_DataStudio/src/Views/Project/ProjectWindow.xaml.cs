@@ -40,7 +40,7 @@ namespace DataStudio.Views.Project
             {
                 MainWindowSupport.LabelModeWindow = new LabelDataWindow();
                 LabelExplorerSupport.ModelPrimarySession.Initialize(MainWindowSupport.LabelModeWindow.SegmentExplorerControl);
-                LabelExplorerSupport.ModelSecondarySession.Initialize(MainWindowSupport.LabelModeWindow.SegmentExplorerControl2);
+                LabelExplorerSupport.ModelSecondarySession.Initialize(MainWindowSupport.LabelModeWindow.SecondarySegmentExplorerControl);
             }
 
             MainWindowSupport.LoadNotifier();

@@ -126,7 +126,7 @@ namespace DataStudio.Views.VideoManagement
             }
         }
 
-        private void CheckBox_Checked_1(object sender, RoutedEventArgs e)
+        private void CheckBoxVideoLinkUpdate_Checked(object sender, RoutedEventArgs e)
         {
             e.Handled = true;
         }

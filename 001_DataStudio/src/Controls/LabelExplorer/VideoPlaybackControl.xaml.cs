@@ -145,7 +145,7 @@ namespace DataStudio.Controls.LabelExplorer
         {
             var child = new Views.Common.KeyboardShortcutWindow();
             await MahApps.Metro.SimpleChildWindow.ChildWindowManager
-                                        .ShowChildWindowAsync((Window)MainWindowSupport.CurrentWindow, child, ChildWindowManager.OverlayFillBehavior.FullWindow);
+                                        .ShowChildWindowAsync(MainWindowSupport.CurrentWindow, child, ChildWindowManager.OverlayFillBehavior.FullWindow);
         }
 
         private void MenuItemOpenInExplorer_Click(object sender, RoutedEventArgs e)

@@ -122,7 +122,7 @@ namespace DataStudio.Views.Capture
             var capVM = DataContext as CaptureLabelValueResultModel;
             var sessionWindow = new SelectSessionWindow(capVM.SelectedSession, DataStudio.Common.Utilities.Enumerations.WindowOrigin.SaveCaptureResults, true, null);
             sessionWindow.ClosingFinished += Window_ClosingFinished;
-            await ChildWindowManager.ShowChildWindowAsync((Window)MainWindowSupport.CurrentWindow, sessionWindow, ChildWindowManager.OverlayFillBehavior.FullWindow);
+            await ChildWindowManager.ShowChildWindowAsync(MainWindowSupport.CurrentWindow, sessionWindow, ChildWindowManager.OverlayFillBehavior.FullWindow);
         }
 
         private async void Window_ClosingFinished(object sender, RoutedEventArgs e)

@@ -71,7 +71,7 @@ namespace DataStudio.Views.LabelExplorer
                 await MainWindowSupport.ChangeMode(Enumerations.ApplicationMode.Label);
                 // Reference comparison skips reopening the capture already shown, so switching
                 // modes alone is enough.
-                if ((object)captureFileInfo != (object)LabelExplorerSupport.Model.CurrentFileInfo)
+                if (captureFileInfo != LabelExplorerSupport.Model.CurrentFileInfo)
                 {
                     await ProjectExplorerSupport.OpenCaptureFile(captureFileInfo);
                 }

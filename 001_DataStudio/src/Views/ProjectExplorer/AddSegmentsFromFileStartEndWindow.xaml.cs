@@ -45,7 +45,7 @@ namespace DataStudio.Views.ProjectExplorer
       // If applying the segments fails, they open in the edit window for review. This window
       // closes once that review window has closed.
       if (success == false)
-        await ChildWindowManager.ShowChildWindowAsync((Window)Support.MainWindowSupport.CurrentWindow, new LabelExplorer.EditSegmentsWindow(session, captureLabelValues, "Review Changes"), overlayFillBehavior: ChildWindowManager.OverlayFillBehavior.FullWindow);
+        await ChildWindowManager.ShowChildWindowAsync(Support.MainWindowSupport.CurrentWindow, new LabelExplorer.EditSegmentsWindow(session, captureLabelValues, "Review Changes"), overlayFillBehavior: ChildWindowManager.OverlayFillBehavior.FullWindow);
       else
       {
         // Only a successful save is logged. total_files counts the captures passed to the window;

@@ -46,7 +46,7 @@ namespace DataStudio.Views.ProjectExplorer
       // When applying fails, the segments go to the edit window for review. Closing of this window
       // waits until that window is closed.
       if (success == false)
-        await ChildWindowManager.ShowChildWindowAsync((Window)Support.MainWindowSupport.CurrentWindow, new LabelExplorer.EditSegmentsWindow(session, captureLabelValues, "Review Changes"), overlayFillBehavior: ChildWindowManager.OverlayFillBehavior.FullWindow);
+        await ChildWindowManager.ShowChildWindowAsync(Support.MainWindowSupport.CurrentWindow, new LabelExplorer.EditSegmentsWindow(session, captureLabelValues, "Review Changes"), overlayFillBehavior: ChildWindowManager.OverlayFillBehavior.FullWindow);
       else
       {
         // The server log entry is written only after a successful save, with the source marked as

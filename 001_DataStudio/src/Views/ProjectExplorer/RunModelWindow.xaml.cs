@@ -49,7 +49,7 @@ namespace DataStudio.Views.ProjectExplorer
         // awaited until it closes, and only then does this window close.
         if (results != null)
         {
-          _ = await MahApps.Metro.SimpleChildWindow.ChildWindowManager.ShowChildWindowAsync((Window)Support.MainWindowSupport.CurrentWindow, new LabelExplorer.SaveKnowledgePackResultsWindow(session, results, knowledgePack), overlayFillBehavior: MahApps.Metro.SimpleChildWindow.ChildWindowManager.OverlayFillBehavior.FullWindow);
+          _ = await MahApps.Metro.SimpleChildWindow.ChildWindowManager.ShowChildWindowAsync(Support.MainWindowSupport.CurrentWindow, new LabelExplorer.SaveKnowledgePackResultsWindow(session, results, knowledgePack), overlayFillBehavior: MahApps.Metro.SimpleChildWindow.ChildWindowManager.OverlayFillBehavior.FullWindow);
           this.Close();
         }
       }
@@ -79,13 +79,13 @@ namespace DataStudio.Views.ProjectExplorer
       var model = DataContext as Models.LabelExplorer.RunModelModel;
       // The selection window is hosted on the main window rather than inside this child window,
       // and its overlay covers the full window.
-      _ = await MahApps.Metro.SimpleChildWindow.ChildWindowManager.ShowChildWindowAsync((Window)Support.MainWindowSupport.CurrentWindow, new LabelExplorer.SelectSessionWindow(model.SelectedSession, DataStudio.Common.Utilities.Enumerations.WindowOrigin.RunModelWindow, true, null), overlayFillBehavior: MahApps.Metro.SimpleChildWindow.ChildWindowManager.OverlayFillBehavior.FullWindow);
+      _ = await MahApps.Metro.SimpleChildWindow.ChildWindowManager.ShowChildWindowAsync(Support.MainWindowSupport.CurrentWindow, new LabelExplorer.SelectSessionWindow(model.SelectedSession, DataStudio.Common.Utilities.Enumerations.WindowOrigin.RunModelWindow, true, null), overlayFillBehavior: MahApps.Metro.SimpleChildWindow.ChildWindowManager.OverlayFillBehavior.FullWindow);
     }
 
     private async void Hyperlink_ChangeKnowledgePack_Click(object sender, RoutedEventArgs e)
     {
       var model = DataContext as Models.LabelExplorer.RunModelModel;
-      _ = await MahApps.Metro.SimpleChildWindow.ChildWindowManager.ShowChildWindowAsync((Window)Support.MainWindowSupport.CurrentWindow, new LabelExplorer.SelectKnowledgePackWindow(model.SelectedKnowledgePack, DataStudio.Common.Utilities.Enumerations.WindowOrigin.RunModelWindow, null), overlayFillBehavior: MahApps.Metro.SimpleChildWindow.ChildWindowManager.OverlayFillBehavior.FullWindow);
+      _ = await MahApps.Metro.SimpleChildWindow.ChildWindowManager.ShowChildWindowAsync(Support.MainWindowSupport.CurrentWindow, new LabelExplorer.SelectKnowledgePackWindow(model.SelectedKnowledgePack, DataStudio.Common.Utilities.Enumerations.WindowOrigin.RunModelWindow, null), overlayFillBehavior: MahApps.Metro.SimpleChildWindow.ChildWindowManager.OverlayFillBehavior.FullWindow);
     }
   }
 }

@@ -10,12 +10,12 @@ namespace DataStudio.Models.Capture.PluginHelpers.DeviceCommandProtocol
         /// </summary>
         public static UInt32 Make32BitSensorId(char a, char b, char c, char d)
         {
-            return (UInt32)(((UInt32)a << 24) + ((UInt32)b << 16) + ((UInt32)c << 8) + d);
+            return ((UInt32)a << 24) + ((UInt32)b << 16) + ((UInt32)c << 8) + d;
         }
 
         public static UInt32 Make32BitSensor(char a, char b, char c, byte d)
         {
-            return (UInt32)(((UInt32)a << 24) + ((UInt32)b << 16) + ((UInt32)c << 8) + d);
+            return ((UInt32)a << 24) + ((UInt32)b << 16) + ((UInt32)c << 8) + d;
         }
 
         /// <summary>

@@ -158,8 +158,7 @@ namespace DataStudio.Common.Utilities
             var param = GetObjectParameter(parameters, parameterName, functionName);
             try
             {
-                var value = Convert.ToSingle(param);
-                return value;
+                return Convert.ToSingle(param);
             }
             catch (Exception)
             {
@@ -178,8 +177,7 @@ namespace DataStudio.Common.Utilities
             var param = GetObjectParameter(parameters, parameterName, functionName);
             try
             {
-                var value = Convert.ToInt32(param);
-                return value;
+                return Convert.ToInt32(param);
             }
             catch (Exception)
             {

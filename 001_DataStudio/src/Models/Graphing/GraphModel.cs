@@ -201,7 +201,7 @@ namespace DataStudio.Models.Graphing
 
             // The time data is copied into a new list, so later changes to the extractor's time
             // data do not affect this loop.
-            var timeAnnotations = new List<long>(MainWindowSupport.Extractor.TimeData.ToList());
+            var timeAnnotations = MainWindowSupport.Extractor.TimeData.ToList();
 
             // Starts at 1 so each sample is compared with the one before it; an empty or
             // single-sample list adds no boxes.

@@ -179,8 +179,7 @@ namespace DataStudio.Models.KnowledgePack
         public ParameterDefinitionsDto LoadParameters()
         {
 
-            var result = new ParameterDefinitionsDto();
-            return result;
+            return new ParameterDefinitionsDto();
         }
 
         public BusinessAccess.KnowledgePack KnowledgePack { get; set; }

@@ -188,8 +188,7 @@ namespace DataStudio.Models.LabelExplorer
                         number = CellValue / SupportTotal;
                     }
 
-                    var color = CalculateBackground(IsDiagonal, number);
-                    return color;
+                    return CalculateBackground(IsDiagonal, number);
                 }
 
                 // This is just a normal confusion matrix
@@ -299,8 +298,7 @@ namespace DataStudio.Models.LabelExplorer
                         number = CellValue / SupportTotal;
                     }
 
-                    var color = CalculateForeground(number);
-                    return color;
+                    return CalculateForeground(number);
                 }
 
                 if (CellValue == 0)

@@ -46,8 +46,7 @@ namespace DataStudio.Models.Capture.PluginHelpers.DeviceCommandProtocol
 
             // DetachBuffer hands the bytes to the delegate and leaves the writer empty. The result
             // is whatever the delegate reports.
-            bool retVal = await DeviceWriter(dataWriter.DetachBuffer());
-            return retVal;
+            return await DeviceWriter(dataWriter.DetachBuffer());
         }
 
         public async Task<bool> ClearSensors()
@@ -55,32 +54,28 @@ namespace DataStudio.Models.Capture.PluginHelpers.DeviceCommandProtocol
             DataWriter dataWriter = InitializeDataWriter();
             dataWriter.WriteByte((byte)DeviceCommandProtocolDef.TMgmtCmdId.ClearSensors);
 
-            bool retVal = await DeviceWriter(dataWriter.DetachBuffer());
-            return retVal;
+            return await DeviceWriter(dataWriter.DetachBuffer());
         }
 
         public async Task<bool> SensorConfigDone()
         {
             DataWriter dataWriter = InitializeDataWriter();
             dataWriter.WriteByte((byte)DeviceCommandProtocolDef.TMgmtCmdId.EndSensorsDefs);
-            bool retVal = await DeviceWriter(dataWriter.DetachBuffer());
-            return retVal;
+            return await DeviceWriter(dataWriter.DetachBuffer());
         }
 
         public async Task<bool> SetGetStatus()
         {
             DataWriter dataWriter = InitializeDataWriter();
             dataWriter.WriteByte((byte)DeviceCommandProtocolDef.TMgmtCmdId.StatusQuery);
-            bool retVal = await DeviceWriter(dataWriter.DetachBuffer());
-            return retVal;
+            return await DeviceWriter(dataWriter.DetachBuffer());
         }
 
         public async Task<bool> SetGetVersion()
         {
             DataWriter dataWriter = InitializeDataWriter();
             dataWriter.WriteByte((byte)DeviceCommandProtocolDef.TMgmtCmdId.Version);
-            bool retVal = await DeviceWriter(dataWriter.DetachBuffer());
-            return retVal;
+            return await DeviceWriter(dataWriter.DetachBuffer());
         }
 
         /// <summary>
@@ -92,24 +87,21 @@ namespace DataStudio.Models.Capture.PluginHelpers.DeviceCommandProtocol
             DataWriter dataWriter = InitializeDataWriter();
             dataWriter.WriteByte((byte)DeviceCommandProtocolDef.TMgmtCmdId.Record);
             dataWriter.WriteBytes(captureGuid.ToByteArray());
-            bool retVal = await DeviceWriter(dataWriter.DetachBuffer());
-            return retVal;
+            return await DeviceWriter(dataWriter.DetachBuffer());
         }
 
         public async Task<bool> SensorRecordStop()
         {
             DataWriter dataWriter = InitializeDataWriter();
             dataWriter.WriteByte((byte)DeviceCommandProtocolDef.TMgmtCmdId.RecordEnd);
-            bool retVal = await DeviceWriter(dataWriter.DetachBuffer());
-            return retVal;
+            return await DeviceWriter(dataWriter.DetachBuffer());
         }
 
         public async Task<bool> ClearStatusErrors()
         {
             DataWriter dataWriter = InitializeDataWriter();
             dataWriter.WriteByte((byte)DeviceCommandProtocolDef.TMgmtCmdId.ClearStatus);
-            bool retVal = await DeviceWriter(dataWriter.DetachBuffer());
-            return retVal;
+            return await DeviceWriter(dataWriter.DetachBuffer());
         }
 
         /// <summary>
@@ -123,8 +115,7 @@ namespace DataStudio.Models.Capture.PluginHelpers.DeviceCommandProtocol
             dataWriter.WriteUInt32(sensorCommon.SensorId);
             dataWriter.WriteUInt32(sensorCommon.RateHz);
             dataWriter.WriteBytes(configBytes);
-            bool retVal = await DeviceWriter(dataWriter.DetachBuffer());
-            return retVal;
+            return await DeviceWriter(dataWriter.DetachBuffer());
         }
 
         /// <summary>
@@ -141,8 +132,7 @@ namespace DataStudio.Models.Capture.PluginHelpers.DeviceCommandProtocol
             {
                 dataWriter.WriteUInt16(uShortArray[i]);
             }
-            bool retVal = await DeviceWriter(dataWriter.DetachBuffer());
-            return retVal;
+            return await DeviceWriter(dataWriter.DetachBuffer());
         }
 
         /// <summary>
@@ -153,8 +143,7 @@ namespace DataStudio.Models.Capture.PluginHelpers.DeviceCommandProtocol
         {
             DataWriter dataWriter = InitializeDataWriter();
             dataWriter.WriteString(fileName);
-            bool retVal = await DeviceWriter(dataWriter.DetachBuffer());
-            return retVal;
+            return await DeviceWriter(dataWriter.DetachBuffer());
         }
 
         //Thread sleep is used to make it easier to fit into state machine flow

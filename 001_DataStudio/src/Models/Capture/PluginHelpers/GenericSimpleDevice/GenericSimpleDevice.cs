@@ -107,7 +107,7 @@ namespace DataStudio.Models.Capture.PluginHelpers.GenericSimpleDevice
                     if (DeviceJsonConfig.Version == 2)
                     {
                         //this is a derived length of the datapacket because version 2 packets have extra sync byte and header
-                        version2TotalPacketSize = ExpectedDataPacketSize + 10;
+                        version2TotalPacketSize = ExpectedDataPacketSize + SimpleStreamV2Parser.TOTAL_OVERHEAD_BYTES;
                         // Version 2 packets add a 10-byte header and sync overhead to the payload.
                         // With 3 columns and 5 samples per packet the payload is 3 * 2 * 5 = 30
                         // bytes, so each framed packet is 40 bytes.
@@ -208,7 +208,7 @@ namespace DataStudio.Models.Capture.PluginHelpers.GenericSimpleDevice
                 var serialBufferByte = dataStream.ReadByte();
                 // ReadByte returns -1 at end of stream. This loop keeps spinning on -1 until a 255
                 // arrives, and only non-negative values are logged.
-                while (serialBufferByte != 255)
+                while (serialBufferByte != SimpleStreamV2Parser.SYNC_BYTE_VAL)
                 {
                     byte[] buffRead = { (byte)serialBufferByte };
                     if (serialBufferByte != -1)
@@ -244,10 +244,10 @@ namespace DataStudio.Models.Capture.PluginHelpers.GenericSimpleDevice
             // A result of 0 means the parser accepted the packet. Any other value triggers a
             // resync: bytes are dropped up to the next 255, which becomes byte 0, and the
             // remaining bytes of a full packet are read before the data is parsed again.
-            while (results != 0)
+            while (results != SimpleStreamV2Parser.STATUS_PARSE_OK)
             {
                 results = await streamV2Parser.ParseData(dataByteBuffer, ExpectedDataPacketSize);
-                if (results == 0)
+                if (results == SimpleStreamV2Parser.STATUS_PARSE_OK)
                 {
                     await ProcessDataByteBuffer(streamV2Parser.ProcessedBuffer);
                 }
@@ -255,7 +255,7 @@ namespace DataStudio.Models.Capture.PluginHelpers.GenericSimpleDevice
                 {
                     // This sync search also loops on -1 at end of stream.
                     var seekSyncResult = dataStream.ReadByte();
-                    while (seekSyncResult != 255)
+                    while (seekSyncResult != SimpleStreamV2Parser.SYNC_BYTE_VAL)
                     {
                         seekSyncResult = dataStream.ReadByte();
                     }

@@ -90,7 +90,7 @@ namespace DataStudio.Models.Capture.PluginHelpers.GenericSimpleDevice
                 if (crcOk)
                 {
                     // Payload length is the length field minus the six header bytes counted in it.
-                    var dataSegment = new ArraySegment<byte>(dataBuf, DATA_INDEX, (length - 6));
+                    var dataSegment = new ArraySegment<byte>(dataBuf, DATA_INDEX, (length - HEADER_BYTES_AFTER_LENGTH));
                     ProcessedBuffer = dataSegment.ToArray();
                 }
                 else

@@ -965,7 +965,7 @@ namespace DataStudio.Models.Capture.PluginHelpers.MqttDevice
             return true;
         }
 
-        public async Task<bool> RetrieveFileFromDevice(string fileName, DisposableTempFile tempQlsm, string deviceDrivePath = "/default/", uint blockSize = 1024u)
+        public async Task<bool> RetrieveFileFromDevice(string fileName, DisposableTempFile tempQlsm, string deviceDrivePath = "/default/", uint blockSize = MqttGetFileTask.DEFAULT_BLOCK_SIZE)
         {
             // Clears the device status and stops all activity before listing and transferring, so
             // streaming or collection does not interleave with the file data.

@@ -29,7 +29,7 @@ namespace DataStudio.Models.Capture.PluginHelpers.MqttDevice
         /// <summary>
         /// Must match the block size the device uses, because the block count is computed from it.
         /// </summary>
-        public uint BlockSize { get; set; } = 1024; 
+        public uint BlockSize { get; set; } = DEFAULT_BLOCK_SIZE; 
  
         public bool TransferActive { get; set; }
 

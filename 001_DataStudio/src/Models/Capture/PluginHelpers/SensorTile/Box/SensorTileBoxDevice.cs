@@ -81,7 +81,7 @@ namespace DataStudio.Models.Capture.PluginHelpers.SensorTile.Box
                 bool transferSuccess;
 
                 // The file is read from the board's "/default/" folder in 1024-unit chunks.
-                transferSuccess = await RetrieveFileFromDevice(currentFilePrefix, tempQlsm, "/default/", 1024u);
+                transferSuccess = await RetrieveFileFromDevice(currentFilePrefix, tempQlsm, "/default/", MqttGetFileTask.DEFAULT_BLOCK_SIZE);
 
                 // Transfer time
                 DateTime transferEndTime = DateTime.Now;

@@ -64,7 +64,7 @@ namespace DataStudio.Models.Capture.PluginHelpers.GenericSimpleDevice.M5StackM5S
                             // which is faster than the PIC-IoT's 115200. Parity, handshake and
                             // stop bits match the PIC-IoT.
                             DisplayName = GenericSimpleDevicePluginHelper.CONNECTION_DISPLAY_NAME_SERIAL_PORT,
-                            Value = 1,
+                            Value = (int)DeviceConnection.SerialCom,
                             IsDefault = true,
                             PluginSerialConfiguration = new PluginSerialConfigurationDto
                             {
@@ -77,7 +77,7 @@ namespace DataStudio.Models.Capture.PluginHelpers.GenericSimpleDevice.M5StackM5S
                         new PluginDeviceConnectionDto
                         {
                             DisplayName = GenericSimpleDevicePluginHelper.CONNECTION_DISPLAY_NAME_WIFI,
-                            Value = 2,
+                            Value = (int)DeviceConnection.WiFi,
                             IsDefault = false,
                             PluginWiFiConfiguration = new PluginWiFiConfigurationDto()
                         }

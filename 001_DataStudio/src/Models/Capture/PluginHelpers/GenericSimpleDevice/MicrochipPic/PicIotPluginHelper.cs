@@ -67,7 +67,7 @@ namespace DataStudio.Models.Capture.PluginHelpers.GenericSimpleDevice.MicrochipP
                             // parity 0, handshake 0 and one stop bit. WiFi (Value 2) is offered
                             // with an empty configuration.
                             DisplayName = GenericSimpleDevicePluginHelper.CONNECTION_DISPLAY_NAME_SERIAL_PORT,
-                            Value = 1,
+                            Value = (int)DeviceConnection.SerialCom,
                             IsDefault = true,
                             PluginSerialConfiguration = new PluginSerialConfigurationDto
                             {
@@ -80,7 +80,7 @@ namespace DataStudio.Models.Capture.PluginHelpers.GenericSimpleDevice.MicrochipP
                         new PluginDeviceConnectionDto
                         {
                             DisplayName = GenericSimpleDevicePluginHelper.CONNECTION_DISPLAY_NAME_WIFI,
-                            Value = 2,
+                            Value = (int)DeviceConnection.WiFi,
                             IsDefault = false,
                             PluginWiFiConfiguration = new PluginWiFiConfigurationDto()
                         }

@@ -58,7 +58,7 @@ namespace DataStudio.Models.Capture.PluginHelpers.GenericSimpleDevice.MicrochipS
                     // here set IsDefault, so a consumer that picks the first default will get
                     // serial.
                     DisplayName = CONNECTION_DISPLAY_NAME_SERIAL_PORT,
-                    Value = 1,
+                    Value = (int)DeviceConnection.SerialCom,
                     IsDefault = true,
                     PluginSerialConfiguration = new PluginSerialConfigurationDto
                     {
@@ -71,7 +71,7 @@ namespace DataStudio.Models.Capture.PluginHelpers.GenericSimpleDevice.MicrochipS
                 new PluginDeviceConnectionDto
                 {
                     DisplayName = CONNECTION_DISPLAY_NAME_WIFI,
-                    Value = 2,
+                    Value = (int)DeviceConnection.WiFi,
                     IsDefault = true,
                     PluginWiFiConfiguration = new PluginWiFiConfigurationDto
                     {

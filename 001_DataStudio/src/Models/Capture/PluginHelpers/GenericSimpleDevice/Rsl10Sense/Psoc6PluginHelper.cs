@@ -68,7 +68,7 @@ namespace DataStudio.Models.Capture.PluginHelpers.GenericSimpleDevice.Rsl10Sense
                     // At 1000000 baud this is the fastest serial link of the boards shown. Only
                     // the serial entry is marked as the default.
                     DisplayName = CONNECTION_DISPLAY_NAME_SERIAL_PORT,
-                    Value = 1,
+                    Value = (int)DeviceConnection.SerialCom,
                     IsDefault = true,
                     PluginSerialConfiguration = new PluginSerialConfigurationDto
                     {
@@ -81,7 +81,7 @@ namespace DataStudio.Models.Capture.PluginHelpers.GenericSimpleDevice.Rsl10Sense
                 new PluginDeviceConnectionDto
                 {
                     DisplayName = CONNECTION_DISPLAY_NAME_WIFI,
-                    Value = 2,
+                    Value = (int)DeviceConnection.WiFi,
                     PluginWiFiConfiguration = new PluginWiFiConfigurationDto
                     {
                     }

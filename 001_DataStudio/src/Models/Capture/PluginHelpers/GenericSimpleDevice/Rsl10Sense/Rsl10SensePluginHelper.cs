@@ -59,7 +59,7 @@ namespace DataStudio.Models.Capture.PluginHelpers.GenericSimpleDevice.Rsl10Sense
                     // Runs at 460800 baud. Serial is Value 1 and Wi-Fi is Value 2, and both
                     // entries set IsDefault.
                     DisplayName = CONNECTION_DISPLAY_NAME_SERIAL_PORT,
-                    Value = 1,
+                    Value = (int)DeviceConnection.SerialCom,
                     IsDefault = true,
                     PluginSerialConfiguration = new PluginSerialConfigurationDto
                     {
@@ -72,7 +72,7 @@ namespace DataStudio.Models.Capture.PluginHelpers.GenericSimpleDevice.Rsl10Sense
                 new PluginDeviceConnectionDto
                 {
                     DisplayName = CONNECTION_DISPLAY_NAME_WIFI,
-                    Value = 2,
+                    Value = (int)DeviceConnection.WiFi,
                     IsDefault = true,
                     PluginWiFiConfiguration = new PluginWiFiConfigurationDto() { }
                     

@@ -55,7 +55,7 @@ namespace DataStudio.Models.Capture.PluginHelpers.GenericSimpleDevice.SparkFunCy
                 {
                     // Serial is the only connection offered here, so it is also the default one.
                     DisplayName = CONNECTION_DISPLAY_NAME_SERIAL_PORT,
-                    Value = 1,
+                    Value = (int)DeviceConnection.SerialCom,
                     IsDefault = true,
                     PluginSerialConfiguration = new PluginSerialConfigurationDto
                     {

@@ -79,9 +79,7 @@ namespace DataStudio.Views.LabelExplorer
             {
                 await ChildWindowManager.ShowChildWindowAsync(MainWindowSupport.CurrentWindow, new FilterSegmentsWindow(model), ChildWindowManager.OverlayFillBehavior.FullWindow);
             });
-            // The 0 passed here selects which part of the properties window opens; its meaning
-            // lies in that method.
-            await MainWindowSupport.Model.ProjectPropertiesModel.OpenProjectPropertiesWindow(0, OpenNewWindow);
+            await MainWindowSupport.Model.ProjectPropertiesModel.OpenProjectPropertiesWindow(Models.ProjectProperties.ProjectPropertiesViewModel.Tab.SegmentLabels, OpenNewWindow);
         }
     }
 }

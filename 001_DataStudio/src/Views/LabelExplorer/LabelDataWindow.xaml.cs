@@ -880,7 +880,7 @@ namespace DataStudio.Views.LabelExplorer
         private async void OpenSegmentLabelConfigButton_Click(object sender, RoutedEventArgs e)
         {
             // open the project properties window
-            await MainWindowSupport.Model.ProjectPropertiesModel.OpenProjectPropertiesWindow(0);
+            await MainWindowSupport.Model.ProjectPropertiesModel.OpenProjectPropertiesWindow(Models.ProjectProperties.ProjectPropertiesViewModel.Tab.SegmentLabels);
         }
         private async void MenuItemProjectProperties_Click(object sender, RoutedEventArgs e)
         {

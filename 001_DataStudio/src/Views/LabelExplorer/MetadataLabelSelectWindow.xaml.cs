@@ -250,7 +250,7 @@ namespace DataStudio.Views.LabelExplorer
                 await ChildWindowManager.ShowChildWindowAsync(MainWindowSupport.CurrentWindow, new MetadataLabelSelectWindow(), ChildWindowManager.OverlayFillBehavior.FullWindow);
             };
 
-            await MainWindowSupport.Model.ProjectPropertiesModel.OpenProjectPropertiesWindow(1, finalAction);
+            await MainWindowSupport.Model.ProjectPropertiesModel.OpenProjectPropertiesWindow(Models.ProjectProperties.ProjectPropertiesViewModel.Tab.Metadata, finalAction);
         }
     }
 }

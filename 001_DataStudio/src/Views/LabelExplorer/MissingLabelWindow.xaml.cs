@@ -86,7 +86,7 @@ namespace DataStudio.Views.LabelExplorer
 
             });
 
-            await MainWindowSupport.Model.ProjectPropertiesModel.OpenProjectPropertiesWindow(0, changeComboBox);
+            await MainWindowSupport.Model.ProjectPropertiesModel.OpenProjectPropertiesWindow(Models.ProjectProperties.ProjectPropertiesViewModel.Tab.SegmentLabels, changeComboBox);
         }
 
         private void Hyperlink_Click(object sender, RoutedEventArgs e)

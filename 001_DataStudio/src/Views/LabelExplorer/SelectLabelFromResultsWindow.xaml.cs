@@ -74,8 +74,7 @@ namespace DataStudio.Views.LabelExplorer {
                 await ChildWindowManager.ShowChildWindowAsync(MainWindowSupport.CurrentWindow, new SelectLabelFromResultsWindow(captureLabelValueResultModel),
                                                               ChildWindowManager.OverlayFillBehavior.FullWindow);
             }
-            // The 0 passed here selects which page of the project properties window opens.
-            await MainWindowSupport.Model.ProjectPropertiesModel.OpenProjectPropertiesWindow(0, Function);
+            await MainWindowSupport.Model.ProjectPropertiesModel.OpenProjectPropertiesWindow(Models.ProjectProperties.ProjectPropertiesViewModel.Tab.SegmentLabels, Function);
         }
     }
 }

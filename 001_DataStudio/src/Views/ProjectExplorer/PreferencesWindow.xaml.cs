@@ -64,7 +64,7 @@ namespace DataStudio.Views.ProjectExplorer
             Close();
             // Close runs before opening the properties window, so this dialog's Closing handler
             // applies the grouping before that window opens.
-            await MainWindowSupport.Model.ProjectPropertiesModel.OpenProjectPropertiesWindow(1, null);
+            await MainWindowSupport.Model.ProjectPropertiesModel.OpenProjectPropertiesWindow(Models.ProjectProperties.ProjectPropertiesViewModel.Tab.Metadata, null);
         }
 
         private void ChildWindowBase_Closing(object sender, CancelEventArgs e)

@@ -96,7 +96,7 @@ namespace DataStudio.Views.ProjectExplorer
             // This window closes before project properties open. The callback then reopens a fresh
             // window with the same arguments, so the reloaded label list is picked up.
             this.Close();
-            await MainWindowSupport.Model.ProjectPropertiesModel.OpenProjectPropertiesWindow(0, async () =>
+            await MainWindowSupport.Model.ProjectPropertiesModel.OpenProjectPropertiesWindow(Models.ProjectProperties.ProjectPropertiesViewModel.Tab.SegmentLabels, async () =>
             {
                 await ChildWindowManager.ShowChildWindowAsync(MainWindowSupport.CurrentWindow, new SelectLabelFromLocationWindow(this.isFileStart, this.session), ChildWindowManager.OverlayFillBehavior.FullWindow);
             });

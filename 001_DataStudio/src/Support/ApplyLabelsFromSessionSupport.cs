@@ -254,13 +254,13 @@ namespace DataStudio.Support
             int intersectionLength = Math.Min(groundTruthSegment.CaptureSampleSequenceEnd, endLocation) - 
                                      Math.Max(groundTruthSegment.CaptureSampleSequenceStart, startLocation) + 1;
 
-            int endpoint3Endpoint4Length = endLocation - startLocation + 1;
+            int segmentLength = endLocation - startLocation + 1;
 
             // Intersection divided by the current segment's own inclusive length, times 100. For
             // example, ground truth 100-199 against segment 150-249 gives an intersection of 50
             // over 100, so 50%. Only the current segment's length is the divisor, so a ground
             // truth segment that covers it fully scores 100 however long it is.
-            double percentOverlapped = ((double)intersectionLength / endpoint3Endpoint4Length) * 100;
+            double percentOverlapped = ((double)intersectionLength / segmentLength) * 100;
 
             return percentOverlapped;
         }

@@ -120,8 +120,8 @@ namespace DataStudio.Support
             var item = new FileTemplateItemDto(fileTemplateItems.Count, FileTemplateItemType.CustomText, null, null);
             fileTemplateItems.Add(item);
 
-            var dataableLabels = MainWindowSupport.Model.ProjectPropertiesModel.SegmentLabels;
-            foreach (var label in dataableLabels)
+            var segmentLabels = MainWindowSupport.Model.ProjectPropertiesModel.SegmentLabels;
+            foreach (var label in segmentLabels)
             {
                 // The label is stored by its LocalId as text, which LoadLabelSettings later
                 // matches against.

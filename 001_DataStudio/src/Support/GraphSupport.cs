@@ -438,12 +438,12 @@ namespace DataStudio.Support
             MediaElement mediaView = MainWindowSupport.LabelModeWindow.MediaView;
             Slider slider = MainWindowSupport.LabelModeWindow.SliderMediaPlayback;
             MediaDataModel mediaDataModel = MainWindowSupport.Model.MediaDataModel;
-            double totalTradingMillisce = MainWindowSupport.Model.MediaDataModel.TotalDuration.TotalMilliseconds;
+            double totalDurationMilliseconds = MainWindowSupport.Model.MediaDataModel.TotalDuration.TotalMilliseconds;
             // TrimVideoStart and TrimVideoEnd are fractions of the full duration. For example,
             // with a 60,000 ms video and 0.25 / 0.75, the trimmed window runs from 15,000 ms to
             // 45,000 ms.
-            double trimStart = mediaDataModel.TrimVideoStart * totalTradingMillisce;
-            double trimEnd = mediaDataModel.TrimVideoEnd * totalTradingMillisce;
+            double trimStart = mediaDataModel.TrimVideoStart * totalDurationMilliseconds;
+            double trimEnd = mediaDataModel.TrimVideoEnd * totalDurationMilliseconds;
 
             // Outside trim mode, playback is held inside the trimmed window. In trim mode the
             // whole video stays reachable so the grips can be placed.
@@ -473,7 +473,7 @@ namespace DataStudio.Support
 
             // Maps the slider fraction onto the trimmed window. For example, with a 15,000 to
             // 45,000 ms window and the slider at 0.5, the result is 30,000 ms.
-            double adjustedMilliscondsPosition = (trimDuration * sliderPercentageValue) + trimStart;
+            double adjustedMillisecondsPosition = (trimDuration * sliderPercentageValue) + trimStart;
 
             TimeSpan currentTime = mediaView.Position;
             // The video is repositioned only when the slider drives the time. Otherwise the
@@ -488,7 +488,7 @@ namespace DataStudio.Support
                 }
                 else
                 {
-                    currentTime = new TimeSpan(0, 0, 0, 0, (int)adjustedMilliscondsPosition);
+                    currentTime = new TimeSpan(0, 0, 0, 0, (int)adjustedMillisecondsPosition);
                     mediaView.Position = currentTime;
                 }
             }

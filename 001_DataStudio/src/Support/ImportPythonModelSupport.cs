@@ -66,8 +66,8 @@ namespace DataStudio.Support
                 return false;
             }
 
-            string newLabelerPath = Path.Combine(Model.NewDirectoryPath, Resources.FileNamePythonModel);
-            success = FileOperations.CopyFile(Model.LocalFilePath, newLabelerPath);
+            string newModelPath = Path.Combine(Model.NewDirectoryPath, Resources.FileNamePythonModel);
+            success = FileOperations.CopyFile(Model.LocalFilePath, newModelPath);
             if (!success)
             {
                 return false;

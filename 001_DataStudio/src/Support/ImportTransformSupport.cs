@@ -39,9 +39,9 @@ namespace DataStudio.Support
 
             // Files are copied before the transform record is added; if the copy fails nothing is
             // recorded.
-            bool moveSlicer = MoveTransform();
+            bool transformFilesCopied = MoveTransform();
 
-            if (!moveSlicer)
+            if (!transformFilesCopied)
             {
                 LogManager.ErrorToast("Could not copy transform files to project. See event log for details");
 

@@ -729,13 +729,13 @@ namespace DataStudio.Support
                 {
                     recognizeSignalResults = await Task.Run(() =>
                     {
-                        var getAssessmentResults = knowledgePackDao.GetModelStatus();
-                        if (!getAssessmentResults.Success)
+                        var modelStatusResults = knowledgePackDao.GetModelStatus();
+                        if (!modelStatusResults.Success)
                         {
-                            getAssessmentResults.PrintError("Could not load model status");
+                            modelStatusResults.PrintError("Could not load model status");
                             return null;
                         }
-                        recognizeSignalResults = JsonConvert.DeserializeObject<RecognizeSignalResultsDao>(getAssessmentResults.ResponseContent);
+                        recognizeSignalResults = JsonConvert.DeserializeObject<RecognizeSignalResultsDao>(modelStatusResults.ResponseContent);
 
                         // Scheduled, Started, Success, Failure, Sent, NotRun
                         while ((string.Equals(recognizeSignalResults.Status, CaptureUploadState.Started.ToString(), StringComparison.OrdinalIgnoreCase) ||
@@ -749,13 +749,13 @@ namespace DataStudio.Support
                             }
 
                             Thread.Sleep(2000);
-                            getAssessmentResults = knowledgePackDao.GetModelStatus();
-                            if (!getAssessmentResults.Success)
+                            modelStatusResults = knowledgePackDao.GetModelStatus();
+                            if (!modelStatusResults.Success)
                             {
-                                getAssessmentResults.PrintError("Could not load model status");
+                                modelStatusResults.PrintError("Could not load model status");
                                 return null;
                             }
-                            recognizeSignalResults = JsonConvert.DeserializeObject<RecognizeSignalResultsDao>(getAssessmentResults.ResponseContent);
+                            recognizeSignalResults = JsonConvert.DeserializeObject<RecognizeSignalResultsDao>(modelStatusResults.ResponseContent);
                         }
 
                         return recognizeSignalResults;
@@ -1383,8 +1383,8 @@ namespace DataStudio.Support
             var result = MessageBox.Show(message, "Analytics Studio", MessageBoxButton.YesNo, MessageBoxImage.Asterisk);
             if (result == MessageBoxResult.Yes)
             {
-                var framework = Resources.UrlAnalyticsStudio;
-                var url = $"https://{framework}/model-build/{uuid}/select/";
+                var analyticsStudioHost = Resources.UrlAnalyticsStudio;
+                var url = $"https://{analyticsStudioHost}/model-build/{uuid}/select/";
                 HyperLinkHelper.OpenHyperlink(url);
             }
         }

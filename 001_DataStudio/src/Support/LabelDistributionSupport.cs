@@ -52,14 +52,14 @@ namespace DataStudio.Support
 
             // Keeps only label values whose capture is in the given list; values on other captures
             // are dropped.
-            var dataableCaptureLabelValues = captureLabelValues.Join(captures,
+            var captureLabelValuesOfCaptures = captureLabelValues.Join(captures,
                 captureLabelValue => captureLabelValue.Capture.LocalId,
                 capture => capture.LocalId,
                 (captureLabelValue, capture) => captureLabelValue);
 
             // A left join by label, so labels with no segments still appear with length 0 and show
             // up in the results.
-            var orderedLabelCaptureGroups = labelValues.GroupJoin(dataableCaptureLabelValues,
+            var orderedLabelCaptureGroups = labelValues.GroupJoin(captureLabelValuesOfCaptures,
                 labelValue => labelValue.LocalId,
                 captureLabelValue => captureLabelValue.LabelValue.LocalId,
                 (labelValue, clve) => new

@@ -847,7 +847,7 @@ namespace DataStudio.Support
     /// <param name="session">the session being opened. If the session is primary, it will display the primary tab, otherwise, it will display the secondary tab</param>
     public static void RemoveSessionModelObjects(Session session)
     {
-      var lebl = Model;
+      var model = Model;
 
       // remove file from graph:
       // update link between label explorer and graph
@@ -858,7 +858,7 @@ namespace DataStudio.Support
         ModelPrimarySession.RemoveSessionModelObjects();
 
         // need to do this to clear out the selected tab in the control and avoid duplicate or missing data:
-        lebl.SelectedPrimarySession = null;
+        model.SelectedPrimarySession = null;
 
         ProjectExplorerSupport.RefreshProjectExplorerSegmentTotals(ModelPrimarySession, null);
       }
@@ -868,13 +868,13 @@ namespace DataStudio.Support
       if (session.IsSecondary)
       {
         ModelSecondarySession.RemoveSessionModelObjects();
-        lebl.SelectedSecondarySession = null;
+        model.SelectedSecondarySession = null;
 
         ProjectExplorerSupport.RefreshProjectExplorerSegmentTotals(ModelSecondarySession, null);
       }
 
       // Segments are removed by session id for every capture loaded in this list.
-      lebl.CaptureLabelValueList.RemoveAll(x => x.Session.LocalId == session.LocalId);
+      model.CaptureLabelValueList.RemoveAll(x => x.Session.LocalId == session.LocalId);
 
       return;
     }

@@ -258,7 +258,7 @@ namespace DataStudio.Support
         {
             var duration = (DateTime.Now - startTime).TotalSeconds;
 
-            Dictionary<string, object> logtView = new Dictionary<string, object>()
+            Dictionary<string, object> logProperties = new Dictionary<string, object>()
             {
                 { "project_uuid", ProjectExplorerSupport.Model.CurrentProject?.Uuid },
                 { "transform_uuid", transform.Uuid },
@@ -267,7 +267,7 @@ namespace DataStudio.Support
                 { "runtime", duration }
             };
 
-            LogManager.ServerLog(LogLevel.INFO, @"run_transform", LogTag.None, JsonConvert.SerializeObject(logtView));
+            LogManager.ServerLog(LogLevel.INFO, @"run_transform", LogTag.None, JsonConvert.SerializeObject(logProperties));
         }
 
 

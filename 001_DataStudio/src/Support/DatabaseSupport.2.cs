@@ -28,17 +28,17 @@ namespace DataStudio.Support
             var knowledgePackDaos = MainWindowSupport.Model.ConnectModel.KnowledgePacks;
             var knowledgePackEntities = GetKnowledgePackEntities();
 
-            var uuidsDaos = knowledgePackDaos.Select(c => c.Uuid).ToList();
+            var cloudUuids = knowledgePackDaos.Select(c => c.Uuid).ToList();
             // Local packs with no Uuid were never uploaded, so they are left out of the diff and
             // are neither deleted nor treated as present in the cloud.
-            var uuidsEntities = knowledgePackEntities.Where(c => c.Uuid.HasValue).Select(c => c.Uuid).ToList();
+            var localUuids = knowledgePackEntities.Where(c => c.Uuid.HasValue).Select(c => c.Uuid).ToList();
 
             using (var databaseContext = new DatabaseContext())
             {
                 /***********
                  * DELETED *
                  ***********/
-                var uuidsDeleted = uuidsEntities.Except(uuidsDaos).ToList();
+                var uuidsDeleted = localUuids.Except(cloudUuids).ToList();
 
                 // A Uuid that exists locally but no longer in the cloud means the pack was removed
                 // remotely.
@@ -80,7 +80,7 @@ namespace DataStudio.Support
                 /***********
                  *   ADDED *
                  ***********/
-                var uuidsAdded = uuidsDaos.Except(uuidsEntities).ToList();
+                var uuidsAdded = cloudUuids.Except(localUuids).ToList();
 
                 // Newly added entities are not in knowledgePackEntities, so the update pass below
                 // never sees them.
@@ -267,19 +267,19 @@ namespace DataStudio.Support
             var proposedNewFileName = Path.GetFileNameWithoutExtension(captureDao.Name) + " (Conflict)";
             var uniqueNewFileName = ObjectHelper.FindUniqueName(proposedNewFileName, existingFileNames.Distinct().ToList(), UniqueNameType.Parentheses, "", true);
             // The extension comes from the conflicted local entity, not from the cloud name.
-            var uniqueNewDriveFileName = uniqueNewFileName + Path.GetExtension(conflictedCaptureEntitiy.Name);
+            var uniqueNewFileNameWithExtension = uniqueNewFileName + Path.GetExtension(conflictedCaptureEntitiy.Name);
 
             // Only a capture that has a file on disk is queued for renaming; the pair is the old
             // path and the new path in the capture directory.
             if (originalFilePath != null)
             {
-                var originalFilePathTemp = Path.Combine(ProjectExplorerSupport.Model.CaptureFileDirectory, uniqueNewDriveFileName);
-                capturesToRename.Add(new Tuple<string, string>(originalFilePath, originalFilePathTemp));
+                var newFilePath = Path.Combine(ProjectExplorerSupport.Model.CaptureFileDirectory, uniqueNewFileNameWithExtension);
+                capturesToRename.Add(new Tuple<string, string>(originalFilePath, newFilePath));
             }
 
 
             // Only the tracked entity is renamed here; saving is left to the caller's context.
-            conflictedCaptureEntitiy.Name = uniqueNewDriveFileName;
+            conflictedCaptureEntitiy.Name = uniqueNewFileNameWithExtension;
             databaseContext.Update(conflictedCaptureEntitiy);
         }
     }

@@ -392,7 +392,7 @@ namespace DataStudio.Support
         /// <summary>
         /// Every file's row holding this metadata value.
         /// </summary>
-        public static List<CaptureMetadataValueEntity> GetMetadataValueEntitiesCloud(LabelValue labelValue)
+        public static List<CaptureMetadataValueEntity> GetCaptureMetadataValueEntities(LabelValue labelValue)
         {
             using (var databaseContext = new DatabaseContext())
                 return databaseContext.CaptureMetadataValue.Where(c => c.LabelValue == labelValue.LocalId).ToList();
@@ -401,7 +401,7 @@ namespace DataStudio.Support
         /// <summary>
         /// Every file's row holding a value of this metadata label.
         /// </summary>
-        public static List<CaptureMetadataValueEntity> GetMetadataValueEntitiesCloud(Label label)
+        public static List<CaptureMetadataValueEntity> GetCaptureMetadataValueEntities(Label label)
         {
             using (var databaseContext = new DatabaseContext())
                 return databaseContext.CaptureMetadataValue.Where(c => c.Label == label.LocalId).ToList();

@@ -179,7 +179,7 @@ namespace DataStudio.Support
 
         public static void DeleteMetadataLabel(Label metadataLabel)
         {
-            var allMetadataValueEntities = DatabaseSupport.GetMetadataValueEntitiesCloud(metadataLabel);
+            var allMetadataValueEntities = DatabaseSupport.GetCaptureMetadataValueEntities(metadataLabel);
             var captureLabelValuesForDeletion = ProjectSelectSupport.GetChangedCaptureList(allMetadataValueEntities.Select(c => c.Capture).ToList());
 
             // Affected captures are gathered before removal for the same reason as for segment

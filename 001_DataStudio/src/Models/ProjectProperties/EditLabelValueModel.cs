@@ -70,7 +70,7 @@ namespace DataStudio.Models.ProjectProperties
                 List<System.Tuple<Capture, int>> initialList = new List<System.Tuple<Capture, int>>();
                 if (Label.IsMetadata)
                 {
-                    List<CaptureMetadataValueEntity> metadataValueEntityList = DatabaseSupport.GetMetadataValueEntitiesCloud(SelectedLabelValue);
+                    List<CaptureMetadataValueEntity> metadataValueEntityList = DatabaseSupport.GetCaptureMetadataValueEntities(SelectedLabelValue);
                     initialList = ProjectSelectSupport.GetChangedCaptureList(metadataValueEntityList.Select(c => c.Capture).ToList());
                 }
                 else

@@ -132,10 +132,10 @@ namespace DataStudio.BusinessAccess
             }
             // Offline adds are stored with ToBeAdded so a later sync uploads them.
             entity.LocalStatus = LocalStatus.ToBeAdded;
-            var results2 = entity.Add();
-            if (results2.Success)
+            var offlineResults = entity.Add();
+            if (offlineResults.Success)
                 LocalId = entity.Id;
-            return results2;
+            return offlineResults;
         }
 
         public DataAccessResults Update()

@@ -481,9 +481,9 @@ namespace DataStudio.BusinessAccess
 
             // This is reached only when both partitions are empty, meaning an empty input list,
             // and it reports failure rather than success.
-            var results2 = new DataAccessResults();
-            results2.ErrorResponse("No metadata updated");
-            return results2;
+            var noChangeResults = new DataAccessResults();
+            noChangeResults.ErrorResponse("No metadata updated");
+            return noChangeResults;
         }
         
         #endregion
@@ -627,9 +627,9 @@ namespace DataStudio.BusinessAccess
                 return entityResults;
             }
 
-            var results2 = new DataAccessResults();
-            results2.ErrorResponse("No metadata updated");
-            return results2;
+            var noChangeResults = new DataAccessResults();
+            noChangeResults.ErrorResponse("No metadata updated");
+            return noChangeResults;
         }
         #endregion
 
@@ -757,9 +757,9 @@ namespace DataStudio.BusinessAccess
                 return createResults;
             }
 
-            var results2 = new DataAccessResults();
-            results2.ErrorResponse("No metadata deleted");
-            return results2;
+            var noChangeResults = new DataAccessResults();
+            noChangeResults.ErrorResponse("No metadata deleted");
+            return noChangeResults;
         }
 
 
@@ -1037,9 +1037,9 @@ namespace DataStudio.BusinessAccess
                 return entityResults;
             }
 
-            var results2 = new DataAccessResults();
-            results2.ErrorResponse("No segments updated");
-            return results2;
+            var noChangeResults = new DataAccessResults();
+            noChangeResults.ErrorResponse("No segments updated");
+            return noChangeResults;
         }
         #endregion
 
@@ -1177,9 +1177,9 @@ namespace DataStudio.BusinessAccess
                 return entityResults;
             }
 
-            var results2 = new DataAccessResults();
-            results2.ErrorResponse("No segments updated");
-            return results2;
+            var noChangeResults = new DataAccessResults();
+            noChangeResults.ErrorResponse("No segments updated");
+            return noChangeResults;
         }
         #endregion
 
@@ -1312,9 +1312,9 @@ namespace DataStudio.BusinessAccess
                 return createResults;
             }
 
-            var results2 = new DataAccessResults();
-            results2.ErrorResponse("No segments deleted");
-            return results2;
+            var noChangeResults = new DataAccessResults();
+            noChangeResults.ErrorResponse("No segments deleted");
+            return noChangeResults;
         }
         #endregion
         #endregion

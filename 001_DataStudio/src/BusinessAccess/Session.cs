@@ -456,9 +456,9 @@ namespace DataStudio.BusinessAccess
                 sessionDao.Initialize(MainWindowSupport.Model.ConnectModel.Connection, MainWindowSupport.Model.ConnectModel.SelectedProject);
                 sessionDao.Map(this);
 
-                var d1 = sessionDao.Add();
+                var results = sessionDao.Add();
 
-                if (d1.Success)
+                if (results.Success)
                 {
                     // The new server session is cached here so that Update and Remove can later
                     // find it by ServerId.
@@ -467,30 +467,30 @@ namespace DataStudio.BusinessAccess
                     ServerId = sessionDao.ServerId;
                     CreatedAt = sessionDao.CreatedAt;
                     sessionEntity.SetCloudProperties(sessionDao);
-                    var d2 = sessionEntity.Add();
-                    if (d2.Success)
+                    var localResults = sessionEntity.Add();
+                    if (localResults.Success)
                     {
                         // LocalId is set only after the local insert succeeds. If the insert
                         // fails, the server session still exists and is still cached.
                         LocalId = sessionEntity.Id;
                     }
-                    return d2;
+                    return localResults;
                 }
                 else
                 {
-                    return d1;
+                    return results;
                 }
             }
             else
             {
                 sessionEntity.Map(this);
                 sessionEntity.LocalStatus = Common.Utilities.Enumerations.LocalStatus.ToBeAdded;
-                var d = sessionEntity.Add();
-                if (d.Success)
+                var offlineResults = sessionEntity.Add();
+                if (offlineResults.Success)
                 {
                     LocalId = sessionEntity.Id;
                 }
-                return d;
+                return offlineResults;
             }
         }
 
@@ -506,15 +506,15 @@ namespace DataStudio.BusinessAccess
             {
                 sessionDao.Map(this);
 
-                var d1 = sessionDao.Update();
-                if (d1.Success)
+                var results = sessionDao.Update();
+                if (results.Success)
                 {
                     sessionEntity.SetCloudProperties(sessionDao);
                     return sessionEntity.Update();
                 }
                 else
                 {
-                    return d1;
+                    return results;
                 }
             }
             else
@@ -537,8 +537,8 @@ namespace DataStudio.BusinessAccess
             var sessionDao = MainWindowSupport.Model.ConnectModel.ProjectSessions.FirstOrDefault(c => c.ServerId.Equals(ServerId));
             if (MainWindowSupport.Model.ConnectModel.IsCloudProjectConnected && sessionDao != null)
             {
-                var d = sessionDao.Remove();
-                if (d.Success)
+                var results = sessionDao.Remove();
+                if (results.Success)
                 {
                     // The cache entry and the local row are removed only after the server confirms
                     // the deletion.
@@ -547,7 +547,7 @@ namespace DataStudio.BusinessAccess
                 }
                 else
                 {
-                    return d;
+                    return results;
                 }
             }
             else
@@ -579,9 +579,9 @@ namespace DataStudio.BusinessAccess
             sessionDao.Initialize(MainWindowSupport.Model.ConnectModel.Connection, MainWindowSupport.Model.ConnectModel.SelectedProject);
             sessionDao.Map(this);
 
-            var d = sessionDao.Add();
+            var results = sessionDao.Add();
 
-            if (d.Success)
+            if (results.Success)
             {
                 MainWindowSupport.Model.ConnectModel.ProjectSessions.Add(sessionDao);
                 this.ServerId = sessionDao.ServerId;
@@ -590,7 +590,7 @@ namespace DataStudio.BusinessAccess
             }
             else
             {
-                return d;
+                return results;
             }
         }
 
@@ -643,8 +643,8 @@ namespace DataStudio.BusinessAccess
                         }
                     }
 
-                    var vv = new DataAccess.DataTransferObjects.ObjectHolderDto() { Item1 = input.DisplayName, Item2 = value };
-                    InputContractObjects.Add(vv);
+                    var inputContractObject = new DataAccess.DataTransferObjects.ObjectHolderDto() { Item1 = input.DisplayName, Item2 = value };
+                    InputContractObjects.Add(inputContractObject);
                 }
             }
         }

@@ -643,7 +643,7 @@ namespace DataStudio.BusinessAccess
                         }
                     }
 
-                    var inputContractObject = new DataAccess.DataTransferObjects.ObjectHolderDto() { Item1 = input.DisplayName, Item2 = value };
+                    var inputContractObject = new DataAccess.DataTransferObjects.ObjectHolderDto() { DisplayName = input.DisplayName, Value = value };
                     InputContractObjects.Add(inputContractObject);
                 }
             }

@@ -1,12 +1,12 @@
 namespace DataStudio.DataAccess.DataTransferObjects
 {
     /// <summary>
-    /// Holds two plain strings. Their meaning is set by whoever fills them.
+    /// Holds a display name and its value, both plain strings.
     /// </summary>
     public class ObjectHolderDto
     {
-        public string Item1 { get; set; }
+        public string DisplayName { get; set; }
 
-        public string Item2 { get; set; }
+        public string Value { get; set; }
     }
 }

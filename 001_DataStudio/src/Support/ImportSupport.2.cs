@@ -71,11 +71,10 @@ namespace DataStudio.Support
                         }
                     }
 
-                    var foundDuplicates = CheckDuplicateSegments(session.Segments);
+                    var segmentsUnique = CheckDuplicateSegments(session.Segments);
 
-                    // The check returns false when duplicates exist. Despite its name,
-                    // foundDuplicates being false means duplicates were found.
-                    if (!foundDuplicates)
+                    // The check returns false when duplicates exist.
+                    if (!segmentsUnique)
                     {
                         isValid = false;
                         LogManager.Error(Resources.LogTagImport + " Duplicate segments found in file " + file.FileName + " - session '" + session.SessionName + "'");
@@ -150,8 +149,7 @@ namespace DataStudio.Support
                     continue;
                 }
 
-                // In this method the flag means invalid, so true marks a failure.
-                var isValid = false;
+                var hasErrors = false;
 
                 foreach (var metadata in file.Metadata)
                 {
@@ -163,7 +161,7 @@ namespace DataStudio.Support
                     if (!string.IsNullOrEmpty(nameValidationError))
                     {
                         LogManager.Error(Resources.LogTagImport + " " + nameValidationError);
-                        isValid = true;
+                        hasErrors = true;
                     }
 
                     var valueValidationError = ProjectPropertiesSupport.LabelValueValidation(metadata.Value);
@@ -171,11 +169,11 @@ namespace DataStudio.Support
                     if (!string.IsNullOrEmpty(valueValidationError))
                     {
                         LogManager.Error(Resources.LogTagImport + " " + valueValidationError);
-                        isValid = true;
+                        hasErrors = true;
                     }
                 }
 
-                if (isValid)
+                if (hasErrors)
                 {
                     returnValue = false;
                     LogManager.Error(Resources.LogTagImport + " '" + file.FileName + "' has invalid metadata");
@@ -706,9 +704,9 @@ namespace DataStudio.Support
                 }
                 else
                 {
-                    var removedIndexes = ValidateSensorData(originalFileName, newFileColumns, updatedlinesToImport[1].Split(',').ToList());
+                    var isSensorDataValid = ValidateSensorData(originalFileName, newFileColumns, updatedlinesToImport[1].Split(',').ToList());
 
-                    if (!removedIndexes)
+                    if (!isSensorDataValid)
                     {
                         return false;
                     }
@@ -791,11 +789,11 @@ namespace DataStudio.Support
 
             foreach (var currentColumn in newFileColumns)
             {
-                var validatedColumnName = ValidateColumnHeader(currentColumn);
+                var columnValidationError = ValidateColumnHeader(currentColumn);
 
-                if (!string.IsNullOrEmpty(validatedColumnName))
+                if (!string.IsNullOrEmpty(columnValidationError))
                 {
-                    LogManager.Error(Resources.LogTagImport + " " + Path.GetFileName(newPath) + ". Column header validation: " + validatedColumnName);
+                    LogManager.Error(Resources.LogTagImport + " " + Path.GetFileName(newPath) + ". Column header validation: " + columnValidationError);
                     return false;
                 }
             }
@@ -824,10 +822,10 @@ namespace DataStudio.Support
             {
                 // The sets are compared both ways, so order and duplicates are ignored. An empty
                 // project schema accepts any columns.
-                var projectSchemaMinusFile = currentFileColumns.Except(currentProjectSchema);
-                var fileMinusProjectSchema = currentProjectSchema.Except(currentFileColumns);
+                var fileMinusProjectSchema = currentFileColumns.Except(currentProjectSchema);
+                var projectSchemaMinusFile = currentProjectSchema.Except(currentFileColumns);
 
-                if (projectSchemaMinusFile.Count() > 0 || fileMinusProjectSchema.Count() > 0)
+                if (fileMinusProjectSchema.Count() > 0 || projectSchemaMinusFile.Count() > 0)
                 {
                     return false;
                 }

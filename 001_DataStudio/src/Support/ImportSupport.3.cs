@@ -62,10 +62,10 @@ namespace DataStudio.Support
                 if (ImportModel.ImportVideoInformation && importFile.Videos != null && importFile.Videos.Count > 0)
                 {
                     // update the video path
-                    var result = ProcessVideoPaths(importFile, captureToAdd);
+                    var videoPathsValid = ProcessVideoPaths(importFile, captureToAdd);
                     // A video path failure marks the result as errored but does not stop the
                     // capture from being added.
-                    if (!result)
+                    if (!videoPathsValid)
                     {
                         importResult.IsErrors = true;
                     }
@@ -80,19 +80,19 @@ namespace DataStudio.Support
                 {
                     upload = false;
                 }
-                var result2 = captureToAdd.Add(upload);
-                if (result2.Success)
+                var addResults = captureToAdd.Add(upload);
+                if (addResults.Success)
                 {
                     importResult.Capture = captureToAdd;
                     if (upload && MainWindowSupport.Model.ConnectModel.SelectedProject != null)
                     {
-                        // we need to get the project partition in case it has not already been initialized
-                        int projectPartitionsCount = ProjectExplorerSupport.Model.CaptureFileInfos.Where(c => c.ServerState != Common.Utilities.Enumerations.ServerState.LocalOnly).Count();
+                        // count the captures already synced with the server
+                        int syncedCaptureCount = ProjectExplorerSupport.Model.CaptureFileInfos.Where(c => c.ServerState != Common.Utilities.Enumerations.ServerState.LocalOnly).Count();
                         // No captures yet synced with the server means the project schema may not
                         // be loaded, so it is refreshed before the new capture joins the explorer.
                         // If the refresh fails, the capture stays added but is not listed in the
                         // explorer, and an error result is returned.
-                        if (projectPartitionsCount == 0)
+                        if (syncedCaptureCount == 0)
                         {
                             var refreshResult = MainWindowSupport.Model.ConnectModel.SelectedProject.Refresh();
                             if (!refreshResult.Success)
@@ -108,7 +108,7 @@ namespace DataStudio.Support
                 }
                 else
                 {
-                    result2.PrintError("Could not import file");
+                    addResults.PrintError("Could not import file");
                     importResult.IsErrors = true;
                     // The copied file is deleted only when it is a separate copy. If the source
                     // already sits at the target path, deleting it would remove the user's
@@ -133,7 +133,7 @@ namespace DataStudio.Support
         /// </summary>
         public static bool AutoCreateMissingLabels(List<string> labels, bool isMetadata)
         {
-            var importObjectsFail = true;
+            var allCreated = true;
             // Distinct is case-sensitive here, so "Speed" and "speed" both count as missing and
             // both reach CreateLabel.
             var distinctLabels = labels.Distinct();
@@ -152,11 +152,11 @@ namespace DataStudio.Support
                 var newLabelObject = ProjectPropertiesSupport.CreateLabel(newLabel, isMetadata);
                 if (newLabelObject == null)
                 {
-                    importObjectsFail = false;
+                    allCreated = false;
                 }
             }
 
-            return importObjectsFail;
+            return allCreated;
         }
 
         /// <summary>
@@ -166,7 +166,7 @@ namespace DataStudio.Support
         /// </summary>
         public static bool AutoCreateMissingLabelValues(List<(string Name, string Value)> labelValues)
         {
-            var importObjectsFail = true;
+            var allCreated = true;
             // Create groups based on the first item in the ValueTuple, i.e. Label
             var groupedByName = labelValues.GroupBy(item => item.Name.ToLower());
             // for each label in import value find the difference between the import and existing values
@@ -192,12 +192,12 @@ namespace DataStudio.Support
                     var valueObject = ProjectPropertiesSupport.CreateLabelValue(labelObject, newLabelValue);
                     if (valueObject == null)
                     {
-                        importObjectsFail = false;
+                        allCreated = false;
                     }
                 }
             }
 
-            return importObjectsFail;
+            return allCreated;
         }
 
         /// <summary>
@@ -232,10 +232,10 @@ namespace DataStudio.Support
                 newSession.IsLocked = true;
             }
 
-            var result2 = newSession.Add();
-            if (!result2.Success)
+            var addResults = newSession.Add();
+            if (!addResults.Success)
             {
-                result2.PrintError(Resources.LogTagAutoCreate + " Could not add session '" + newSession.Name + "'");
+                addResults.PrintError(Resources.LogTagAutoCreate + " Could not add session '" + newSession.Name + "'");
                 return false;
             }
             
@@ -341,8 +341,8 @@ namespace DataStudio.Support
 
             #region Labels
             var metadataLabelNames = metaDependencies.Select(l => l.Item2.Name).ToList();
-            var newLabelObjects = AutoCreateMissingLabels(metadataLabelNames, true);
-            if (!newLabelObjects)
+            var labelsCreated = AutoCreateMissingLabels(metadataLabelNames, true);
+            if (!labelsCreated)
             {
                 return null;
             }
@@ -351,8 +351,8 @@ namespace DataStudio.Support
 
             #region Label Values
             var labelValues = metaDependencies.Select(l => (Name: l.Item2.Name, Value: l.Item2.Value)).ToList();
-            var newValueObjects = AutoCreateMissingLabelValues(labelValues);
-            if (!newValueObjects)
+            var labelValuesCreated = AutoCreateMissingLabelValues(labelValues);
+            if (!labelValuesCreated)
             {
                 return null;
             }

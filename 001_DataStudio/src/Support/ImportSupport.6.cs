@@ -309,9 +309,9 @@ namespace DataStudio.Support
                                     }
                                 }
 
-                                bool success2 = AddCaptureLabelValues(captureLabelValues, controller);
+                                bool segmentsAdded = AddCaptureLabelValues(captureLabelValues, controller);
 
-                                if (!success2)
+                                if (!segmentsAdded)
                                     isErrors = true;
                             }
 

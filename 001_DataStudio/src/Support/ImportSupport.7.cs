@@ -327,7 +327,7 @@ namespace DataStudio.Support
                     if (input.Type.Equals("list")) // check each column name on list 
                     {
                         var list = inputValueObj as IEnumerable<object>;
-                        var listStringy = new List<string>();
+                        var columnNames = new List<string>();
 
                         // A list input that is not an IEnumerable<object> is treated as empty, so
                         // it never reports missing columns.
@@ -337,11 +337,11 @@ namespace DataStudio.Support
                             // schema check, in both the list branch and the single-column branch.
                             if (!(k?.ToString() ?? "").Contains("Magnitude_ST_"))
                             {
-                                listStringy.Add(k?.ToString() ?? "");
+                                columnNames.Add(k?.ToString() ?? "");
                             }
                         }
 
-                        var missingColumns = listStringy.Except(projectSchemaColumns).ToList();
+                        var missingColumns = columnNames.Except(projectSchemaColumns).ToList();
                         if (missingColumns.Count() > 0)
                         {
                             LogManager.Error(Properties.Resources.LogTagImport + $" The session '{importSession.SessionName}' uses columns that do not exist in the current project." +

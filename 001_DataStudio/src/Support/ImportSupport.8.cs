@@ -165,12 +165,12 @@ namespace DataStudio.Support
             if (!string.IsNullOrEmpty(importSession.Preprocess) || !string.IsNullOrEmpty(existingSession.Preprocess))
             {
                 Dictionary<int, PreprocessStep> importPreprocessDict;
-                Dictionary<int, PreprocessStep> existingProcessDict;
+                Dictionary<int, PreprocessStep> existingPreprocessDict;
                 try
                 {
                     importPreprocessDict =
                         JsonConvert.DeserializeObject<Dictionary<int, PreprocessStep>>(importSession.Preprocess);
-                    existingProcessDict =
+                    existingPreprocessDict =
                         JsonConvert.DeserializeObject<Dictionary<int, PreprocessStep>>(existingSession.Preprocess);
                 }
                 catch (Exception e)
@@ -182,7 +182,7 @@ namespace DataStudio.Support
 
                 // The step counts must be equal before the per-key loop. That loop only visits
                 // imported keys, so this guard is what catches extra saved steps.
-                if (importPreprocessDict.Count != existingProcessDict.Count)
+                if (importPreprocessDict.Count != existingPreprocessDict.Count)
                 {
                     LogManager.Error(Resources.LogTagImport +  " Session preprocess steps do not match with server");
                     return false;
@@ -194,9 +194,9 @@ namespace DataStudio.Support
                     // Steps are matched by their integer key. An imported key with no saved
                     // counterpart is skipped here, and the count check above is the only guard
                     // that relates the two sets of keys.
-                    if (existingProcessDict.ContainsKey(importPreprocessStep.Key))
+                    if (existingPreprocessDict.ContainsKey(importPreprocessStep.Key))
                     {
-                        var existingpreprocessStepObj = existingProcessDict[importPreprocessStep.Key];
+                        var existingpreprocessStepObj = existingPreprocessDict[importPreprocessStep.Key];
                         // Two steps match when their name, actual name and params type are equal
                         // and their input columns are equal as sets, in any order.
                         if (importpreprocessStepObj.Name != existingpreprocessStepObj.Name ||

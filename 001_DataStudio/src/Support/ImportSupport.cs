@@ -221,11 +221,11 @@ namespace DataStudio.Support
 		    // Column settings are stored in column index order.
 		    ProjectExplorerSupport.Model.CurrentProject.ImportSettings.ColumnSettings = ImportModel.ProjectImportColumnSettings.OrderBy(s => s.ColumnIndex).ToList();
 
-		    var op = ProjectExplorerSupport.Model.CurrentProject.UpdateOfflineProperties();
+		    var results = ProjectExplorerSupport.Model.CurrentProject.UpdateOfflineProperties();
 
-		    if (!op.Success)
+		    if (!results.Success)
 		    {
-			    op.PrintErrorToast("Could not save column settings");
+			    results.PrintErrorToast("Could not save column settings");
             }
 	    }
 
@@ -264,11 +264,11 @@ namespace DataStudio.Support
 		    // earlier.
 		    ProjectExplorerSupport.Model.CurrentProject.ImportSettings.IndexColumnSetting = ImportModel.IndexColumnSetting;
 
-            var op = ProjectExplorerSupport.Model.CurrentProject.UpdateOfflineProperties();
+            var results = ProjectExplorerSupport.Model.CurrentProject.UpdateOfflineProperties();
 
-            if (!op.Success)
+            if (!results.Success)
             {
-	            op.PrintErrorToast($"Could not save import settings");
+	            results.PrintErrorToast($"Could not save import settings");
 				return false;
             }
 
@@ -502,7 +502,7 @@ namespace DataStudio.Support
 				}
 
 				// Validate File Settings
-				var validJson = 0;
+				var invalidEntryCount = 0;
 				foreach (var importFile in importFiles)
 				{
 					// Names are trimmed before validation so surrounding spaces are not counted as
@@ -514,7 +514,7 @@ namespace DataStudio.Support
 					if (!string.IsNullOrEmpty(error))
 					{
 						LogManager.Error(Resources.LogTagImport + " " + error);
-						validJson++;
+						invalidEntryCount++;
 						continue;
 					}
 
@@ -523,7 +523,7 @@ namespace DataStudio.Support
 					if (!string.IsNullOrEmpty(error))
 					{
 						LogManager.Error(Resources.LogTagImport + " " + error);
-						validJson++;
+						invalidEntryCount++;
 						continue;
 					}
 					// The extension is lowercased so that names differing only in extension case
@@ -540,12 +540,12 @@ namespace DataStudio.Support
 						LogManager.Error(Resources.LogTagImport + " One or more of the video properties associated with '" + importFile.FileName + "' is invalid");
 						// A bad entry is logged and counted, and the loop goes on. This way every
 						// error is reported before the whole descriptor is rejected.
-						validJson++;
+						invalidEntryCount++;
 					}
 				}
 
 				// A single invalid entry rejects the whole descriptor.
-				if (validJson > 0)
+				if (invalidEntryCount > 0)
 				{
 					return null;
 				}

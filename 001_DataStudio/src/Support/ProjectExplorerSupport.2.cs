@@ -34,11 +34,11 @@ namespace DataStudio.Support {
 						  group c by c.capture;
 			foreach (var capture in grouped) {
 				var captureMetadataValues = capture.Select(c => c.captureMetadataValue);
-				var captureMetadataValuesToLabelValuesOuterJoin = from labelValue in labels
-															  join cmv in captureMetadataValues on labelValue.LocalId equals labelValues.FirstOrDefault(v => Equals(v.LocalId, cmv?.LabelValue))?.Label.LocalId into joined
+				var captureMetadataValuesToLabelValuesOuterJoin = from label in labels
+															  join cmv in captureMetadataValues on label.LocalId equals labelValues.FirstOrDefault(v => Equals(v.LocalId, cmv?.LabelValue))?.Label.LocalId into joined
 															  from c in joined.DefaultIfEmpty()
 															  select new {
-																	label = labelValue,
+																	label = label,
 																  captureMetadataValue = c,
 															  };
 				var labelsToLabelValuesOuterJoin = from a in captureMetadataValuesToLabelValuesOuterJoin

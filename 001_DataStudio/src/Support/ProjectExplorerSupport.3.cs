@@ -227,16 +227,16 @@ namespace DataStudio.Support {
                                                        }).ToList();
 
                         // Set each Project's CaptureFileInfos' NumberOfSegments...
-                        var captureLabelValue = Model.CaptureFileInfos
+                        var segmentCountsByCapture = Model.CaptureFileInfos
                            .GroupJoin(captureLabelValueGroups, captureFileInfo => captureFileInfo.LocalId, captureLabelValueGroup => captureLabelValueGroup.Capture, (captureFileInfo, clvg) => new { captureFileInfo, clvg })
                            .SelectMany(a => a.clvg.DefaultIfEmpty(), (a, labelValueGroup) => new { CaptureFileInfo = a.captureFileInfo, NumberOfSegments = labelValueGroup?.Count ?? 0 });
 
                         if (isSecondary) {
-                            foreach (var item in captureLabelValue) {
+                            foreach (var item in segmentCountsByCapture) {
                                 item.CaptureFileInfo.NumberOfSegmentsSecondary = item.NumberOfSegments;
                             }
                         } else {
-                            foreach (var item in captureLabelValue) {
+                            foreach (var item in segmentCountsByCapture) {
                                 item.CaptureFileInfo.NumberOfSegmentsPrimary = item.NumberOfSegments;
                             }
                         }
@@ -272,12 +272,12 @@ namespace DataStudio.Support {
 
             foreach (Label label in labels) {
                 // Get all LabelValues per Label...
-                List<LabelValueEntity> filteredLabelValueEntities2 =
+                List<LabelValueEntity> labelValueEntitiesOfLabel =
                     filteredLabelValueEntities.Where(l => l.Label == label.LocalId).ToList();
 
                 // Values are added in order of their Value. They are appended to whatever each
                 // label already holds, so calling this twice on the same labels adds them twice.
-                foreach (LabelValueEntity labelValueEntity in filteredLabelValueEntities2.OrderBy(c => c.Value)) {
+                foreach (LabelValueEntity labelValueEntity in labelValueEntitiesOfLabel.OrderBy(c => c.Value)) {
                     LabelValue labelValue = new LabelValue(labelValueEntity, label);
                     label.LabelValues.Add(labelValue);
                 }

@@ -456,8 +456,8 @@ namespace DataStudio.Support
                 return;
             }
 
-            var isSuccessful = await UploadCaptureBatchData(capturesToUpload);
-            if (isSuccessful)
+            var hasUploadErrors = await UploadCaptureBatchData(capturesToUpload);
+            if (hasUploadErrors)
             {
                 // UploadCaptureBatchData returns true when errors occurred, so the error toast
                 // shows on true.
@@ -530,13 +530,13 @@ namespace DataStudio.Support
                     }
                 }
 
-                var labelDaoList = MainWindowSupport.Model.ProjectPropertiesModel.Labels;
+                var labels = MainWindowSupport.Model.ProjectPropertiesModel.Labels;
 
                 //Upload capture metadata
                 var metadataEntities = DatabaseSupport.GetCaptureMetadataValueEntities(capturesToSync)
                                                       .Where(c => c.LocalStatus != LocalStatus.ToBeDeleted)
                                                       .ToList();
-                var metadataToUpload = DatabaseSupport.GetCaptureMetadataValues(metadataEntities, capturesToSync, labelDaoList);
+                var metadataToUpload = DatabaseSupport.GetCaptureMetadataValues(metadataEntities, capturesToSync, labels);
                 controller.SetMessage("Uploading metadata...");
                 var metadataResult = Model.CurrentProject.UploadCaptureMetadataValuesBatch(metadataToUpload);
                 if (!metadataResult.Success)
@@ -546,12 +546,12 @@ namespace DataStudio.Support
                 }
 
                 //Upload capture label values
-                var labelEntities = DatabaseSupport.GetCaptureLabelValueEntities(capturesToSync)
+                var captureLabelValueEntities = DatabaseSupport.GetCaptureLabelValueEntities(capturesToSync)
                                                    .Where(c => c.LocalStatus != LocalStatus.ToBeDeleted)
                                                    .ToList();
 
                 var sessionList = SessionSupport.Model.ProjectSessions.ToList();
-                var labelsToUpload = DatabaseSupport.GetCaptureLabelValues(labelEntities, sessionList, capturesToSync, labelDaoList);
+                var labelsToUpload = DatabaseSupport.GetCaptureLabelValues(captureLabelValueEntities, sessionList, capturesToSync, labels);
 
                 foreach (var session in SessionSupport.Model.ProjectSessions)
                 {

@@ -35,14 +35,14 @@ namespace DataStudio.Support
             // No usable audio gives null and no CSV file is written.
             if (audioResult == null || audioResult.AudioData.Count == 0) { return null; }
 
-            var line = new List<string>();
+            var lines = new List<string>();
 
             // The header row is the server-time column followed by one header per channel, all
             // comma-separated.
             var firstLine = Resources.ServerTimeColumn + ",";
             firstLine +=
                 string.Join(",", audioResult.AudioData.Select(channels => channels.Header).ToList());
-            line.Add(firstLine);
+            lines.Add(firstLine);
 
             try
             {
@@ -51,19 +51,19 @@ namespace DataStudio.Support
                 // samples.
                 for (var a = 0; a < audioResult.AudioData.First().SensorData.Length; a++)
                 {
-                    var leftData = ",";
+                    var separator = ",";
                     var newLine = audioResult.AudioData.First().Time[a].ToString();
                     foreach (var channels in audioResult.AudioData)
                     {
-                        newLine = newLine + leftData + channels.SensorData[a];
+                        newLine = newLine + separator + channels.SensorData[a];
                     }
-                    line.Add(newLine);
+                    lines.Add(newLine);
                 }
 
                 // Write the file
                 using (var sw = File.CreateText(csvSavePath))
                 {
-                    foreach (var singleLine in line)
+                    foreach (var singleLine in lines)
                         sw.WriteLine(singleLine);
                 }
             }

@@ -33,7 +33,7 @@ namespace DataStudio.Support
             var selectedAvailableMetadata = availableMetadatas.Where(a => a.SelectedLabelValue != null);
 
             // convert to label
-            var selectedLabelValueLabel = selectedAvailableMetadata.Select(a => a.Label).ToList();
+            var selectedLabels = selectedAvailableMetadata.Select(a => a.Label).ToList();
 
             // Values are kept only when their label is one of the project's metadata labels and
             // the chosen value belongs to that label. A label given a value from another label is
@@ -58,7 +58,7 @@ namespace DataStudio.Support
             }
 
             // get all the values for all captures and labels
-            var captureMetadataValues = DatabaseSupport.GetCaptureMetadataValues(captureMetadataValueEntities, captures, selectedLabelValueLabel);
+            var captureMetadataValues = DatabaseSupport.GetCaptureMetadataValues(captureMetadataValueEntities, captures, selectedLabels);
 
             // Create and update are split because a capture either already has a row for a label
             // (update it) or has none (create it). The same capture and label never lands in both
@@ -321,13 +321,13 @@ namespace DataStudio.Support
             // ClearEnabledColumns leaves those columns in place. Enabled and metadata headers are
             // appended on every call, so the caller has to clear them beforehand or they will be
             // duplicated.
-            var cHeaders = GetDefaultColumnHeaders();
+            var defaultHeaders = GetDefaultColumnHeaders();
 
             // If we don't have any in the list yet
             if (Model.ProjectExplorerColumnHeaders.Count == 0)
             {
                 // Iterate over all "always" display columns and add them to the global list
-                var alwaysDisplayedHeaders = cHeaders.Where(c => !c.IsHeaderEnabled);
+                var alwaysDisplayedHeaders = defaultHeaders.Where(c => !c.IsHeaderEnabled);
                 foreach (var header in alwaysDisplayedHeaders)
                 {
                     Model.ProjectExplorerColumnHeaders.Add(header);
@@ -335,7 +335,7 @@ namespace DataStudio.Support
             }
 
             // Iterate over all enabled columns and add them to the global list
-            var enabledHeaders = cHeaders.Where(c => c.IsHeaderEnabled).ToList();
+            var enabledHeaders = defaultHeaders.Where(c => c.IsHeaderEnabled).ToList();
             foreach (var header in enabledHeaders)
             {
                 Model.ProjectExplorerColumnHeaders.Add(header);
@@ -345,12 +345,12 @@ namespace DataStudio.Support
             }
 
             // Get the metadata and add a column header for each
-            var metaDataToAdd = MainWindowSupport.Model.ProjectPropertiesModel.MetadataLabels;
+            var metadataLabels = MainWindowSupport.Model.ProjectPropertiesModel.MetadataLabels;
             // The loop index is passed along with each label, so a metadata header depends on the
             // label's position in MetadataLabels.
-            for (var i = 0; i < metaDataToAdd.Count; i++)
+            for (var i = 0; i < metadataLabels.Count; i++)
             {
-                var c = CreateColumnHeaderFromLabel(metaDataToAdd[i], i);
+                var c = CreateColumnHeaderFromLabel(metadataLabels[i], i);
                 Model.ProjectExplorerColumnHeaders.Add(c);
             }
 
@@ -409,9 +409,9 @@ namespace DataStudio.Support
                 foreach (var columnHeader in Model.ProjectExplorerColumnHeaders)
                 {
                     // Then we need to see if what we have has a match within the Model
-                    // We are comparing the Gridview Header "i", with the column header that comes from the street
+                    // We are comparing the Gridview Header "i", with the column header that comes from the saved project settings
 
-                    ColumnHeaderDto streetColumnHeader;
+                    ColumnHeaderDto savedColumnHeader;
 
                     // Session columns are matched on header name plus session id. Other columns
                     // are matched on header name plus whether they are metadata, so a metadata
@@ -419,11 +419,11 @@ namespace DataStudio.Support
                     // setting.
                     if (columnHeader.Session != null)
                     {
-                        streetColumnHeader = currentColumnHeaders.FirstOrDefault(c => c.HeaderName == columnHeader.Header && c.SessionId == columnHeader.Session?.LocalId);
+                        savedColumnHeader = currentColumnHeaders.FirstOrDefault(c => c.HeaderName == columnHeader.Header && c.SessionId == columnHeader.Session?.LocalId);
                     }
                     else
                     {
-                        streetColumnHeader = currentColumnHeaders.FirstOrDefault(c =>
+                        savedColumnHeader = currentColumnHeaders.FirstOrDefault(c =>
                             c.HeaderName == columnHeader.Header && c.IsMetadata == (columnHeader.MetadataLabel != null));
                     }
 
@@ -431,20 +431,20 @@ namespace DataStudio.Support
                     // The grid is changed only when the saved state and the current state
                     // disagree. This keeps a column from being added twice or removed when it is
                     // absent.
-                    if (streetColumnHeader != null)
+                    if (savedColumnHeader != null)
                     {
                         // If the columnHeader exists, add or remove it based on if it should be visible
-                        if (!streetColumnHeader.IsSelected && columnHeader.IsHeaderVisible)
+                        if (!savedColumnHeader.IsSelected && columnHeader.IsHeaderVisible)
                         {
                             RemoveColumn(columnHeader);
                         }
-                        else if (streetColumnHeader.IsSelected && !columnHeader.IsHeaderVisible)
+                        else if (savedColumnHeader.IsSelected && !columnHeader.IsHeaderVisible)
                         {
                             AddColumn(columnHeader);
                         }
 
                         // make sure they match, they dont hafta match, but why not? it makes me feel good
-                        columnHeader.IsHeaderVisible = streetColumnHeader.IsSelected;
+                        columnHeader.IsHeaderVisible = savedColumnHeader.IsSelected;
                     }
                 }
             }
@@ -503,11 +503,11 @@ namespace DataStudio.Support
         /// </summary>
         private static void AddColumn(Label label, int index)
         {
-            var labelProperty = CreateColumnHeaderFromLabel(label, index);
+            var columnHeader = CreateColumnHeaderFromLabel(label, index);
 
-            Model.ProjectExplorerColumnHeaders.Add(labelProperty);
+            Model.ProjectExplorerColumnHeaders.Add(columnHeader);
 
-            ProjectExplorerSupport.AddColumn(labelProperty);
+            ProjectExplorerSupport.AddColumn(columnHeader);
         }
     }
 }

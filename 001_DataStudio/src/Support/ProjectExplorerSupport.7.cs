@@ -193,10 +193,10 @@ namespace DataStudio.Support
             // rebuilt further down.
             ClearSortingDescriptions();
             var metadataLabels = MainWindowSupport.Model.ProjectPropertiesModel.MetadataLabels;
-            var visibleColumnHeaders = Model.ProjectExplorerColumnHeaders.Where(c => c.MetadataLabel != null).ToList();
+            var metadataColumnHeaders = Model.ProjectExplorerColumnHeaders.Where(c => c.MetadataLabel != null).ToList();
             // Iterates over a copy because matching headers are removed from the model collection
             // inside the loop.
-            foreach (var metadataColumn in visibleColumnHeaders.ToList())
+            foreach (var metadataColumn in metadataColumnHeaders.ToList())
             {
                 if (!metadataLabels.Any(m => m.LocalId == metadataColumn.MetadataLabel.LocalId))
                 {
@@ -227,25 +227,25 @@ namespace DataStudio.Support
         private static void LoadSortDescriptions()
         {
             var metadataLabels = MainWindowSupport.Model.ProjectPropertiesModel.MetadataLabels;
-            foreach (var filterDescription in SortDescriptions)
+            foreach (var sortDescription in SortDescriptions)
             {
-                if (filterDescription.Label != null)
+                if (sortDescription.Label != null)
                 {
                     // Sorts on a label no longer in the project are dropped from the view but stay
                     // in SortDescriptions.
-                    var labelIndex = metadataLabels.Select(l => l.LocalId).ToList().IndexOf(filterDescription.Label.LocalId);
+                    var labelIndex = metadataLabels.Select(l => l.LocalId).ToList().IndexOf(sortDescription.Label.LocalId);
                     if (labelIndex >= 0)
                     {
                         var propertyName = string.Format("FileMetadata[{0}].LabelValue.Value", labelIndex);
                         // SortDescription is a struct with a fixed property name, so a new one is
                         // built that keeps the old direction.
-                        filterDescription.SortDescription = new SortDescription(propertyName, filterDescription.SortDescription.Direction);
-                        CollectionViewSource.SortDescriptions.Add(filterDescription.SortDescription);
+                        sortDescription.SortDescription = new SortDescription(propertyName, sortDescription.SortDescription.Direction);
+                        CollectionViewSource.SortDescriptions.Add(sortDescription.SortDescription);
                     }
                 }
                 else
                 {
-                    CollectionViewSource.SortDescriptions.Add(filterDescription.SortDescription);
+                    CollectionViewSource.SortDescriptions.Add(sortDescription.SortDescription);
                 }
             }
         }
@@ -421,15 +421,15 @@ namespace DataStudio.Support
 
         public static async Task Upload()
         {
-            var dao = new RecentProjectDto()
+            var recentProject = new RecentProjectDto()
             {
                 LocalProjectPath = Model.CurrentProjectFilePath,
                 LastAccessDate = DateTime.UtcNow
             };
 
-            var projectSummary = new ProjectSummary(dao);
+            var projectSummary = new ProjectSummary(recentProject);
             //check to see if project exists before loading.
-            if (File.Exists(dao.LocalProjectPath))
+            if (File.Exists(recentProject.LocalProjectPath))
             {
                 ProjectSelectSupport.LoadProjectSummary(projectSummary);
                 projectSummary.RefreshBindings();

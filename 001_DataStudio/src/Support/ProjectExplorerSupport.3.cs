@@ -263,10 +263,10 @@ namespace DataStudio.Support {
         }
 
         /// <summary>
-        /// Gets the LabelValues from the Database.
+        /// Loads the LabelValues from the Database into the given labels.
         /// </summary>
         /// <param name="labels">List of Labels associated with a particular Session or the current project</param>
-        public static void GetLabelValues(List<Label> labels) {
+        public static void LoadLabelValues(List<Label> labels) {
             // Get all non-to_be_deleted LabelValues...
             List<LabelValueEntity> filteredLabelValueEntities = DatabaseSupport.GetLabelValueEntities().Where(c => c.LocalStatus != Common.Utilities.Enumerations.LocalStatus.ToBeDeleted).ToList();
 
@@ -294,7 +294,7 @@ namespace DataStudio.Support {
         /// Loads LabelValues from the Database.
         /// </summary>
         public static void LoadLabelValues() {
-            GetLabelValues(MainWindowSupport.Model.ProjectPropertiesModel.Labels);
+            LoadLabelValues(MainWindowSupport.Model.ProjectPropertiesModel.Labels);
             // The bindings are refreshed after the values are loaded, so the UI picks up the new
             // collections.
             MainWindowSupport.Model.ProjectPropertiesModel.RefreshLabelBindings();

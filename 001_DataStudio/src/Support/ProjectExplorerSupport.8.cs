@@ -114,7 +114,7 @@ namespace DataStudio.Support
                     var labels = GetLabels();
                     // Label values are loaded onto the labels before the loop, because each
                     // label's values are uploaded right after the label itself.
-                    GetLabelValues(labels);
+                    LoadLabelValues(labels);
 
                     // The first label or label value that fails ends the whole upload with false.
                     // Nothing after this stage runs.

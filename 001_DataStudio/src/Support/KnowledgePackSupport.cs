@@ -369,13 +369,13 @@ namespace DataStudio.Support
 
             if (isErrors)
             {
-                var count = multiple ? "one or more Knowledge Packs" : "Knowledge Pack";
-                LogManager.ErrorToast($"Could not download {count} from the server. See event log for details");
+                var packText = multiple ? "one or more Knowledge Packs" : "Knowledge Pack";
+                LogManager.ErrorToast($"Could not download {packText} from the server. See event log for details");
                 return false;
             }
 
-            var kp = multiple ? "Knowledge Packs" : "Knowledge Pack";
-            LogManager.SuccessToast($"{kp} saved");
+            var packsText = multiple ? "Knowledge Packs" : "Knowledge Pack";
+            LogManager.SuccessToast($"{packsText} saved");
             return true;
         }
 
@@ -1002,8 +1002,8 @@ namespace DataStudio.Support
                 var recognizeSegments = RunKnowledgePack(knowledgePackRunner, captures);
                 if (recognizeSegments == null) return null;
 
-                var endTime = DateTime.Now - startTime;
-                var elapsedSeconds = endTime.TotalSeconds;
+                var elapsed = DateTime.Now - startTime;
+                var elapsedSeconds = elapsed.TotalSeconds;
                 var properties = new Dictionary<string, object>
                 {
                     {"project_uuid", ProjectExplorerSupport.Model.CurrentProject?.Uuid},

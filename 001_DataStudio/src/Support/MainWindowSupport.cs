@@ -274,24 +274,24 @@ namespace DataStudio.Support
         /// <summary>
         /// Used to toggle flyout
         /// </summary>
-        /// <param name="arg">index of flyout as declared in the FlyoutIndexes enumaration </param>
+        /// <param name="flyoutIndex">index of flyout as declared in the FlyoutIndexes enumaration </param>
         /// <returns></returns>
-        public static bool ToggleFlyout(FlyoutIndexes arg)
+        public static bool ToggleFlyout(FlyoutIndexes flyoutIndex)
         {
-            return ToggleFlyout(arg, null);
+            return ToggleFlyout(flyoutIndex, null);
         }
         /// <summary>
         /// Used to toggle flyout
         /// </summary>
-        /// <param name="arg">index of flyout as declared in the FlyoutIndexes enumaration </param>
+        /// <param name="flyoutIndex">index of flyout as declared in the FlyoutIndexes enumaration </param>
         /// <param name="isOpen">if set forces the flyout to be open or closed as apposed to just toggling it</param>
         /// <returns></returns>
-        public static bool ToggleFlyout(FlyoutIndexes arg, bool? isOpen = null)
+        public static bool ToggleFlyout(FlyoutIndexes flyoutIndex, bool? isOpen = null)
         {
             if (Application.Current == null)
                 return false;
 
-            MahApps.Metro.Controls.Flyout flyout = CurrentWindow.Flyouts.Items[(int)arg] as MahApps.Metro.Controls.Flyout;
+            MahApps.Metro.Controls.Flyout flyout = CurrentWindow.Flyouts.Items[(int)flyoutIndex] as MahApps.Metro.Controls.Flyout;
             if (flyout == null)
                 return false;
 

@@ -479,9 +479,9 @@ namespace DataStudio.Support
                 // synchronously on this thread, takes over.
                 await Task.Delay(1000);
 
-                List<string> captureBinFileNames = CSVSensorExtractor.ExtractFromFiles(captures, controller, tokenSource);
+                List<string> fileContents = CSVSensorExtractor.ExtractFromFiles(captures, controller, tokenSource);
                 //The extraction only fails if the user cancels the process
-                if (captureBinFileNames.Count == 0)
+                if (fileContents.Count == 0)
                 {
                     await controller.CloseAsync();
                     return null;
@@ -490,7 +490,7 @@ namespace DataStudio.Support
                 // The transforms are chosen from the extracted headers, not the session, so the
                 // generated session only uses Magnitude steps for complete accelerometer or
                 // gyroscope axis sets.
-                List<string> columnHeaders = CSVSensorExtractor.GetHeaders(captureBinFileNames);
+                List<string> columnHeaders = CSVSensorExtractor.GetHeaders(fileContents);
                 Dictionary<int, PreprocessStep> preprocessSteps = GetPreprocessSteps(columnHeaders);
                 List<TransformStep> transformSteps = new List<TransformStep>();
                 foreach (KeyValuePair<int, PreprocessStep> preprocess in preprocessSteps)

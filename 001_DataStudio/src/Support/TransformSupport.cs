@@ -48,19 +48,19 @@ namespace DataStudio.Support
 
                 foreach (TransformEntity entity in transformEntities)
                 {
-                    Transform newEntity = new Transform(entity);
+                    Transform transform = new Transform(entity);
 
-                    var localDir = Path.Combine(directory, newEntity.Uuid.ToString());
+                    var localDir = Path.Combine(directory, transform.Uuid.ToString());
                     if (Directory.Exists(localDir))
                     {
-                        newEntity.LocalDirectoryPath = localDir;
+                        transform.LocalDirectoryPath = localDir;
                     }
 
                     // The Uuid check makes repeated loads skip transforms that are already
                     // present.
-                    if (!Model.TransformList.Any(l => l.Uuid == newEntity.Uuid))
+                    if (!Model.TransformList.Any(l => l.Uuid == transform.Uuid))
                     {
-                        Model.AddTransform(newEntity);
+                        Model.AddTransform(transform);
                     }
                 }
             });
@@ -427,9 +427,9 @@ namespace DataStudio.Support
                 // Errors are reported ahead of a cancel when both happen.
                 if (isErrors)
                 {
-                    string entity = pluralize ? "one or more transforms" : "transform";
+                    string transformText = pluralize ? "one or more transforms" : "transform";
                     
-                    LogManager.ErrorToast.Invoke($"Could not delete {entity} from the server. See event log for details");                    
+                    LogManager.ErrorToast.Invoke($"Could not delete {transformText} from the server. See event log for details");                    
                 }
                 else if(isCanceled)
                 {
@@ -437,8 +437,8 @@ namespace DataStudio.Support
                 }
                 else
                 {
-                    string entity = pluralize ? "Transforms" : "Transform"; 
-                    LogManager.SuccessToast.Invoke($"{entity} deleted");
+                    string transformText = pluralize ? "Transforms" : "Transform"; 
+                    LogManager.SuccessToast.Invoke($"{transformText} deleted");
                 }
             }
         }

@@ -209,18 +209,18 @@ namespace DataStudio.Support
         {
             Model.IsCameraProgressDialogOpen = true;
 
-            var returnValue = await ObjectHelper.LoadProgressDialogController("Please Wait", message);
-            returnValue.SetCancelable(true);
-            returnValue.AddCanceledEvent((sender, args) =>
+            var controller = await ObjectHelper.LoadProgressDialogController("Please Wait", message);
+            controller.SetCancelable(true);
+            controller.AddCanceledEvent((sender, args) =>
             {
                 RestClientWebcamSupport.CancelRestTask();
             });
-            returnValue.AddClosedEvent((sender, args) =>
+            controller.AddClosedEvent((sender, args) =>
             {
                 Model.IsCameraProgressDialogOpen = false;
             });
 
-            return returnValue;
+            return controller;
         }
 
         /// <summary>

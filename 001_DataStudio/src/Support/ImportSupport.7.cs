@@ -46,7 +46,7 @@ namespace DataStudio.Support
                 // Null when there is no capture configuration. The "> 0" test below is false for
                 // null, so totalSeconds stays 0 and fileLengthTime stays empty instead of dividing
                 // by zero.
-                var sampleRate = (int?)ImportModel.ImportCaptureConfiguration?.SampleRate;
+                var sampleRate = ImportModel.ImportCaptureConfiguration?.SampleRate;
                 double totalSeconds = 0;
                 var fileLengthTime = "";
                 if (sampleRate > 0)
@@ -413,7 +413,7 @@ namespace DataStudio.Support
             // c:1.5} give the sum 3.5, because b is skipped. Segments (10,20) and (0,5) append "5"
             // then "30". Changing the order, the formatting or the culture changes the resulting
             // Guid.
-            var algorithimSum = (float)0.0;
+            var algorithimSum = 0f;
             foreach (var input in algorithmParameters.Inputs)
             {
                 // float.TryParse and the ToString calls below use the current culture. The same

@@ -1337,8 +1337,6 @@ namespace DataStudio.BusinessAccess
                 d => new {Session = d.Session, Capture = d.Capture, Label = d.Label, LabelValue = d.LabelValue, Start = d.CaptureSampleSequenceStart, End = d.CaptureSampleSequenceEnd }, 
                 (b, d) => new {BusinessObject = b, Dao = d});
 
-            var createdAtList = new List<CaptureLabelValueEntity>();
-
             foreach (var item in map)
             {
                 item.BusinessObject.Uuid = item.Dao.Uuid;
@@ -1362,8 +1360,6 @@ namespace DataStudio.BusinessAccess
                 b => new {Capture = b.Capture.Uuid, Label = b.Label.Uuid, LabelValue = b.LabelValue.Uuid }, 
                 d => new {Capture = d.Capture, Label = d.Label, LabelValue = d.LabelValue }, 
                 (b, d) => new {BusinessObject = b, Dao = d});
-
-            var createdAtList = new List<CaptureLabelValueEntity>();
 
             foreach (var item in map)
             {

@@ -121,11 +121,10 @@ namespace DataStudio.Support
 
         /// <summary>
         /// Starts from colors not used by label values, then also removes those used by unknown
-        /// labels. The segmentLabelValues local is not read.
+        /// labels.
         /// </summary>
         public static List<System.Windows.Media.Color?> GetAvailableUnknownColors()
         {
-            var segmentLabelValues = MainWindowSupport.Model.ProjectPropertiesModel.SegmentLabelValues;
             var colorsAvailable = GetAvailableColors();
             var standardColors = colorsAvailable.Join(
                 CaptureDataSupport.Model.UnknownLabels,

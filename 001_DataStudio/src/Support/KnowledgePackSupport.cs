@@ -304,8 +304,6 @@ namespace DataStudio.Support
                             }
 
 
-                            var endTime = DateTime.Now - startTime;
-                            var elapsedSeconds = endTime.TotalSeconds;
                             var properties = new Dictionary<string, object>
                             {
                                 {"project_uuid", ProjectExplorerSupport.Model.CurrentProject?.Uuid},

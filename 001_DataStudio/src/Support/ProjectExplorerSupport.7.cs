@@ -277,7 +277,6 @@ namespace DataStudio.Support
                 var controller = await ObjectHelper.LoadProgressDialogController("Please Wait", "Updating sensor configuration...");
                 controller.SetCancelable(true);
                 controller.AddCanceledEvent((s, args) => { tokenSource.Cancel(); });
-                var capturesError = new List<Capture>();
                 int totalCaptures = capturesToUpdate.Count;
                 // Progress and the error flag are written inside Task.Run and read only after it
                 // is awaited.

@@ -201,8 +201,6 @@ namespace DataStudio.Support
                     LabelExplorerSupport.Model.RememberedFileMetadataList.Remove(rememberedFileMetadata);
                 }
 
-                int localId = metadataLabel.LocalId;
-
                 MainWindowSupport.Model.ProjectPropertiesModel.Labels.Remove(metadataLabel);
                 MainWindowSupport.Model.ProjectPropertiesModel.RefreshLabelBindings();
                 CaptureDataSupport.LoadFileTemplateItems();

@@ -131,8 +131,6 @@ namespace DataStudio.Support
                 // (banker's rounding) and round(7.5)=8.
                 if (totalCount >= 4)
                 {
-                    double temp25 = totalCount * 0.25;
-                    double temp75 = totalCount * 0.75;
                     int int25 = (int)Math.Round(totalCount * 0.25);
                     int int75 = (int)Math.Round(totalCount * 0.75);
 

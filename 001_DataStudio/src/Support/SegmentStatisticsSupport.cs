@@ -131,11 +131,11 @@ namespace DataStudio.Support
                 // (banker's rounding) and round(7.5)=8.
                 if (totalCount >= 4)
                 {
-                    int int25 = (int)Math.Round(totalCount * 0.25);
-                    int int75 = (int)Math.Round(totalCount * 0.75);
+                    int index25 = (int)Math.Round(totalCount * 0.25);
+                    int index75 = (int)Math.Round(totalCount * 0.75);
 
-                    percentile25 = yValuesSubset[int25];
-                    percentile75 = yValuesSubset[int75];
+                    percentile25 = yValuesSubset[index25];
+                    percentile75 = yValuesSubset[index75];
                 }
 
                 double sumOfVariances = 0;

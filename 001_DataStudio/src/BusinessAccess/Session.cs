@@ -627,10 +627,9 @@ namespace DataStudio.BusinessAccess
                         var type = ObjectHelper.GetInputContractType(input.Type);
                         if (type == Common.Utilities.Enumerations.InputContractType.List)
                         {
-                            var lst = input.Value as IEnumerable<object>;
-                            var theList = lst ?? new List<object>();
+                            var values = input.Value as IEnumerable<object> ?? new List<object>();
                             var list = new List<string>();
-                            foreach (var item in theList)
+                            foreach (var item in values)
                             {
                                 var cleanedName = GetInputColumns(item.ToString());
                                 list.Add(cleanedName);

@@ -674,8 +674,7 @@ namespace DataStudio.Support
                 if (capPluginTypeForDevice == null) return null;
                 // Device helpers are built with their parameterless constructor. They carry their
                 // own fixed plugin description and ignore the imported one.
-                var capPluginForDevice = Activator.CreateInstance(capPluginTypeForDevice) as CapturePluginHelper;
-                return capPluginForDevice;
+                return Activator.CreateInstance(capPluginTypeForDevice) as CapturePluginHelper;
             }
             else if (CaptureProtocolDictionary.Keys.Contains(devicePlugin.ProtocolUuid))
             {
@@ -684,8 +683,7 @@ namespace DataStudio.Support
                 // Generic protocol helpers get the imported plugin description as their single
                 // constructor argument, so they need a public constructor taking one
                 // DevicePluginDto.
-                var capPlugin = Activator.CreateInstance(capPluginType, new[] { devicePlugin, }) as CapturePluginHelper;
-                return capPlugin;
+                return Activator.CreateInstance(capPluginType, new[] { devicePlugin, }) as CapturePluginHelper;
             }
 
             return null;

@@ -71,9 +71,7 @@ namespace DataStudio.Support
         public static SolidColorBrush FindAnnotationColor()
         {
             var availableColors = GetAvailableColors();
-            var annotationColor = FindAnnotationColor(availableColors);
-
-            return annotationColor;
+            return FindAnnotationColor(availableColors);
         }
         /// <summary>
         /// Consumes the first entry from the caller's list, so repeated calls with the same list

@@ -1148,8 +1148,7 @@ namespace DataStudio.Support
         {
           var isSuccessful = await Task.Run(() =>
           {
-            var isLoadSuccessful = LoadCaptureValues(capture);
-            return isLoadSuccessful;
+            return LoadCaptureValues(capture);
           });
           return isSuccessful;
         }

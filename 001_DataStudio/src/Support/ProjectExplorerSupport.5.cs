@@ -351,8 +351,7 @@ namespace DataStudio.Support
         {
             try
             {
-                var ret = CollectionViewSource?.View as ListCollectionView;
-                return ret;
+                return CollectionViewSource?.View as ListCollectionView;
             }
             catch (InvalidOperationException)
             {
@@ -573,10 +572,7 @@ namespace DataStudio.Support
             }
 
             var selectedCloudCapture = MainWindowSupport.Model.ConnectModel.CaptureList.FirstOrDefault(c => c.Uuid == selectedInfo.Uuid);
-            var isSuccessful = SaveCaptureDataFromCloud(selectedCloudCapture, Model.CaptureFileDirectory, selectedInfo);
-            if (!isSuccessful) { return false; }
-
-            return true;
+            return SaveCaptureDataFromCloud(selectedCloudCapture, Model.CaptureFileDirectory, selectedInfo);
         }
 
         private static DateTime LastUpdateTime { get; set; }

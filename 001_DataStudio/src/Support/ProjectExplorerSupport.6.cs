@@ -377,7 +377,7 @@ namespace DataStudio.Support
             // IsHeaderEnabled false marks the columns that are always shown and cannot be toggled.
             // IsHeaderVisible sets whether an enabled column starts shown. A new list is built on
             // every call, so callers can modify the result without touching anyone else's.
-            var cHeaders = new List<ColumnHeader>()
+            return new List<ColumnHeader>()
             {
                 new ColumnHeader() {Header = "Status", PropertyName = "ServerState", IsHeaderVisible = true, IsHeaderEnabled = false, ColumnType = ColumnType.String, Width = 58},
                 new ColumnHeader() {Header = "Video", PropertyName = "VideoStatus", IsHeaderVisible = true, IsHeaderEnabled = false, ColumnType = ColumnType.String},
@@ -393,7 +393,6 @@ namespace DataStudio.Support
                 new ColumnHeader() {Header = "UUID", PropertyName = "Uuid", IsHeaderVisible = false, IsHeaderEnabled = true, Width = 275, ColumnType = ColumnType.String},
 
             };
-            return cHeaders;
         }
 
         private static void LoadSavedColumns()

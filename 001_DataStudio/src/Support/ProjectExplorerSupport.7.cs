@@ -256,7 +256,7 @@ namespace DataStudio.Support
         /// </summary>
         private static ColumnHeader CreateColumnHeaderFromLabel(Label label, int index)
         {
-            var columnHeader = new ColumnHeader()
+            return new ColumnHeader()
             {
                 Header = label.Name,
                 PropertyName = $"FileMetadata[{index}].LabelValue.Value",
@@ -265,7 +265,6 @@ namespace DataStudio.Support
                 ColumnType = ColumnType.String,
                 MetadataLabel = label
             };
-            return columnHeader;
         }
 
         public static async Task UpdateCaptureConfiguration(List<Capture> capturesToUpdate, CaptureConfiguration captureConfiguration)

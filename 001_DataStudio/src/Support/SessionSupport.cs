@@ -193,8 +193,7 @@ namespace DataStudio.Support
             // Distinct is needed because several inputs, or a transform and a raw input, can point
             // at the same column. For example, AccelerometerX selected directly and inside a
             // Magnitude step gives a single entry.
-            List<string> result = columns.Distinct().ToList();
-            return result;
+            return columns.Distinct().ToList();
         }
 
         public static void DeleteSessionPrompt(Session session)

@@ -120,9 +120,7 @@ namespace DataStudio.Support
                     Model.RemoveTransform(transform);
                 });
 
-                var deleted = GraphSupport.DeleteTransformSensor(transform);
-
-                return deleted;
+                return GraphSupport.DeleteTransformSensor(transform);
             }
             else
             {

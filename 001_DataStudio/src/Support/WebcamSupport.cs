@@ -301,8 +301,7 @@ namespace DataStudio.Support
                         await RecordStopDialog();
                         if (Model.IsCameraRecording)
                         {
-                            var responce = await CheckUseCamera();
-                            return responce;
+                            return await CheckUseCamera();
                         }
                         else
                         {

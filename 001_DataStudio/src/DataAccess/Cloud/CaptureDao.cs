@@ -84,17 +84,13 @@ public class CaptureDao : ObservableContent
     public DataAccessResults GetCaptureLabelValues()
     {
         var endPoint = $"project/{parentProject.Uuid}/capture/{Uuid}/label-relationship/";
-        var results = connection.Get(endPoint);
-
-        return results;
+        return connection.Get(endPoint);
     }
 
     public DataAccessResults GetCaptureMetadataValues()
     {
         var endPoint = $"v2/project/{parentProject.Uuid}/capture/{Uuid}/metadata-relationship/";
-        var results = connection.Get(endPoint);
-
-        return results;
+        return connection.Get(endPoint);
     }
 
     /// <summary>

@@ -99,9 +99,7 @@ public class CaptureMetadataValueDao : ICloneable
     {
         var endPoint = $"v2/project/{project.Uuid}/capture/{Capture}/metadata-relationship/{Uuid}/";
 
-        var results = connection.Delete(endPoint, this);
-
-        return results;
+        return connection.Delete(endPoint, this);
     }
 
     /// <summary>

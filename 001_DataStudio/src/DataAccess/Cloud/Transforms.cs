@@ -21,9 +21,7 @@ namespace DataStudio.DataAccess.Cloud
             var path = $"transform/";
 
             var response = _connection.Get(path);
-            var result = JsonConvert.DeserializeObject<List<TransformDao>>(response.ResponseContent);
-
-            return result;
+            return JsonConvert.DeserializeObject<List<TransformDao>>(response.ResponseContent);
         }
     }
 }

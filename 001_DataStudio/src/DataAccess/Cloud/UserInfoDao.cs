@@ -44,9 +44,7 @@ namespace DataStudio.DataAccess.Cloud
         public DataAccessResults Get()
         {
             var url = "v2/team-subscription/";
-            var dataAccessResults = connection.Get(url);
-
-            return dataAccessResults;
+            return connection.Get(url);
         }
 
         #endregion

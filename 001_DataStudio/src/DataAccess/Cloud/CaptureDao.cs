@@ -131,7 +131,7 @@ public class CaptureDao : ObservableContent
         // Seven-minute timeout for large uploads; reset to 30 s afterwards, but the reset and the
         // culture restore are skipped if Post throws.
         results = connection.Post(request);
-        connection.SetTimeOutLength(30000);
+        connection.SetTimeOutLength(ConnectionSupport.TIMEOUT_LENGTH);
         // Restores the thread culture from the UI culture, not from any value saved before the
         // change.
         System.Threading.Thread.CurrentThread.CurrentCulture = CultureInfo.CurrentUICulture;
@@ -188,7 +188,7 @@ public class CaptureDao : ObservableContent
         // Hard override to required timeout
         connection.SetTimeOutLength(420000);
         var results = connection.Delete(endPoint, this);
-        connection.SetTimeOutLength(30000);
+        connection.SetTimeOutLength(ConnectionSupport.TIMEOUT_LENGTH);
 
         return results;
     }
@@ -203,7 +203,7 @@ public class CaptureDao : ObservableContent
         // Hard override to required timeout
         connection.SetTimeOutLength(420000);
         var results = connection.Get(endPoint);
-        connection.SetTimeOutLength(30000);
+        connection.SetTimeOutLength(ConnectionSupport.TIMEOUT_LENGTH);
 
         return results;
     }

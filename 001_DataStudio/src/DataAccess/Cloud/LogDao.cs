@@ -51,7 +51,7 @@ public class LogDao
             // place.
             connection.PostWithApiAuthorization(endPoint, this);
             // Reset back to 30 seconds
-            connection.SetTimeOutLength(30000);
+            connection.SetTimeOutLength(ConnectionSupport.TIMEOUT_LENGTH);
         }
     }
 }

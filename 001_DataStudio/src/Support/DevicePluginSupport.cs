@@ -229,7 +229,7 @@ namespace DataStudio.Support
                     continue;
                 }
                 // Method names are compared case-sensitively after trimming.
-                var supportedMethodNames = new List<string> { "live", "sd_card", "onboard_flash" };
+                var supportedMethodNames = new List<string> { CapturePluginHelper.COLLECTION_METHOD_LIVE_STREAM, CapturePluginHelper.COLLECTION_METHOD_SD_CARD, CapturePluginHelper.COLLECTION_METHOD_ONBOARD_FLASH };
                 if (!supportedMethodNames.Contains(method.Name))
                 {
                     LogManager.Error(Resources.LogTagDevicePlugin + " 'collection_method - name' is invalid. Supported names: " + string.Join(", ", supportedMethodNames));
@@ -262,7 +262,7 @@ namespace DataStudio.Support
             {
                 // Connection values are 0 for Bluetooth LE, 1 for serial port and 2 for Wi-Fi, as
                 // the checks below and the messages show.
-                var supportedConValues = new List<long> { 0, 1, 2 };
+                var supportedConValues = new List<long> { (long)DeviceConnectionMethod.BluetoothLowEnergy, (long)DeviceConnectionMethod.SerialPort, (long)DeviceConnectionMethod.WiFi };
                 if (!supportedConValues.Contains(connection.Value))
                 {
                     LogManager.Error(Resources.LogTagDevicePlugin + " 'device_connection - value' is invalid. Supported values: " + string.Join(", ", supportedConValues));
@@ -270,19 +270,19 @@ namespace DataStudio.Support
                     continue;
                 }
 
-                if (connection.Value.Equals(0) && connection.PluginBluetoothConfiguration == null)
+                if (connection.Value.Equals((long)DeviceConnectionMethod.BluetoothLowEnergy) && connection.PluginBluetoothConfiguration == null)
                 {
                     LogManager.Error(Resources.LogTagDevicePlugin + " bluetooth_le_configuration cannot be empty in Bluetooth-LE connections");
                     valid = false;
                     continue;
                 }
-                else if (connection.Value.Equals(1) && connection.PluginSerialConfiguration == null)
+                else if (connection.Value.Equals((long)DeviceConnectionMethod.SerialPort) && connection.PluginSerialConfiguration == null)
                 {
                     LogManager.Error(Resources.LogTagDevicePlugin + " serial_port_configuration property cannot be empty in Serial Port connections");
                     valid = false;
                     continue;
                 }
-                else if (connection.Value.Equals(2))
+                else if (connection.Value.Equals((long)DeviceConnectionMethod.WiFi))
                 {
                     //wifi does not have a wifi_configuration currently
                     connection.PluginWiFiConfiguration = new PluginWiFiConfigurationDto();
@@ -973,7 +973,7 @@ namespace DataStudio.Support
         {
             // Value 0 is a Bluetooth LE connection in the numbering checked by
             // ParseDeviceConnections.
-            if(devicePluginDto.DeviceConnections.Any(c => c.Value == 0))
+            if(devicePluginDto.DeviceConnections.Any(c => c.Value == (long)DeviceConnectionMethod.BluetoothLowEnergy))
             {
                 LogManager.ErrorToast("The MQTT-SN Interface does not support Bluetooth-Low Energy connections");
                 return false;

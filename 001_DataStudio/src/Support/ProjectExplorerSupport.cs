@@ -156,9 +156,9 @@ namespace DataStudio.Support
             {
                 // A configuration with no settings object counts as version 1 and is kept. Only an
                 // explicit version below 1 makes the whole load stop.
-                int version = captureConfigurationEntity.Configuration?.Version ?? 1;
+                int version = captureConfigurationEntity.Configuration?.Version ?? SensorConfigurationSupport.REQUIRED_VERSION;
 
-                if (version < 1)
+                if (version < SensorConfigurationSupport.REQUIRED_VERSION)
                 {
                     LogManager.Error($"Sensor configuration '{captureConfigurationEntity.Name}' is out of date. Sign in and sync your project with the cloud in order to use this configuration");
                     // The first outdated configuration throws, so no configurations are returned

@@ -175,9 +175,9 @@ namespace DataStudio.Support
                             return;
                         }
 
-                        // After knowledge pack setup or selection finishes, this callback switches
-                        // back to the mode that was active before. By that time CurrentMode is
-                        // already TestModel, so the call is not skipped as a same-mode request.
+                        // The knowledge pack selector calls this when it is cancelled, while this
+                        // call still awaits it. CurrentMode then still holds the earlier mode, so
+                        // the request returns as a same-mode call.
                         System.Action retry = async () =>
                         {
                             await MainWindowSupport.ChangeMode(oldMode);

@@ -198,8 +198,8 @@ namespace DataStudio.Models.Import
         /// </summary>
         public BusinessAccess.KnowledgePack AddKnowledgePack()
         {
-            // ModuleType from the form is not copied into this object, so the runner choice below
-            // depends on the default ModuleType of BusinessAccess.KnowledgePack.
+            // ModuleType is not copied from the form: setting LocalDirectoryPath below works it out
+            // from the files copied into that folder, so the runner choice below follows them.
             var knowledgePack = new BusinessAccess.KnowledgePack
             {
                 Uuid = Guid.Parse(KnowledgePackUuid),

@@ -61,8 +61,8 @@ namespace DataStudio.Views.Session
             {
                 if (!isNewSession)
                 {
-                    // Assigns each property to itself, so the values read before and after are the
-                    // same object.
+                    // Assigning each property to itself runs its setter again, which parses the
+                    // stored JSON anew and so drops the unsaved step and input edits.
                     SessionSupport.Model.SelectedEditSession.Parameters = SessionSupport.Model.SelectedEditSession.Parameters;
                     SessionSupport.Model.SelectedEditSession.Preprocess = SessionSupport.Model.SelectedEditSession.Preprocess;
                 }

@@ -35,7 +35,7 @@ namespace DataStudio.Support {
 			foreach (var capture in grouped) {
 				var captureMetadataValues = capture.Select(c => c.captureMetadataValue);
 				var captureMetadataValuesToLabelValuesOuterJoin = from label in labels
-															  join cmv in captureMetadataValues on label.LocalId equals labelValues.FirstOrDefault(v => Equals(v.LocalId, cmv?.LabelValue))?.Label.LocalId into joined
+															  join cmv in captureMetadataValues on label.LocalId equals cmv?.Label into joined
 															  from c in joined.DefaultIfEmpty()
 															  select new {
 																	label = label,

@@ -512,8 +512,10 @@ namespace DataStudio.BusinessAccess
 
             // This uses the cached server record added by Add or Upload or loaded with the project.
             // Without one, the change is saved locally.
-            CaptureLabelValueDao captureLabelValueDao = MainWindowSupport.Model.ConnectModel.CaptureLabelValueList.FirstOrDefault(c => c.Uuid.Equals(Uuid));
-            if (Capture.Uuid.HasValue && uploadToCloud && MainWindowSupport.Model.ConnectModel.IsCloudProjectConnected && captureLabelValueDao != null)
+            CaptureLabelValueDao captureLabelValueDao = Capture.Uuid.HasValue && uploadToCloud && MainWindowSupport.Model.ConnectModel.IsCloudProjectConnected
+                ? MainWindowSupport.Model.ConnectModel.CaptureLabelValueList.FirstOrDefault(c => c.Uuid.Equals(Uuid))
+                : null;
+            if (captureLabelValueDao != null)
             {
                 captureLabelValueDao.Map(this);
                 DataAccessResults dataAccessResults = captureLabelValueDao.Update();
@@ -547,8 +549,10 @@ namespace DataStudio.BusinessAccess
 
             // Removal does not take uploadToCloud, so it goes straight to the server whenever the
             // capture is uploaded, a project is connected and the cached server record exists.
-            CaptureLabelValueDao captureLabelValueDao = MainWindowSupport.Model.ConnectModel.CaptureLabelValueList.FirstOrDefault(c => c.Uuid.Equals(Uuid));
-            if (Capture.Uuid.HasValue && MainWindowSupport.Model.ConnectModel.IsCloudProjectConnected && captureLabelValueDao != null)
+            CaptureLabelValueDao captureLabelValueDao = Capture.Uuid.HasValue && MainWindowSupport.Model.ConnectModel.IsCloudProjectConnected
+                ? MainWindowSupport.Model.ConnectModel.CaptureLabelValueList.FirstOrDefault(c => c.Uuid.Equals(Uuid))
+                : null;
+            if (captureLabelValueDao != null)
             {
                 DataAccessResults dataAccessResults = captureLabelValueDao.Remove();
                 if (dataAccessResults.Success)

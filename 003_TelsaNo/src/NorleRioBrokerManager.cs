@@ -177,6 +177,7 @@ namespace TelsaNo
 
             pubMsg.WithTopic(msg.PublishTopic);
             pubMsg.WithResponseTopic(msg.ResponseTopic);
+            pubMsg.WithQualityOfServiceLevel(msg.QoS);
 
             if (msg.HasPayload)
             {

@@ -6,6 +6,8 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading.Tasks;
 using MQTTnet;
+using MQTTnet.Protocol;
+using TelsaNo.Topics.Collect;
 using TelsaNo.Topics.LiveSensors;
 using TelsaNo.Topics.Results;
 using TelsaNo.Topics.System;
@@ -48,7 +50,7 @@ namespace TelsaNo.Tests
             };
             await device.ConnectAsync(new MqttClientOptionsBuilder()
                 .WithTcpServer(config.BrokerIpAddress.ToString(), config.BrokerPort).WithClientId("device").Build());
-            await device.SubscribeAsync("norlerio/#");
+            await device.SubscribeAsync("norlerio/#", MqttQualityOfServiceLevel.AtLeastOnce);
             return device;
         }
 
@@ -72,6 +74,16 @@ namespace TelsaNo.Tests
                 // A broker built without an app handler still relays the device's reply.
                 await device.PublishStringAsync(SystemVersionResponse.Topic, "1.0");
                 Assert.Equal("1.0", Assert.IsType<SystemVersionResponse>(await reply.Task.WaitAsync(Wait)).SystemVersionString);
+
+                // The broker's own publish keeps the message's at-least-once QoS.
+                var qos = new TaskCompletionSource<MqttQualityOfServiceLevel>();
+                device.ApplicationMessageReceivedAsync += e =>
+                {
+                    if (e.ApplicationMessage.Topic == new CollectStop().PublishTopic) qos.TrySetResult(e.ApplicationMessage.QualityOfServiceLevel);
+                    return Task.CompletedTask;
+                };
+                await broker.PublishMessage(new CollectStop());
+                Assert.Equal(MqttQualityOfServiceLevel.AtLeastOnce, await qos.Task.WaitAsync(Wait));
             }
             finally
             {

@@ -165,6 +165,27 @@ public class ConnectionDaoTests
         Assert.Equal(new DateTime(2026, 2, 3, 4, 5, 6), labelValue.LastModified);
     }
 
+    [Fact]
+    public void TransformList_FailedRequest_GivesNull()
+    {
+        using var server = new LoopbackServer(HttpStatusCode.InternalServerError, "{\"detail\":\"Server fault\"}");
+        var userSettings = Settings.Default.UserSettings;
+        var savedAddress = userSettings.ServerAddress;
+        userSettings.ServerAddress = server.Address;
+        var connection = new ConnectionDao();
+        try
+        {
+            connection.PrepareClient();
+        }
+        finally
+        {
+            userSettings.ServerAddress = savedAddress;
+        }
+
+        Assert.Null(new Transforms(connection).GetTransformList());
+        Assert.Equal("/transform/", server.Path);
+    }
+
     /// <summary>
     /// HTTP server on 127.0.0.1 at a free port giving every request the same reply; keeps the last
     /// request.

@@ -13,14 +13,18 @@ namespace DataStudio.DataAccess.Cloud
         }
 
         /// <summary>
-        /// Fetches every transform in one call. If the body is JSON null, the result is null rather
-        /// than an empty list.
+        /// Fetches every transform in one call. If the request fails or the body is JSON null, the
+        /// result is null rather than an empty list.
         /// </summary>
         public List<TransformDao> GetTransformList()
         {
             var path = $"transform/";
 
             var response = _connection.Get(path);
+            if (!response.Success)
+            {
+                return null;
+            }
             return JsonConvert.DeserializeObject<List<TransformDao>>(response.ResponseContent);
         }
     }

@@ -43,9 +43,10 @@ namespace DataStudio.Support
                 // If one segment is selected, we select the label that corresponds to the segment.
                 if (selectedSegments.Count() == 1)
                 {
-                    // The first captured label value whose label matches wins. The
+                    // The segment's own label value for this label is taken, whether or not its
+                    // row is selected, since Done removes a label left without a value. The
                     // null-conditional skips entries that have no label.
-                    var selectedLabelValue = LabelExplorerSupport.Model.SelectedSessionModel.SelectedCaptureLabelValues.FirstOrDefault(c => c.Label?.LocalId == label.LocalId);
+                    var selectedLabelValue = selectedSegments.First().LinkedSegmentBoxModels.Select(b => b.CaptureLabelValue).FirstOrDefault(c => c.Label?.LocalId == label.LocalId);
 
                     if (selectedLabelValue != null)
                     {

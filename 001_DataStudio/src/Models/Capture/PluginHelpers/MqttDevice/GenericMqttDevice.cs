@@ -348,8 +348,8 @@ namespace DataStudio.Models.Capture.PluginHelpers.MqttDevice
 
         /// <summary>
         /// Appends one parameter to the configuration bytes using the sensor's byte order. Sizes of
-        /// 3 and 5 to 7 bytes are taken from the front of a wider encoding. For example, with
-        /// little-endian order, a 3-byte value 0x010203 becomes 03 02 01.
+        /// 3 and 5 to 7 bytes keep the low-order bytes of a wider encoding. For example, a 3-byte
+        /// value 0x010203 becomes 03 02 01 little-endian and 01 02 03 big-endian.
         /// </summary>
         private void AddConfigurationParameter(SensorParameter sensorParam, ref List<byte> configArray)
         {
@@ -371,14 +371,14 @@ namespace DataStudio.Models.Capture.PluginHelpers.MqttDevice
                 case 3:
                 case 4:
                     var thirtyTwo = endianConverter.GetBytes(Convert.ToUInt32(sensorParam.Value));
-                    configArray.AddRange(thirtyTwo.Take(sensorParam.NumBytes));
+                    configArray.AddRange(thirtyTwo.Skip(sensorConfiguration.IsLittleEndian ? 0 : thirtyTwo.Length - sensorParam.NumBytes).Take(sensorParam.NumBytes));
                     break;
                 case 5:
                 case 6:
                 case 7:
                 case 8:
                     var sixtyFour = endianConverter.GetBytes(sensorParam.Value);
-                    configArray.AddRange(sixtyFour.Take(sensorParam.NumBytes));
+                    configArray.AddRange(sixtyFour.Skip(sensorConfiguration.IsLittleEndian ? 0 : sixtyFour.Length - sensorParam.NumBytes).Take(sensorParam.NumBytes));
                     break;
                 default:
                     // Values wider than 8 bytes cannot be encoded, so configuration stops with
@@ -862,14 +862,15 @@ namespace DataStudio.Models.Capture.PluginHelpers.MqttDevice
 
                 if (record)
                 {
-                    // Creates a new 10-second status poll for each start. It only begins after the
-                    // device confirms it is recording. The stop branch stops whichever timer the
-                    // latest start created.
+                    // Creates a new 10-second status poll for each start. This constructor starts
+                    // the timer, so it is stopped here and only begins after the device confirms it
+                    // is recording. The stop branch stops whichever timer the latest start created.
                     deviceRecordingChecker = new System.Windows.Threading.DispatcherTimer(
                         TimeSpan.FromSeconds(10),
                         System.Windows.Threading.DispatcherPriority.Background,
                         MqttCheckRecordingStatus,
                         System.Windows.Threading.Dispatcher.CurrentDispatcher);
+                    deviceRecordingChecker.Stop();
 
                     await SetFilePrefix();
 
@@ -944,6 +945,7 @@ namespace DataStudio.Models.Capture.PluginHelpers.MqttDevice
             var waitForReply = await mqttClient.PublishMessageWithWait(req, 100);
             isFetchingDirectory = waitForReply;
 
+            var startTime = DateTime.Now;
             while (isFetchingDirectory)
             {
                 if (directoryList.Count > 0)
@@ -956,7 +958,9 @@ namespace DataStudio.Models.Capture.PluginHelpers.MqttDevice
                         isFetchingDirectory = false;
                     }
                 }
-                else
+                // The first reply may come after the publish wait, so an empty list is polled
+                // until the timeout.
+                else if (await CheckUpdateTimeout(startTime, 10))
                 {
                     isFetchingDirectory = false;
                     return false;

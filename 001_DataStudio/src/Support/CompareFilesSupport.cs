@@ -597,18 +597,18 @@ namespace DataStudio.Support
             // loaded.
             var sensor = sensorData.Sensors.First();
 
-            // The collapsed, zero-width series draws nothing. It exists only so the header surface
-            // has a data range that lines up with the tracks. The same instance is added to every
-            // track.
-            var lineSeries = new FastLineRenderableSeries
-            {
-                Visibility = Visibility.Collapsed,
-                StrokeThickness = 0,
-                DataSeries = sensor.DataSource
-            };
-
             foreach (var graphTrackModel in Model.LiveGraphViewModels)
             {
+                // The collapsed, zero-width series draws nothing. It exists only so the header
+                // surface has a data range that lines up with the tracks. A series belongs to one
+                // surface, so each track gets its own over the same data.
+                var lineSeries = new FastLineRenderableSeries
+                {
+                    Visibility = Visibility.Collapsed,
+                    StrokeThickness = 0,
+                    DataSeries = sensor.DataSource
+                };
+
                 graphTrackModel.HeaderRenderableSeriesCollection.Add(lineSeries);
             }
         }

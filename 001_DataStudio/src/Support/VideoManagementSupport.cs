@@ -130,8 +130,8 @@ namespace DataStudio.Support
                     // subfolders are not searched.
                     var videoFileList = Directory.GetFiles(VideoManagementSupport.Model.VideoSearchDirectory)
                         .Where(f =>
-                            Path.GetExtension(f).Equals(Resources.ExtensionMp4) ||
-                            Path.GetExtension(f).Equals(Resources.ExtensionMov)).ToList();
+                            Path.GetExtension(f).Equals(Resources.ExtensionMp4, StringComparison.OrdinalIgnoreCase) ||
+                            Path.GetExtension(f).Equals(Resources.ExtensionMov, StringComparison.OrdinalIgnoreCase)).ToList();
                     var progress = 0;
                     // Progress is divided by count + 1, so it never reaches 1 inside the loop.
                     // With 4 captures it goes 0.2, 0.4, 0.6, 0.8.
@@ -662,7 +662,7 @@ namespace DataStudio.Support
                             }
 
                             var modifiedVideoConfiguration =
-                                currentVideoConfigurations.FirstOrDefault(v => v.FileName.Equals(videoLink.VideoName));
+                                currentVideoConfigurations.FirstOrDefault(v => v.AbsoluteFilePath.Equals(Path.Combine(videoLink.VideoDirectoryPath, videoLink.VideoName)));
 
                             if (modifiedVideoConfiguration != null)
                             {

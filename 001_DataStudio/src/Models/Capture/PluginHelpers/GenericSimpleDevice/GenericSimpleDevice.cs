@@ -206,14 +206,19 @@ namespace DataStudio.Models.Capture.PluginHelpers.GenericSimpleDevice
             if (!firstSerialReadThrownOut & throwOutFirst)
             {
                 var serialBufferByte = dataStream.ReadByte();
-                // ReadByte returns -1 at end of stream. This loop keeps spinning on -1 until a 255
-                // arrives, and only non-negative values are logged.
+                // ReadByte returns -1 at the end of a notification or on a serial read timeout.
+                // The call then ends, and the next one searches again. Only non-negative values
+                // are logged.
                 while (serialBufferByte != SimpleStreamV2Parser.SYNC_BYTE_VAL)
                 {
                     byte[] buffRead = { (byte)serialBufferByte };
                     if (serialBufferByte != -1)
                     {
                         LogSerialTrafficBytes(SerialAction.Read, buffRead, 1);
+                    }
+                    else
+                    {
+                        return;
                     }
                     serialBufferByte = dataStream.ReadByte();
                 }
@@ -228,11 +233,16 @@ namespace DataStudio.Models.Capture.PluginHelpers.GenericSimpleDevice
             var dataByteBuffer = new byte[version2TotalPacketSize];
             var totalRead = await dataStream.ReadAsync(dataByteBuffer, 0, version2TotalPacketSize);
             // ReadAsync can return fewer bytes than requested, so reads repeat until a full packet
-            // fills the buffer. If the stream returns 0 bytes forever, this loop does not end.
+            // fills the buffer. A read of 0 bytes means the notification or stream has ended, and
+            // the partial packet is dropped.
             while (totalRead < version2TotalPacketSize)
             {
                 var previousTotalRead = totalRead;
                 var currentRead = await dataStream.ReadAsync(dataByteBuffer, totalRead, version2TotalPacketSize - totalRead);
+                if (currentRead == 0)
+                {
+                    return;
+                }
                 totalRead = previousTotalRead + currentRead;
             }
 
@@ -253,10 +263,14 @@ namespace DataStudio.Models.Capture.PluginHelpers.GenericSimpleDevice
                 }
                 else
                 {
-                    // This sync search also loops on -1 at end of stream.
+                    // This sync search also ends the call on -1.
                     var seekSyncResult = dataStream.ReadByte();
                     while (seekSyncResult != SimpleStreamV2Parser.SYNC_BYTE_VAL)
                     {
+                        if (seekSyncResult == -1)
+                        {
+                            return;
+                        }
                         seekSyncResult = dataStream.ReadByte();
                     }
                     dataByteBuffer[0] = (byte)seekSyncResult;
@@ -521,14 +535,17 @@ namespace DataStudio.Models.Capture.PluginHelpers.GenericSimpleDevice
                                 try
                                 {
                                     bytesRead = await deviceStream.ReadAsync(dataByteBuffer, 0, ExpectedDataPacketSize);
-                                    // At most one extra read is made. A packet can still be short
-                                    // after it, and only the bytes actually read are converted to
-                                    // samples below.
-                                    if (bytesRead < ExpectedDataPacketSize)
+                                    // Reads repeat until the packet is full. A read of 0 bytes
+                                    // means the stream has ended.
+                                    while (bytesRead < ExpectedDataPacketSize)
                                     {
                                         var previousRead = bytesRead;
                                         var currentRead = await deviceStream.ReadAsync
                                         (dataByteBuffer, bytesRead, ExpectedDataPacketSize - bytesRead);
+                                        if (currentRead == 0)
+                                        {
+                                            break;
+                                        }
                                         bytesRead = previousRead + currentRead;
                                     }
                                 }
@@ -539,6 +556,11 @@ namespace DataStudio.Models.Capture.PluginHelpers.GenericSimpleDevice
                                     return;
                                 }
 
+                                // An ended stream drops its partial packet and is opened again.
+                                if (bytesRead < ExpectedDataPacketSize)
+                                {
+                                    break;
+                                }
 
                                 //read the bytes as Int16
                                 for (var i = 0; i < bytesRead; i = i + 2)
@@ -556,8 +578,7 @@ namespace DataStudio.Models.Capture.PluginHelpers.GenericSimpleDevice
                                 // write the rest of the data as a byte stream
                                 if (CaptureDataSupport.Model.IsRecording && CaptureDataSupport.Model.StreamingAudioData)
                                 {
-                                    // The whole buffer is written, including any unfilled tail
-                                    // left by a short read.
+                                    // The whole packet buffer is written.
                                     CaptureDataSupport.WriteAudioByteBuffer(dataByteBuffer);
                                 }
                                
@@ -740,8 +761,12 @@ namespace DataStudio.Models.Capture.PluginHelpers.GenericSimpleDevice
             }
             else if (SelectedBleConfiguration != null)
             {
-                // Only the references are cleared. The ValueChanged handler added in
-                // StartReceivingSensorData is not removed.
+                // The ValueChanged handler added in StartReceivingSensorData is removed before
+                // the references are cleared.
+                if (simpleStreamDataCharacteristic != null)
+                {
+                    simpleStreamDataCharacteristic.ValueChanged -= SimpleStreamDataCharacteristicOnValueChanged;
+                }
                 simpleStreamConfigReadCharacteristic = null;
                 simpleStreamDataCharacteristic = null;
                 simpleStreamCollectionService = null;

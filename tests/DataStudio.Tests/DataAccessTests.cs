@@ -138,18 +138,7 @@ public class ConnectionDaoTests
     {
         var itemUuid = Guid.NewGuid();
         using var server = new LoopbackServer(HttpStatusCode.OK, $"{{\"uuid\":\"{itemUuid}\",\"value\":\"Run\",\"created_at\":\"2026-01-02T03:04:05\",\"last_modified\":\"2026-02-03T04:05:06\"}}");
-        var userSettings = Settings.Default.UserSettings;
-        var savedAddress = userSettings.ServerAddress;
-        userSettings.ServerAddress = server.Address;
-        var connection = new ConnectionDao();
-        try
-        {
-            connection.PrepareClient();
-        }
-        finally
-        {
-            userSettings.ServerAddress = savedAddress;
-        }
+        var connection = PreparedConnection(server);
         var project = new ProjectDao { Uuid = Guid.NewGuid() };
         var labelUuid = Guid.NewGuid();
         var labelValue = new LabelValueDao(true, labelUuid) { Value = "Walk" };
@@ -169,6 +158,17 @@ public class ConnectionDaoTests
     public void TransformList_FailedRequest_GivesNull()
     {
         using var server = new LoopbackServer(HttpStatusCode.InternalServerError, "{\"detail\":\"Server fault\"}");
+        var connection = PreparedConnection(server);
+
+        Assert.Null(new Transforms(connection).GetTransformList());
+        Assert.Equal("/transform/", server.Path);
+    }
+
+    /// <summary>
+    /// A connection whose client was prepared with the server's address as the settings' server.
+    /// </summary>
+    private static ConnectionDao PreparedConnection(LoopbackServer server)
+    {
         var userSettings = Settings.Default.UserSettings;
         var savedAddress = userSettings.ServerAddress;
         userSettings.ServerAddress = server.Address;
@@ -181,9 +181,7 @@ public class ConnectionDaoTests
         {
             userSettings.ServerAddress = savedAddress;
         }
-
-        Assert.Null(new Transforms(connection).GetTransformList());
-        Assert.Equal("/transform/", server.Path);
+        return connection;
     }
 
     /// <summary>

@@ -371,14 +371,14 @@ namespace DataStudio.Models.Capture.PluginHelpers.MqttDevice
                 case 3:
                 case 4:
                     var thirtyTwo = endianConverter.GetBytes(Convert.ToUInt32(sensorParam.Value));
-                    configArray.AddRange(thirtyTwo.Skip(sensorConfiguration.IsLittleEndian ? 0 : thirtyTwo.Length - sensorParam.NumBytes).Take(sensorParam.NumBytes));
+                    configArray.AddRange(sensorConfiguration.IsLittleEndian ? thirtyTwo.Take(sensorParam.NumBytes) : thirtyTwo.TakeLast(sensorParam.NumBytes));
                     break;
                 case 5:
                 case 6:
                 case 7:
                 case 8:
                     var sixtyFour = endianConverter.GetBytes(sensorParam.Value);
-                    configArray.AddRange(sixtyFour.Skip(sensorConfiguration.IsLittleEndian ? 0 : sixtyFour.Length - sensorParam.NumBytes).Take(sensorParam.NumBytes));
+                    configArray.AddRange(sensorConfiguration.IsLittleEndian ? sixtyFour.Take(sensorParam.NumBytes) : sixtyFour.TakeLast(sensorParam.NumBytes));
                     break;
                 default:
                     // Values wider than 8 bytes cannot be encoded, so configuration stops with
